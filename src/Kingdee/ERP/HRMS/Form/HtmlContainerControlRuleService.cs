@@ -1,0 +1,54 @@
+namespace Kingdee.ERP.HRMS.Form {
+    using System;
+    using System.Data;
+    using System.EnterpriseServices;
+    using System.Xml;
+
+    using Kingdee.ERP.HRMS.Common;
+    using Kingdee.ERP.HRMS.Data;
+
+    /// <summary>
+    /// Rows are layered: a base HtmlControl row, which itself sits on a form item, then a container
+    /// row with the same id.
+    /// </summary>
+    [Transaction(TransactionOption.RequiresNew)]
+    public class HtmlContainerControlRuleService : BaseRule {
+        [AutoComplete]
+        public Guid CreateHtmlContainerControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {
+            HtmlControlRuleService srv = new HtmlControlRuleService();
+            Guid id = srv.CreateHtmlControl(frmId, parentId, typeCode, node);
+            // The whole inner markup of the node is stored as one string, not as child items.
+            string html = node.InnerXml;
+            string sql = @"
+								INSERT INTO Frm_HtmlContainerControls
+									(Id,InnerHtml)
+								VALUES (?, ?)
+							";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", id)
+																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", html)
+																 };
+            this.RunCommand(sqlw, ParamList);
+            return id;
+        }
+        /// <summary>
+        /// DropHtmlContainerControl
+        /// </summary>
+        [AutoComplete]
+        public void DropHtmlContainerControl(Guid formId) {
+            // The parameter named formId is the control's item id. The container row goes first,
+            // then the lower layers beneath it.
+            string sql = @"
+								delete from Frm_HtmlContainerControls
+									where Id = ?
+							";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", formId)};
+            this.RunCommand(sqlw, ParamList);
+            HtmlControlRuleService srv = new HtmlControlRuleService();
+            srv.DropHtmlControl(formId);
+        }
+    }
+}

@@ -1,0 +1,89 @@
+namespace Kingdee.ERP.HRMS.Form {
+    using System.Data;
+    using System.EnterpriseServices;
+    using Kingdee.ERP.HRMS.Common;
+    using Kingdee.ERP.HRMS.Xml;
+    using System;
+    using System.Xml;
+using Kingdee.ERP.HRMS.Data;
+
+    /// <summary>
+    /// Base layer for every HTML control; each specific control type adds a row with the same Id in
+    /// its own table.
+    /// </summary>
+    [Transaction(TransactionOption.RequiresNew)]
+    public class HtmlControlRuleService : BaseRule {
+        [AutoComplete]
+        public Guid CreateHtmlControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {
+            FormItemRuleService srv = new FormItemRuleService();
+            // The form item row is created first; its id becomes the Id of every layered row.
+            Guid id = srv.CreateFormItem(frmId, typeCode, parentId);
+            // A control without a non-empty disabled attribute is stored as disabled.
+            bool isDisabled = true;
+            foreach (XmlAttribute attribute in node.Attributes) {
+                // The name match is case-sensitive, and bool.Parse throws on any text other than
+                // true or false in any casing.
+                if (attribute.Name == "disabled" && attribute.Value != null && attribute.Value.Length != 0) {
+                    isDisabled = bool.Parse(attribute.Value);
+                    break;
+                }
+            }
+            string sql = @"
+						INSERT INTO Frm_HtmlControls
+							(Id,Disabled,Style,TagName  )
+						VALUES (?, ?, ?, ?)
+					";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", id)
+																	 , DbUtils.MakeBitInParam("Disabled", isDisabled)
+																	 , DbUtils.MakeNVarCharInParam("Style", XmlUtils.GetString(node,"style"), 500)
+																	 , DbUtils.MakeNVarCharInParam("TagName", node.Name, 50)
+																 };
+            this.RunCommand(sqlw, ParamList);
+            return id;
+        }
+
+        /// <summary>
+        /// DropHtmlControl
+        /// </summary>
+        [AutoComplete]
+        public void DropHtmlControl(Guid literalId) {
+            // Deletes this layer, then the base form item, so the item row is removed last.
+            string sql = @"
+						DELETE FROM Frm_HtmlControls
+							WHERE Id= ?
+						";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", literalId)
+																 };
+            this.RunCommand(sqlw, ParamList);
+            FormItemRuleService srv = new FormItemRuleService();
+            srv.DropRootFormItem(literalId);
+        }
+
+        [AutoComplete]
+        public void SetHtmlControlTagDisabled(Guid itemId, object value) {
+            bool isDisabled;
+            string sql = @"
+						UPDATE Frm_HtmlControls
+							SET Disabled = ?
+								WHERE (Id = ?)
+					";
+            // A null value means disabled; any non-bool value throws at the cast.
+            if (value == null) {
+                isDisabled = true;
+            }
+            else {
+                isDisabled = (bool)value;
+            }
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeBitInParam("Disabled", isDisabled)
+																	 , DbUtils.MakeGuidInParam("Id", itemId)
+																 };
+            this.RunCommand(sqlw, ParamList);
+        }
+    }
+}

@@ -1,0 +1,56 @@
+namespace Kingdee.ERP.HRMS.Form {
+    using System;
+    using System.Data;
+    using System.EnterpriseServices;
+    using System.Xml;
+    using Kingdee.ERP.HRMS.Common;
+    using Kingdee.ERP.HRMS.Data;
+    using Kingdee.ERP.HRMS.Xml;
+
+    /// <summary>
+    /// Generic tags keep their text in Frm_HtmlGenericControls, keyed by the same id as the base
+    /// control.
+    /// </summary>
+    [Transaction(TransactionOption.RequiresNew)]
+    public class HtmlGenericControlRuleService : BaseRule {
+        [AutoComplete]
+        public Guid CreateHtmlGenericControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {
+            HtmlControlRuleService srv = new HtmlControlRuleService();
+            Guid id = srv.CreateHtmlControl(frmId, parentId, typeCode, node);
+            string xx;
+            // The text comes from an "innerhtml" value read with exact case, not from the node's
+            // own inner XML.
+            XmlUtils.GetValue(node, "innerhtml", out xx);
+            string sql = @"
+								INSERT INTO Frm_HtmlGenericControls
+									(Id,InnerHtml)
+								VALUES (?, ?)
+							";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", id)
+																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", xx)
+																 };
+            this.RunCommand(sqlw, ParamList);
+            return id;
+        }
+        /// <summary>
+        /// DropHtmlGenericControl
+        /// </summary>
+        [AutoComplete]
+        public void DropHtmlGenericControl(Guid formId) {
+            // The parameter named formId is the control's item id; the generic row is deleted
+            // before the base layers.
+            string sql = @"
+								delete from Frm_HtmlGenericControls
+									where Id = ?
+							";
+            string sqlw = sql;
+            IDbDataParameter[] ParamList = new IDbDataParameter[]{
+																	 DbUtils.MakeGuidInParam("Id", formId)};
+            this.RunCommand(sqlw, ParamList);
+            HtmlControlRuleService srv = new HtmlControlRuleService();
+            srv.DropHtmlControl(formId);
+        }
+    }
+}
