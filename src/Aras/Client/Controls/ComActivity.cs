@@ -6,29 +6,10 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Aras.Diagnostics;
+using System.Security;
 
 namespace Aras.Client.Controls
 {
-    #region interface IActivityComIncoming
-
-    [ComVisible(true)]
-    [Guid("6C7CFBA7-FA70-4514-AB92-9CA4E208ABBC")]
-    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IActivityComIncoming : IWFItemComIncoming
-    {
-        IPointWrapperComIncoming GetXY();
-        string GetImageId();
-        void SetImageSrc(string value);
-        string GetImageSrc();
-        void SetLabel1(string value);
-        string GetLabel1();
-        void SetLabel2(string value);
-        string GetLabel2();
-        IListOfLinksWrapperComIncoming GetPredLinks();
-        IListOfLinksWrapperComIncoming GetSuccLinks();
-    }
-
-    #endregion
 
     #region class Activity
 
@@ -195,7 +176,7 @@ namespace Aras.Client.Controls
 
         internal void SetImageId(string value)
         {
-            this.image = value;
+            this.image = string.IsNullOrEmpty(value) ? null : value;
             this.Repaint();
         }
 
@@ -237,8 +218,9 @@ namespace Aras.Client.Controls
         {
             try
             {
-                // Throws if image holds a key that is not in GifImagesSrc.
-                return this.image == null ? null : this.workflow.GifImagesSrc[this.image];
+                // A step whose image key is not registered (none, or the "0" a new step gets) has no source.
+                string src;
+                return this.image != null && this.workflow.GifImagesSrc.TryGetValue(this.image, out src) ? src : null;
             }
             catch (Exception ex)
             {
@@ -802,8 +784,7 @@ namespace Aras.Client.Controls
         }
 
         /// <summary>
-        /// Attribute values are concatenated without XML escaping, so quotes or '&lt;' in names,
-        /// labels or userdata produce invalid XML.
+        /// Text values are escaped, so quotes or '&lt;' in names, labels or userdata load back.
         /// </summary>
         public override string GetXML()
         {
@@ -811,29 +792,32 @@ namespace Aras.Client.Controls
             {
                 string retVal = "";
                 retVal += "<Node";
-                retVal += " id=\"" + this.id + "\"";
-                retVal += " name=\"" + this.name + "\"";
+                retVal += " id=\"" + SecurityElement.Escape(this.id) + "\"";
+                retVal += " name=\"" + SecurityElement.Escape(this.name) + "\"";
                 retVal += " x=\"" + this.xCor + "\"";
                 retVal += " y=\"" + this.yCor + "\"";
                 if (image != null)
                 {
-                    retVal += " img=\"" + image + "\"";
+                    retVal += " img=\"" + SecurityElement.Escape(image) + "\"";
                 }
 
-                // nameColor is written from the workflow default, not from this step's own colour.
-                retVal += " nameColor=\"" + Workflow.getColorXML(workflow.act_nameColor) +"\"";
+                retVal += " nameColor=\"" + Workflow.getColorXML(this.nameColor) +"\"";
+                retVal += " bgColor=\"" + Workflow.getColorXML(this.bgColor) + "\"";
+                for (int i = 0; i < masks.Length; i++)
+                    if (!String.IsNullOrEmpty(masks[i]))
+                        retVal += " mask" + i + "=\"" + SecurityElement.Escape(masks[i]) + "\"";
                 retVal += " nameFont=\"" + Workflow.getFontXML(this.nameFont) + "\"";
 
                 if (text1 != null)
                 {
-                    retVal += " label1=\"" + this.text1 + "\"";
+                    retVal += " label1=\"" + SecurityElement.Escape(this.text1) + "\"";
                     retVal += " label1Color=\"" + Workflow.getColorXML(this.text1Color) + "\"";
                     retVal += " label1Font=\"" + Workflow.getFontXML(this.text1Font) + "\"";
                 }
 
                 if (text2 != null)
                 {
-                    retVal += " label2=\"" + this.text2 + "\"";
+                    retVal += " label2=\"" + SecurityElement.Escape(this.text2) + "\"";
                     retVal += " label2Color=\"" + Workflow.getColorXML(this.text2Color) + "\"";
                     retVal += " label2Font=\"" + Workflow.getFontXML(this.text2Font) + "\"";
                 }
@@ -849,7 +833,7 @@ namespace Aras.Client.Controls
                     while (userdataKeys.MoveNext())
                     {
                         string key = (string)userdataKeys.Current;
-                        retVal += "\n\t<userdata key=\"" + key + "\" value=\"" + userdata[key] + "\"/>";
+                        retVal += "\n\t<userdata key=\"" + SecurityElement.Escape(key) + "\" value=\"" + SecurityElement.Escape((string)userdata[key]) + "\"/>";
                     }
                 }
 
@@ -860,14 +844,14 @@ namespace Aras.Client.Controls
                     while (listKeys.MoveNext())
                     {
                         string key1 = (string)listKeys.Current;
-                        retVal += "\n\t<list id=\"" + key1 + "\">";
+                        retVal += "\n\t<list id=\"" + SecurityElement.Escape(key1) + "\">";
                         Hashtable scope = (Hashtable)this.lists[key1];
                         IEnumerator scopeKeys = scope.Keys.GetEnumerator();
 
                         while (scopeKeys.MoveNext())
                         {
                             string key2 = (string)scopeKeys.Current;
-                            retVal += "\n\t\t<userdata key=\"" + key2 + "\" value=\"" + scope[key2] + "\"/>";
+                            retVal += "\n\t\t<userdata key=\"" + SecurityElement.Escape(key2) + "\" value=\"" + SecurityElement.Escape((string)scope[key2]) + "\"/>";
                         }
 
                         retVal += "\n\t</list>";

@@ -1,25 +1,9 @@
 using Aras.Diagnostics;
-using EConnectorWrapper;
 using System;
 using System.Runtime.InteropServices;
 
 namespace Aras.Client.Controls
 {
-    #region interface IPointWrapperComIncoming
-
-    /// <summary>
-    /// COM view of a point handed to the host. It is read-only.
-    /// </summary>
-    [ComVisible(true)]
-    [Guid("60FBAAEC-FB7B-4b79-B990-EE67DEC222E0")]
-    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IPointWrapperComIncoming : IObjectWrapperComIncoming
-    {
-        int X { get; }
-        int Y { get; }
-    }
-
-    #endregion
 
     #region class PointWrapper
 

@@ -1,4 +1,3 @@
-using EConnectorWrapper;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -8,29 +7,6 @@ using System.Collections;
 
 namespace Aras.Client.Controls
 {
-    #region interface IWFItemComIncoming
-
-    [ComVisible(true)]
-    [Guid("3B493F5B-9FD7-4a9d-9113-363C916E0FB6")]
-    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    public interface IWFItemComIncoming : IEventTriggerComIncoming
-    {
-        void SetNameColor(string value);
-        void SetNameFont(string value);
-        void SetName(string value);
-        string GetName();
-        bool IsNode();
-        bool IsTransition();
-        void SetSelected(bool value);
-        bool GetSelected();
-        string GetXML();
-        void SetNameEditor(int value);
-        IComboBoxWrapperComIncoming GetCombobox();
-        void SetId(string value);
-        string GetId();
-    }
-
-    #endregion
 
     #region class WFItem
 

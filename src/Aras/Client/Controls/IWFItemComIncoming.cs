@@ -90,6 +90,8 @@ namespace Aras.Client.Controls
         /// </summary>
         IComboBoxWrapperComIncoming GetCombobox();
 
+        void SetNameEditor(int value);
+
         /// <summary>
         /// Получение информации об элементе в формате XML
         /// </summary>

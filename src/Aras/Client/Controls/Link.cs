@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Aras.Diagnostics;
+using System.Security;
 
 namespace Aras.Client.Controls
 {
@@ -178,6 +179,8 @@ namespace Aras.Client.Controls
 		{
 			try
 			{
+				if (destinationAct != null)
+					destinationAct.predLinks.Remove(this);
 				destinationAct = (Activity)value;
 				if (destinationAct != null)
 					destinationAct.AddPredLink(this);
@@ -211,7 +214,11 @@ namespace Aras.Client.Controls
 		{
 			try
 			{
+				if (sourceAct != null)
+					sourceAct.succLinks.Remove(this);
 				sourceAct = (Activity)value;
+				if (sourceAct != null)
+					sourceAct.AddSuccLink(this);
 			}
 			catch (Exception ex)
 			{
@@ -619,11 +626,11 @@ namespace Aras.Client.Controls
 				sOut = "";
 
 				sOut += "\n<Transition";
-				sOut += " id=\"" + id + "\"";
-				sOut += " sourceNode=\"" + sourceAct.id + "\"";
-				sOut += " destinationNode=\"" + destinationAct.id + "\"";
-				sOut += " linkColor=\"" + Workflow.getColorXML(linkColor) + "\"";
-				sOut += " name=\"" + name + "\"";
+				sOut += " id=\"" + SecurityElement.Escape(id) + "\"";
+				sOut += " sourceNode=\"" + SecurityElement.Escape(sourceAct.id) + "\"";
+				sOut += " destinationNode=\"" + SecurityElement.Escape(destinationAct.id) + "\"";
+				sOut += " lineColor=\"" + Workflow.getColorXML(linkColor) + "\"";
+				sOut += " name=\"" + SecurityElement.Escape(name) + "\"";
 				sOut += " nameColor=\"" + Workflow.getColorXML(nameColor) + "\"";
 				sOut += " nameFont=\"" + Workflow.getFontXML(nameFont) + "\"";
 				sOut += " nameX=\"" + nameX + "\"";
@@ -641,7 +648,7 @@ namespace Aras.Client.Controls
 					while (it.MoveNext())
 					{
 						String key = (String)it.Current;
-						sOut += "\n\t<userdata key=\"" + key + "\" value=\"" + userdata[key] + "\"/>";
+						sOut += "\n\t<userdata key=\"" + SecurityElement.Escape(key) + "\" value=\"" + SecurityElement.Escape((string)userdata[key]) + "\"/>";
 					}
 				}
 

@@ -57,7 +57,7 @@ namespace Aras.Client.Controls
                     if (!string.IsNullOrEmpty(imageURL))
                     {
                         ToolStripImageLoader imageLoader = 
-                            new ToolStripImageLoader(imageURL, newMenuItm, newMenuItm.Parent);
+                            new ToolStripImageLoader(imageURL, newMenuItm, this.DropDown);
                         imageLoader.LoadImages();
                     }
 

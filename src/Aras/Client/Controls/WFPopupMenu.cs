@@ -1,4 +1,3 @@
-using EConnectorWrapper;
 using System;
 using System.Diagnostics;
 using System.Drawing;

@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Collections.Generic;
 using System.Globalization;
 using Aras.Client;
+using System.Security;
 
 namespace Aras.Client.Controls {
     /// <summary>
@@ -158,8 +159,8 @@ namespace Aras.Client.Controls {
 		}
 
 		/// <summary>
-		/// Builds the markup by string concatenation with no escaping. A menu label or image path
-		/// containing a quote or "&lt;" goes out as is. Attribute names match the ones ParseProcess
+		/// Builds the markup by string concatenation, escaping the text values (menu labels, image
+		/// ids and paths). Attribute names match the ones ParseProcess
 		/// reads, so a file can be saved and loaded again.
 		/// </summary>
 		internal String GetXML() {
@@ -181,7 +182,7 @@ namespace Aras.Client.Controls {
 			toReturn +=" transitionNameFont=\""+getFontXML(link_nameFont)+"\"";
 			toReturn += ">\n";
 			foreach(KeyValuePair<string, string> pair in GifImagesSrc)
-				toReturn += "\n<img id=\"" + pair.Key + "\" src=\"" + pair.Value + "\"/>";			
+				toReturn += "\n<img id=\"" + SecurityElement.Escape(pair.Key) + "\" src=\"" + SecurityElement.Escape(pair.Value) + "\"/>";			
 			if(popupMenu!= null) {
 				// A default menu is saved as a flag only; its items are rebuilt by WFPopupMenu on
 				// load.
@@ -194,7 +195,7 @@ namespace Aras.Client.Controls {
 						if(s != null && s.Equals("-")) {
 							toReturn += "\n\t<Separator/>";
 						} else {
-							toReturn += "\n\t<MenuItem label=\"" + s + "\"/>";
+							toReturn += "\n\t<MenuItem label=\"" + SecurityElement.Escape(s) + "\"/>";
 						}
 					}
 					toReturn += "\n</Menu>\n";
@@ -325,7 +326,7 @@ namespace Aras.Client.Controls {
 					if(string.IsNullOrEmpty(label)){
 						popupMenu.Items.Add(new ToolStripSeparator());
 					}else{
-						popupMenu.Items.Add(label);
+						popupMenu.Items.Add(label, null, MenuItem_Click).Name=label;
 					}
 				}else if(EL.LocalName=="Separator"){
 					popupMenu.Items.Add(new ToolStripSeparator());
@@ -444,8 +445,7 @@ namespace Aras.Client.Controls {
 			}
 			
 			// A new ContextMenuStrip has no items here, so this loop only wires click handlers for
-			// items WFPopupMenu creates in its constructor. Items added later by ParseMenu get no
-			// handler from this loop.
+			// items WFPopupMenu creates in its constructor. ParseMenu wires the items it adds.
 			foreach (ToolStripItem popupMenuItem in popupMenu.Items) 
 			{
                 popupMenuItem.Click += MenuItem_Click;
@@ -455,8 +455,7 @@ namespace Aras.Client.Controls {
         internal void MenuItem_Click(object sender, EventArgs e)
         {
             ToolStripItem popupMenuItem = (ToolStripItem)sender;
-            // Forwards the item's Name, not its Text. Items added by label alone in ParseMenu have
-            // an empty Name.
+            // Forwards the item's Name: the cmdId of a script item, the label of a document item.
             container.ProcessMenuItemClick(popupMenuItem.Name);           
         }
 
@@ -600,7 +599,8 @@ namespace Aras.Client.Controls {
         public void DeleteItem(WFItem item) {
             SetWorkbenchMode(NEUTRAL_MODE);
             if (itemsArray.Contains(item)) {
-                // Removing a step also removes its transitions from the diagram list.
+                // Removing a step also removes its transitions from the diagram list and from the
+                // link lists of the steps at their other ends.
                 itemsArray.Remove(item);
 
                 Link link = item as Link;
@@ -613,14 +613,17 @@ namespace Aras.Client.Controls {
                 } else {
                     Activity activity1 = item as Activity;
                     if (activity1 != null) {
-                        // This only iterates succLinks and predLinks, so it does not change those
-                        // lists itself.
+                        // The far ends' lists change; the step's own lists, iterated here, do not.
                         foreach (Link link1 in activity1.succLinks) {
                             itemsArray.Remove(link1);
+                            if (link1.GetDestinationActivity() != activity1)
+                                link1.GetDestinationActivity().DeleteLink(link1);
                         }
 
                         foreach (Link link2 in activity1.predLinks) {
                             itemsArray.Remove(link2);
+                            if (link2.GetSourceActivity() != activity1)
+                                link2.GetSourceActivity().DeleteLink(link2);
                         }
                     } 
                 }
@@ -819,7 +822,7 @@ namespace Aras.Client.Controls {
                 } else {
                     Link link = ItemUnderMouse as Link;
                     if (link != null) {
-                        link.MousePressed(e);
+                        link.MousePressed(new MouseEventArgs(e.Button, e.Clicks, X, Y, e.Delta));
                     }
                 }
             }
@@ -873,7 +876,7 @@ namespace Aras.Client.Controls {
                 MouseIsDragged = true;
                 if (HighlightedItemVar != null) {
                     if (HighlightedItemVar is Link) {
-						((Link)HighlightedItemVar).MouseDragged(e);
+						((Link)HighlightedItemVar).MouseDragged(new MouseEventArgs(e.Button, e.Clicks, X, Y, e.Delta));
                         return;
                     }else if(HighlightedItemVar is Activity && workbenchMode!=LINK_MODE){
 						Activity act = (Activity)HighlightedItemVar;

@@ -89,13 +89,13 @@ namespace Aras.Client.Controls
         /// return a bool to veto the default action; any other return value leaves the default in
         /// place.
         /// </summary>
-        delegate void OnLoadHandler ();
-        delegate void OnClickHandler (IWFItemComIncoming wfi, IPointWrapperComIncoming p);
-        delegate void OnDoubleClickHandler (IPointWrapperComIncoming p);
-        delegate void OnMenuItemClickHandler(string MenuItemText);
-        delegate object OnMenuShowHandler(IContextMenuWrapperComIncoming Menu, IPointWrapperComIncoming p);
-        delegate void OnDropHandler(IWFItemComIncoming wfi, IPointWrapperComIncoming p);
-        delegate object OnNameEditHandler(string mode, IWFItemComIncoming wfi, bool saveFlg);
+        public delegate void OnLoadHandler ();
+        public delegate void OnClickHandler (IWFItemComIncoming wfi, IPointWrapperComIncoming p);
+        public delegate void OnDoubleClickHandler (IPointWrapperComIncoming p);
+        public delegate void OnMenuItemClickHandler(string MenuItemText);
+        public delegate object OnMenuShowHandler(IContextMenuWrapperComIncoming Menu, IPointWrapperComIncoming p);
+        public delegate void OnDropHandler(IWFItemComIncoming wfi, IPointWrapperComIncoming p);
+        public delegate object OnNameEditHandler(string mode, IWFItemComIncoming wfi, bool saveFlg);
 
         private OnLoadHandler _OnLoadHandler;
         /// <summary>
@@ -103,7 +103,7 @@ namespace Aras.Client.Controls
         /// field in between. This keeps concurrent subscriptions from losing each other without
         /// taking a lock. The other events repeat the same pattern.
         /// </summary>
-        private event OnLoadHandler OnLoad
+        public event OnLoadHandler OnLoad
         {
             add
             {
@@ -128,7 +128,7 @@ namespace Aras.Client.Controls
         }
         
         private OnClickHandler _OnClickHandler;
-        private event OnClickHandler OnClick
+        public event OnClickHandler OnClick
         {
             add
             {
@@ -153,7 +153,7 @@ namespace Aras.Client.Controls
         }
         
         private OnDoubleClickHandler _OnDoubleClickHandler;
-        private event OnDoubleClickHandler OnDoubleClick
+        public event OnDoubleClickHandler OnDoubleClick
         {
             add
             {
@@ -178,7 +178,7 @@ namespace Aras.Client.Controls
         }
 
         private OnMenuItemClickHandler _OnMenuItemClickHandler;
-        private event OnMenuItemClickHandler OnMenuItemClick
+        public event OnMenuItemClickHandler OnMenuItemClick
         {
             add
             {
@@ -203,7 +203,7 @@ namespace Aras.Client.Controls
         }
 
         private OnMenuShowHandler _OnMenuShowHandler;
-        private event OnMenuShowHandler OnMenuShow
+        public event OnMenuShowHandler OnMenuShow
         {
             add
             {
@@ -228,7 +228,7 @@ namespace Aras.Client.Controls
         }
 
         private OnDropHandler _OnDropHandler;
-        private event OnDropHandler OnDrop
+        public event OnDropHandler OnDrop
         {
             add
             {
@@ -253,7 +253,7 @@ namespace Aras.Client.Controls
         }
 
         private OnNameEditHandler _OnNameEditHandler;
-        private event OnNameEditHandler OnNameEdit
+        public event OnNameEditHandler OnNameEdit
         {
             add
             {
@@ -573,7 +573,7 @@ namespace Aras.Client.Controls
             {
                 node.SetSelected(true);
                 workflow.newLinkId = id;
-                workflow.SetWorkbenchMode(Workflow.WorkMode.kWorkMode_LinkEnd);
+                workflow.SetWorkbenchMode(Workflow.LINK_MODE);
             }
         }
         public void EnablePopup(bool val)
