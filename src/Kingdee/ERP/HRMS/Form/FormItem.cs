@@ -128,10 +128,9 @@ namespace Kingdee.ERP.HRMS.Form {
 			// A missing InputDataType becomes 0 and is resolved through
 			// FormItemImputDataType.GetInstance.
 			m_dataType = FormItemImputDataType.GetInstance(inputDataType);
-			// The mapping is inverted: an AllowNull value of 0 means nulls are allowed, and any
-			// other value means they are not. A missing or null column reads as 1, so the item
-			// becomes not nullable.
-			if (DbUtils.GetInt32Value(dataRow["AllowNull"], 1) == 0)
+			// An AllowNull value of 1 means nulls are allowed, as the writers store it. A null
+			// column reads as 0, so the item becomes not nullable.
+			if (DbUtils.GetInt32Value(dataRow["AllowNull"], 0) != 0)
 			{
 				m_allowNull = true;
 			}

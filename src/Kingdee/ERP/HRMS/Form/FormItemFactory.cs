@@ -1,8 +1,7 @@
 using System;
 using System.Data;
-using Kingdee.ERP.HRMS.Workflow;
+using Kingdee.ERP.HRMS.Base.Workflow;
 using Kingdee.ERP.HRMS.Data;
-using Kingdee.ERP.HRMS.Workflow.BusinessRules;
 
 namespace Kingdee.ERP.HRMS.Form
 {
@@ -61,19 +60,19 @@ namespace Kingdee.ERP.HRMS.Form
             {
 
 
-                case FormItemType.TYPE_LITERAL:
+                case FormItemRuleService.FormItemTypeLiteral:
                     formItem = new Literal(dataRow, form);
                     break;
-                case FormItemType.TYPE_REFERENCE_ITEM:
+                case FormItemRuleService.FormItemTypeReferenceItem:
                     formItem = new ReferenceItem(dataRow);
                     break;
-                case FormItemType.TYPE_HTML_TABLE:
+                case FormItemRuleService.FormItemTypeHtmlTable:
                     formItem = new HtmlTable(dataRow); break;
-                case FormItemType.TYPE_HTML_TABLE_ROW:
+                case FormItemRuleService.FormItemTypeHtmlTableRow:
                     formItem = new HtmlTableRow(dataRow); break;
-                case FormItemType.TYPE_HTML_TABLE_CELL:
+                case FormItemRuleService.FormItemTypeHtmlTableCell:
                     formItem = new HtmlTableCell(dataRow); break;
-                case FormItemType.TYPE_HTML_GENERAL_CONTROL:
+                case FormItemRuleService.FormItemTypeHtmlGenericControl:
                     if (form != null)
                     {
                         // The filter compares the id column with the Guid in its default
@@ -104,7 +103,7 @@ namespace Kingdee.ERP.HRMS.Form
                     }
 
                     break;
-                case FormItemType.TYPE_HTML_INPUT_TEXT:
+                case FormItemRuleService.FormItemTypeHtmlInputText:
                     if (form != null)
                     {
                         DataRow[] rows = form.AllInputTextDataTable.Select("id='" + formItemId.ToString() + "'");
@@ -132,7 +131,7 @@ namespace Kingdee.ERP.HRMS.Form
                     break;
 
 
-                case FormItemType.TYPE_HTML_INPUT_RADIO:
+                case FormItemRuleService.FormItemTypeRadioButton:
                     // Radio buttons read InputValue from Frm_HtmlInputRadioButtons, while
                     // checkboxes read it from Frm_HtmlInputControls.
                     sqlStr = @"SELECT a.Checked,a.InputValue,b.InputType,b.InputName,c.Disabled,c.Style,c.TagName,d.* 
@@ -151,7 +150,7 @@ namespace Kingdee.ERP.HRMS.Form
                         formItem = new HtmlInputRadioButton(dt.Rows[0]);
                     }
                 } break;
-                case FormItemType.TYPE_HTML_INPUT_CHECKBOX:
+                case FormItemRuleService.FormItemTypeCheckBox:
                     sqlStr = @"SELECT a.Checked,b.InputType,b.InputValue,b.InputName,c.Disabled,c.Style,c.TagName,d.* 
 							FROM Frm_HtmlInputCheckBoxes a
 							inner join Frm_HtmlInputControls b on a.id=b.id
@@ -166,11 +165,11 @@ namespace Kingdee.ERP.HRMS.Form
                         formItem = new HtmlInputCheckBox(dt.Rows[0]);
                     }
                 } break;
-                case FormItemType.TYPE_HTML_INPUT_FILE:
+                case FormItemRuleService.FormItemTypeHtmlInputFile:
                     // File inputs get no join, so the passed row must already hold everything
                     // HtmlInputFile reads.
                     formItem = new HtmlInputFile(dataRow); break;
-                case FormItemType.TYPE_HTML_IMAGE:
+                case FormItemRuleService.FormItemTypeHtmlImage:
                     sqlStr = @"SELECT a.Align,a.Alt,a.Border,a.Height,a.Src,a.Width,c.Disabled,c.Style,c.TagName,d.* 
 							FROM Frm_HtmlImages a
 							inner join Frm_HtmlControls c on c.id=a.id
@@ -184,7 +183,7 @@ namespace Kingdee.ERP.HRMS.Form
                         formItem = new HtmlImage(dt.Rows[0]);
                     }
 				} break;
-                case FormItemType.TYPE_HTML_SELECT:
+                case FormItemRuleService.FormItemTypeHtmlSelect:
                     sqlStr = @"SELECT a.*,b.InnerHtml,c.Disabled,c.Style,c.TagName,d.* 
 							FROM Frm_HtmlSelects a
 							inner join Frm_HtmlContainerControls b on a.id=b.id
@@ -201,7 +200,7 @@ namespace Kingdee.ERP.HRMS.Form
 
                 }
                 break;
-                case FormItemType.TYPE_HTML_TEXTAREA:
+                case FormItemRuleService.FormItemTypeHtmlTextArea:
                     if (form != null)
                     {
                         DataRow[] rows = form.AllTextAreaDataTable.Select("id='" + formItemId.ToString() + "'");

@@ -327,7 +327,9 @@ namespace Kingdee.ERP.HRMS.Form
         /// </summary>
         protected static XmlElement CopyAttrib(string tagString, XmlElement node)
         {
-            string attribString = ProcessAttribute(tagString);
+            // The closing ">" or "/>" is cut off first, so an unquoted or bare last attribute
+            // ends where the tag does.
+            string attribString = ProcessAttribute(Regex.Replace(tagString, @"\s*/?>\s*$", ""));
 
             // Attributes are read only after ProcessAttribute has put every value in quotes; a
             // value starting with a quote character, or an empty value, is not matched and is

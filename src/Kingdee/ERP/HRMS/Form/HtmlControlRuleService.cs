@@ -18,13 +18,11 @@ using Kingdee.ERP.HRMS.Data;
             FormItemRuleService srv = new FormItemRuleService();
             // The form item row is created first; its id becomes the Id of every layered row.
             Guid id = srv.CreateFormItem(frmId, typeCode, parentId);
-            // A control without a non-empty disabled attribute is stored as disabled.
-            bool isDisabled = true;
+            // A control is disabled when it has a disabled attribute whose value is not "false".
+            bool isDisabled = false;
             foreach (XmlAttribute attribute in node.Attributes) {
-                // The name match is case-sensitive, and bool.Parse throws on any text other than
-                // true or false in any casing.
-                if (attribute.Name == "disabled" && attribute.Value != null && attribute.Value.Length != 0) {
-                    isDisabled = bool.Parse(attribute.Value);
+                if (attribute.Name.ToLower() == "disabled") {
+                    isDisabled = XmlUtils.TransBool(attribute.Value);
                     break;
                 }
             }

@@ -36,8 +36,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				DbUtils.MakeInt32InParam("InstanceMode", InstanceMode),
 				DbUtils.MakeNVarCharInParam("Name", Name, 50),
 				DbUtils.MakeInt32InParam("Duration", Duration),
-				DbUtils.MakeInt32InParam("DurationUnit", DurationUnit),
 				DbUtils.MakeInt32InParam("Priority", Priority),
+				DbUtils.MakeInt32InParam("DurationUnit", DurationUnit),
 				DbUtils.MakeLongVarWCharInParam("Layout", Layout),
 				DbUtils.MakeNVarCharInParam("Description", Description, 500));
 
@@ -720,6 +720,12 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						";
 			RunCommand(sql, DbUtils.MakeGuidInParam("ProcessId", processId));
 
+			sql = @"
+					DELETE FROM Wf_ProcessAttributes
+							WHERE ProcessId = ?
+						";
+			RunCommand(sql, DbUtils.MakeGuidInParam("ProcessId", processId));
+
 			//删除流程
 			sql = @"
 					DELETE FROM Wf_Processes
@@ -1004,11 +1010,11 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				DbUtils.MakeNVarCharInParam("Description", description, 500),
 				DbUtils.MakeGuidInParam("Id", processId) );
 
-			// Attributes under the header are added as new rows. Existing attributes are not
-			// cleared first, so a key that already exists is inserted again.
+			// Attributes under the header replace the process's attributes.
 			System.Xml.XmlNode node2 = node.SelectSingleNode("./Attributes");
 			if( node2 != null )
 			{
+				RunCommand("DELETE FROM Wf_ProcessAttributes WHERE ProcessId = ?", DbUtils.MakeGuidInParam("ProcessId", processId));
 				CreateProcessAttributes(processId, node2);
 			}
 		}
@@ -1088,16 +1094,16 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			string sql = 
 				@"
 					UPDATE Wf_Processes
-						SET Description = ?, Layout = ?, DataSchema = ?, 
-							Version = ?, IsCrossCompany = ?, PublicationStatus = ?, 
-							Name = ?, ResponsibleId = ?, StartActivityId = ?, 
-							PackageId = ?, AuthorId = ?
+						SET PackageId = ?, AuthorId = ?, Name = ?, 
+							PublicationStatus = ?, IsCrossCompany = ?, 
+							Version = ?, Layout = ?, Description = ?
+							WHERE (Id = ?)
 					";
 			if( packageId == Guid.Empty )
 			{
 				packageId = GetPackageId("Global");
 			}
-			RunCommand(sql, DbUtils.MakeGuidInParam("Id", processId),
+			RunCommand(sql, 
 				DbUtils.MakeGuidInParam("PackageId", packageId),
 				DbUtils.MakeGuidInParam("AuthorId", authorId),
 				DbUtils.MakeNVarCharInParam("Name", name, 50),
@@ -1106,7 +1112,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				DbUtils.MakeInt32InParam("Version", version),
 				DbUtils.MakeLongVarWCharInParam("Layout", layout),
 				DbUtils.MakeNVarCharInParam("Description", description, 500),
-				DbUtils.MakeDateTimeInParam("CreationTime", DateTime.Now) );
+				DbUtils.MakeGuidInParam("Id", processId) );
 		}
 
 		/// <summary>
@@ -1721,8 +1727,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			Guid id = Guid.NewGuid();
 			RunCommand(sql, DbUtils.MakeGuidInParam("Id", id),
 				DbUtils.MakeGuidInParam("ActivityId", ActivityId),
-				DbUtils.MakeInt32InParam("DataType", DataType),
 				DbUtils.MakeNVarCharInParam("Name", Name, 50),
+				DbUtils.MakeInt32InParam("DataType", DataType),
 				DbUtils.MakeLongVarWCharInParam("DefaultValue", DefaultValue) );
 			return id;
 		}
@@ -1751,7 +1757,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		{
 			string sql = @"
 					DELETE FROM Wf_ActivityVaraints
-						WHERE (ActivityId = ?)
+						WHERE (Id = ?)
 					";
 			RunCommand(sql, DbUtils.MakeGuidInParam("ID", activityId));
 		}
@@ -2020,7 +2026,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 					DbUtils.MakeNVarCharInParam("Name_CHT",	Name_CHT,	50),
 					DbUtils.MakeNVarCharInParam("Name_EN",	Name_EN,	50),
 					DbUtils.MakeGuidInParam("ServiceId", newServiceId),		
-					DbUtils.MakeNVarCharInParam("DefaultValue",		DefaultValue, 16),
+					DbUtils.MakeLongVarWCharInParam("DefaultValue",		DefaultValue),
 					DbUtils.MakeInt32InParam("DataType",DataType));
 			}
 		}
