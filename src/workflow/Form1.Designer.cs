@@ -119,6 +119,7 @@ namespace WorkFlow
             this.txtUser1.Name = "txtUser1";
             this.txtUser1.Size = new System.Drawing.Size(181, 20);
             this.txtUser1.TabIndex = 4;
+            this.txtUser1.TextChanged += new System.EventHandler(this.txtUser1_TextChanged);
             // 
             // lblPass1
             // 
@@ -135,6 +136,7 @@ namespace WorkFlow
             this.txtPass1.PasswordChar = '*';
             this.txtPass1.Size = new System.Drawing.Size(181, 20);
             this.txtPass1.TabIndex = 6;
+            this.txtPass1.TextChanged += new System.EventHandler(this.txtPass1_TextChanged);
             // 
             // lblDb1
             // 
@@ -175,6 +177,7 @@ namespace WorkFlow
             this.txtServer2.Name = "txtServer2";
             this.txtServer2.Size = new System.Drawing.Size(181, 20);
             this.txtServer2.TabIndex = 11;
+            this.txtServer2.TextChanged += new System.EventHandler(this.txtServer2_TextChanged);
             // 
             // grpLogin2
             // 
@@ -230,6 +233,7 @@ namespace WorkFlow
             this.txtUser2.Name = "txtUser2";
             this.txtUser2.Size = new System.Drawing.Size(181, 20);
             this.txtUser2.TabIndex = 14;
+            this.txtUser2.TextChanged += new System.EventHandler(this.txtUser2_TextChanged);
             // 
             // lblPass2
             // 

@@ -328,6 +328,7 @@ namespace WorkFlow
         public List<ConfigItem> configItems = new List<ConfigItem>();
         private void button1_Click(object sender, EventArgs e)
         {
+            configItems.Clear();
 
 
 

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using Microsoft.TeamFoundation.VersionControl.Client;
-using Microsoft.TeamFoundation.Client;
 using System.Data;
 
 namespace WorkFlow
