@@ -14,6 +14,7 @@ using Goodway.Function;
 using Goodway.WebService;
 using Goodway.Public;
 using Goodway.Data;
+using DataList = Goodway.Data.DataList;
 using Goodway.Workflow;
 
 namespace workflow

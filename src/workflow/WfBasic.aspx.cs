@@ -5,11 +5,11 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Eltemex.Data;
-using Eltemex.Web;
-using Eltemex.Project;
-using Eltemex.Workflow;
-using Eltemex.Public;
+using Goodway.Data;
+using Goodway.Web;
+using Goodway.Project;
+using Goodway.Workflow;
+using Goodway.Public;
 
 namespace workflow
 {

@@ -1,10 +1,10 @@
 using System;
 using System.Web;
-using Eltemex.Data;
-using Eltemex.Function;
-using Eltemex.Project;
-using Eltemex.Public;
-using Eltemex.Web;
+using Goodway.Data;
+using Goodway.Function;
+using Goodway.Project;
+using Goodway.Public;
+using Goodway.Web;
 
 namespace workflow
 {
@@ -84,7 +84,7 @@ namespace workflow
 
 		#region Web 窗体设计器生成的代码
     
-		private DbAccess dbAccess = new DbAccess(Eltemex.Public.Config.Get("System","AdminCntString"));
+		private DbAccess dbAccess = new DbAccess(Goodway.Public.Config.Get("System","AdminCntString"));
 		
 		protected override void OnInit(EventArgs e)
 		{

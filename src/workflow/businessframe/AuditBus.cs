@@ -12,6 +12,7 @@ namespace workflow.businessframe
 	using System.Text.RegularExpressions;
 
 	using Goodway.Data;
+	using DataList = Goodway.Data.DataList;
 	using Goodway.Web;
 	using Goodway.Public;
 	using Goodway.Function;
@@ -156,6 +157,7 @@ namespace workflow.businessframe
 				toNode.SetAttr("Type", list.GetValue(i,"Type"));  //OuterLink 为外部连接
 				toNode.SetAttr("Flag", list.GetValue(i,"Condition").Split('\'')[1]);
 				toNode.SetAttr("NextHisUser",GetHisByTaskId(disList,list.GetValue(i,"TaskId")));
+				fromNode=toNode;	//以下属性写到返回的流向上
 				fromNode.SetAttr("Flag", fromNode.GetAttr("Condition").Split('\'')[1]);
 
 				//查询是否有默认值配置
@@ -193,6 +195,7 @@ namespace workflow.businessframe
 					else
 						fromNode.SetAttr("IsEnd","F");
 				}
+				DrawExecuteButton(fromNode);
 			}
 
             ds.Add(enumResult, "Result");

@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using Goodway.Data;
+using DataList = Goodway.Data.DataList;
 using Goodway.Web;
 using Goodway.Public;
 

@@ -55,7 +55,7 @@ namespace workflow.businessframe
 
 		private void Select()
 		{
-			Goodway.Workflow.WfDetailList WfDetailList=new Goodway.Workflow.WfDetailList(Request["FlowId"]);
+			WfDetailList WfDetailList=new WfDetailList(Request["FlowId"]);
 			DetailTableHTML=WfDetailList.detailTable.ToString();
 		}
 

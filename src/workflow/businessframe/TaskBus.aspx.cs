@@ -6,12 +6,13 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Eltemex.WebService;
-using Eltemex.Data;
-using Eltemex.Public;
-using Eltemex.Project;
-using Eltemex.Web;
-using Eltemex.Workflow;
+using Goodway.WebService;
+using Goodway.Data;
+using DataList = Goodway.Data.DataList;
+using Goodway.Public;
+using Goodway.Project;
+using Goodway.Web;
+using Goodway.Workflow;
 using System.Text;
 using System.Xml;
 using System.Data.Sql;
@@ -157,7 +158,7 @@ namespace workflow.businessframe
 			ds.Add(hisTable,"Result");
             if (formData.Length > 1 && formData[1].Length == 8)
                 {
-                    DbTable his = new DbTable(admindbAccess, "WfWorkList(Id,FlowId,TaskName,TaskId,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)", " CreateTime Desc", " FlowId='" + workItem["FlowId"] + "'");
+                    DbTable his = new DbTable(admindbAccess, "WfWorkList(Id,FlowId,TaskName,TaskId,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)", " CreateTime Desc", " RelateId like '%" + formData[1].Replace("'", "''") + "%'");
                     DataList workList = his.SelectDataList();
                     workList.SetName("WorkList");
                     string temp = "";
@@ -500,7 +501,7 @@ namespace workflow.businessframe
                     string flowUserId = flow.ExecutorDistinct(userId);
                     if (flowUserId != "") //不为空
                     {
-                        Eltemex.WebService.MessageClient.EasySendNewMessage(admindbAccess,
+                        Goodway.WebService.MessageClient.EasySendNewMessage(admindbAccess,
                             flow["Name"] + "-" + flow["RelateName"],//消息标题
                             "",//发件人ID
                             flowUserId,//收件人ID

@@ -107,6 +107,7 @@ namespace workflow.customformflowdefine
 				DbRecord record = new DbRecord(this.dbAccess, "WfDefine");
 				record["Name"] = base.RequestDs["FlowName"];
 				record["State"] = "Create";
+				record["Type"] = "CustomFormFlow";
 				
 				String flowId = IdFactory.Get("System.WfFlowDefine");
 				record.Update(flowId);

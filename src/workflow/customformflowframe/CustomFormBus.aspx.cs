@@ -9,16 +9,17 @@ using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Eltemex.Web;
-using Eltemex.Data;
-using Eltemex.WebService;
-using Eltemex.Function;
-using Eltemex.Public;
-using Eltemex.Workflow;
+using Goodway.Web;
+using Goodway.Data;
+using DataList = Goodway.Data.DataList;
+using Goodway.WebService;
+using Goodway.Function;
+using Goodway.Public;
+using Goodway.Workflow;
 
 namespace workflow.customformflowframe
 {
-	public class CustomFormBus : Eltemex.Web.PageBase
+	public class CustomFormBus : Goodway.Web.PageBase
 	{
 		private DbAccess admindbAccess = new DbAccess(Config.Get("System", "AdminCntString"));
 		private DbAccess datadbAccess = new DbAccess(Config.Get("System", "MarketCntString"));

@@ -13,6 +13,7 @@ using System.Xml.Linq;
 using System.Text;
 using Goodway.Web;
 using Goodway.Data;
+using DataList = Goodway.Data.DataList;
 using Goodway.Public;
 using Goodway.Function;
 using Goodway.WebService;

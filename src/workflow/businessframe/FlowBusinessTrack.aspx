@@ -1,0 +1,7 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="workflow.businessframe.FlowBusinessTrack" %>
+<html>
+<head><meta charset="utf-8" /><title>流程业务跟踪</title></head>
+<body>
+<div id="DetailTable"><%= DetailTableHTML %></div>
+</body>
+</html>

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="workflow.businessframe.TaskBusOld" %>
+<html>
+<head><meta charset="utf-8" /><title>任务办理</title></head>
+<body>
+<span id="title" runat="server"></span>
+<iframe id="FormFrame" runat="server"></iframe>
+</body>
+</html>
