@@ -1,78 +1,13 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using Goodway.Data;
+using Site.Tests;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WorkItem.Tests
 {
-	/// <summary>WebHost.exe serving src/workflow on a free port.</summary>
-	public class SiteFixture : IDisposable
-	{
-		private Process host;
-		private string url;
-
-		public SiteFixture()
-		{
-			string root = Path.GetDirectoryName(typeof(SiteFixture).Assembly.Location);
-			while (!File.Exists(Path.Combine(root, "Enterprise.slnx"))) root = Path.GetDirectoryName(root);
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			host = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(root, "src/workflow/bin/WebHost.exe") + "\" " + port) { UseShellExecute = false });
-			url = "http://127.0.0.1:" + port + "/workflow/";
-			for (int i = 0; ; i++)
-			{
-				try { SignIn("USR00001"); break; }
-				catch (WebException) when (i < 100) { Thread.Sleep(300); }
-			}
-		}
-
-		/// <summary>A client signed in as that user.</summary>
-		public CookieContainer SignIn(string userId)
-		{
-			CookieContainer cookies = new CookieContainer();
-			Send("SignIn.ashx?UserId=" + userId, null, cookies);
-			return cookies;
-		}
-
-		/// <summary>GET (xml null) or POST of a DataStore, as the pages' client script does; the reply's text.</summary>
-		public string Send(string page, string xml, CookieContainer cookies)
-		{
-			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url + page);
-			request.CookieContainer = cookies;
-			request.AllowAutoRedirect = false;
-			request.Timeout = 120000;
-			if (xml != null)
-			{
-				request.Method = "POST";
-				request.ContentType = "text/xml; charset=utf-8";
-				byte[] body = Encoding.UTF8.GetBytes("<DataStore>" + xml + "</DataStore>");
-				request.GetRequestStream().Write(body, 0, body.Length);
-			}
-			using (WebResponse response = request.GetResponse())
-				return new StreamReader(response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
-		}
-
-		public DataStore Post(CookieContainer user, string page, string xml)
-		{
-			return new DataStore(Send(page, xml, user));
-		}
-
-		public void Dispose()
-		{
-			host.Kill();
-			host.WaitForExit();
-		}
-	}
-
 	/// <summary>The jobs of the task, tracking and consign pages as their client calls them.</summary>
 	public class PageTests : IClassFixture<SiteFixture>
 	{
@@ -87,6 +22,12 @@ namespace WorkItem.Tests
 			zhangsan = site.SignIn("USR00002");
 		}
 
+		/// <summary>A DataStore of these params, lists and forms, posted as the pages' client script does.</summary>
+		private DataStore Post(CookieContainer user, string page, string xml)
+		{
+			return new DataStore(site.Send(page, "<DataStore>" + xml + "</DataStore>", user));
+		}
+
 		private static string P(string name, string value)
 		{
 			return "<Param Name='" + name + "'>" + value + "</Param>";
@@ -97,21 +38,21 @@ namespace WorkItem.Tests
 		{
 			string itemId = EngineTests.NewFlow();
 			string flowId = new DbRecord(Db, "WfWorkList", itemId)["FlowId"];
-			DataStore reply = site.Post(admin, "businessframe/TaskBus.aspx", P("Action", "query") + P("WorkItemId", itemId));
+			DataStore reply = Post(admin, "businessframe/TaskBus.aspx", P("Action", "query") + P("WorkItemId", itemId));
 			Assert.Equal("TD00002", reply["TaskDefineId"]);
 			Assert.Equal(2, reply.Lists("WorkList").GetItemCount());
 			Assert.Contains("ExecuteSubmit('Strong','TD00003','T','F'", site.Send("businessframe/TaskBus.aspx?WorkItemId=" + itemId, null, admin));
-			Assert.Equal("zhangsan", site.Post(admin, "businessframe/TaskBus.aspx", P("Action", "getuserlist") + P("Executer", "USR00002") + P("ExecuterType", "SysUser")).Lists("UserList").GetValue(0, "UserName"));
+			Assert.Equal("zhangsan", Post(admin, "businessframe/TaskBus.aspx", P("Action", "getuserlist") + P("Executer", "USR00002") + P("ExecuterType", "SysUser")).Lists("UserList").GetValue(0, "UserName"));
 
-			Assert.Equal("T", site.Post(admin, "businessframe/TaskBus.aspx", P("Action", "save") + P("WorkItemId", itemId) + P("Advice", "属实"))["IsValid"]);
-			reply = site.Post(admin, "businessframe/TaskBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("Result", "T") + P("ResultId", "TD00003") + P("ResultName", "同意") + P("Advice", "同意报销") + P("FuncType", "Strong") +
+			Assert.Equal("T", Post(admin, "businessframe/TaskBus.aspx", P("Action", "save") + P("WorkItemId", itemId) + P("Advice", "属实"))["IsValid"]);
+			reply = Post(admin, "businessframe/TaskBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("Result", "T") + P("ResultId", "TD00003") + P("ResultName", "同意") + P("Advice", "同意报销") + P("FuncType", "Strong") +
 				"<List Name='AuditUser'><Item Id='USR00002' UserName='zhangsan'/></List>");
 			Assert.Equal("F", reply["IsFlag"]);
 			Assert.Equal("同意报销", new DbRecord(Db, "WfWorkList", itemId)["Advice"]);
 
 			string next = EngineTests.NewItem(flowId, "TD00003", "USR00002");
-			Assert.Equal("领导审批(差旅费报销-张三)", site.Post(zhangsan, "fileflowframe/FileBus.aspx", P("Action", "query") + P("WorkItemId", next))["TitleName"]);
-			reply = site.Post(zhangsan, "customformflowframe/CustomFormBus.aspx", P("Action", "submit") + P("WorkItemId", next) + P("Result", "T") + P("ResultId", "TD00009") + P("ResultName", "同意") + P("Advice", "") + P("FuncType", "Strong") + "<List Name='AuditUser'/>");
+			Assert.Equal("领导审批(差旅费报销-张三)", Post(zhangsan, "fileflowframe/FileBus.aspx", P("Action", "query") + P("WorkItemId", next))["TitleName"]);
+			reply = Post(zhangsan, "customformflowframe/CustomFormBus.aspx", P("Action", "submit") + P("WorkItemId", next) + P("Result", "T") + P("ResultId", "TD00009") + P("ResultName", "同意") + P("Advice", "") + P("FuncType", "Strong") + "<List Name='AuditUser'/>");
 			Assert.Equal("T", reply["IsFlag"]);
 			Assert.Equal("Finish", new DbRecord(Db, "WfFlow", flowId)["State"]);
 
@@ -125,11 +66,11 @@ namespace WorkItem.Tests
 		{
 			string itemId = EngineTests.NewItem(new DbRecord(Db, "WfWorkList", EngineTests.NewFlow())["FlowId"], "TD00002", "USR00001");
 			string basic = "<Form Name='Basic'><WorkItemId>" + itemId + "</WorkItemId><Result>F</Result><Advice>票据不全</Advice><Notion>补齐</Notion></Form>";
-			DataStore reply = site.Post(admin, "WfAuditAdvice.aspx", P("Action", "save") + P("ItemId", itemId) + basic);
+			DataStore reply = Post(admin, "WfAuditAdvice.aspx", P("Action", "save") + P("ItemId", itemId) + basic);
 			Assert.Equal("0", reply["DbResult"]);
 			Assert.Equal("F", reply.Lists("Outgoing").GetValue(1, "Condition").Split('\'')[1]);
 			string auditId = reply["Id"];
-			reply = site.Post(admin, "WfAuditAdvice.aspx", P("Action", "submit") + P("ItemId", itemId) + P("Id", auditId) + P("Result", "F") + P("Advice", "票据不全") + basic.Replace("补齐", "补齐发票"));
+			reply = Post(admin, "WfAuditAdvice.aspx", P("Action", "submit") + P("ItemId", itemId) + P("Id", auditId) + P("Result", "F") + P("Advice", "票据不全") + basic.Replace("补齐", "补齐发票"));
 			Assert.Equal("0", reply["DbResult"]);
 			Assert.Equal("补齐发票", new DbRecord(Db, "WfAudit", auditId)["Notion"]);
 			DbRecord item = new DbRecord(Db, "WfWorkList", itemId);
@@ -143,13 +84,13 @@ namespace WorkItem.Tests
 			string itemId = EngineTests.NewFlow();
 			string formId = new DbRecord(Db, "WfWorkList", itemId)["RelateId"];
 			Db.ExecSql("INSERT INTO PrjAuditInfo (Id, NodeId, GroupId, ExcuteFlowId, ExcuteState) VALUES (:p0, 'PRJ00001', 'GRP00001', ',TD00001', ',1')", formId);
-			DataStore reply = site.Post(admin, "businessframe/AuditBus.aspx", P("Action", "query") + P("WorkItemId", itemId));
+			DataStore reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "query") + P("WorkItemId", itemId));
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.LoadXml(reply.ToString());
 			Assert.Equal("Multi", doc.SelectSingleNode("//Enum[@Name='Result']/Item[@Value='TD00003']/@DispatchType").Value);
-			reply = site.Post(admin, "businessframe/AuditBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("TaskDefineId", "TD00002") + P("Result", "T") + P("ResultId", "TD00003") + P("FormId", formId) + P("ExcuteType", "2") + "<List Name='AuditUser'><Item Id='USR00001' UserName='admin'/></List>");
+			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("TaskDefineId", "TD00002") + P("Result", "T") + P("ResultId", "TD00003") + P("FormId", formId) + P("ExcuteType", "2") + "<List Name='AuditUser'><Item Id='USR00001' UserName='admin'/></List>");
 			Assert.Equal("F", reply["IsFlag"]);
-			reply = site.Post(admin, "businessframe/AuditBus.aspx", P("Action", "gettype") + P("FormId", formId));
+			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "gettype") + P("FormId", formId));
 			Assert.Equal("TD00002", reply["ExcuteFlowId"]);
 			Assert.Equal("2", reply["ExcuteState"]);
 		}
@@ -160,27 +101,27 @@ namespace WorkItem.Tests
 			string defId = "D" + Guid.NewGuid().ToString("N").Substring(0, 10);
 			string rule = "<Form Name='RecData'><Id></Id><FlowDefId>" + defId + "</FlowDefId><FlowDefName>测试" + defId + "</FlowDefName><ConsignorId>USR00002</ConsignorId><ConsignorName>zhangsan</ConsignorName>" +
 				"<ConsigneeId>USR00001</ConsigneeId><ConsigneeName>admin</ConsigneeName><IsEffect>T</IsEffect></Form>";
-			Assert.Equal("T", site.Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "insert") + rule)["Flag"]);
-			DataStore again = site.Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "insert") + rule);
+			Assert.Equal("T", Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "insert") + rule)["Flag"]);
+			DataStore again = Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "insert") + rule);
 			Assert.Equal("F", again["Flag"]);
 			Assert.Contains("已经被委托", again["Hint"]);
-			DataList list = site.Post(admin, "consign/ConsignBeforeList.aspx", P("Action", "query") + "<Form Name='Query'><FlowDefName>" + defId + "</FlowDefName></Form>").Lists("Default");
+			DataList list = Post(admin, "consign/ConsignBeforeList.aspx", P("Action", "query") + "<Form Name='Query'><FlowDefName>" + defId + "</FlowDefName></Form>").Lists("Default");
 			Assert.Equal(1, list.GetItemCount());
-			Assert.Equal("T", site.Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "delete") + "<Form Name='RecData'><Id>" + list.GetValue(0, "Id") + "</Id></Form>")["Flag"]);
+			Assert.Equal("T", Post(admin, "consign/ConsignBeforeEdit.aspx", P("Action", "delete") + "<Form Name='RecData'><Id>" + list.GetValue(0, "Id") + "</Id></Form>")["Flag"]);
 		}
 
 		[Fact]
 		public void ConsignAfterHandsAWorkItemOverAndBack()
 		{
 			string itemId = EngineTests.NewFlow();
-			Assert.Equal("T", site.Post(admin, "consign/ConsignAfterEdit.aspx", P("Action", "insert") + "<Form Name='RecData'><CId>" + itemId + "</CId><ConsigneeId>USR00002</ConsigneeId><Consignee>zhangsan</Consignee>" +
+			Assert.Equal("T", Post(admin, "consign/ConsignAfterEdit.aspx", P("Action", "insert") + "<Form Name='RecData'><CId>" + itemId + "</CId><ConsigneeId>USR00002</ConsigneeId><Consignee>zhangsan</Consignee>" +
 				"<ConsignorType>1</ConsignorType><ConsignMemo>出差</ConsignMemo><IsOverTimeWarn>F</IsOverTimeWarn><ConsignFinishTime></ConsignFinishTime></Form>")["Flag"]);
 			string consigned = Db.QueryValue("SELECT Id FROM WfWorkList WHERE ConsignParentId=:p0", itemId).ToString();
-			Assert.NotNull(site.Post(zhangsan, "consign/WorklistSelect.aspx?IsSingle=T", "").Lists("Default").GetItem("Id", consigned));
-			Assert.Equal(itemId, site.Post(zhangsan, "consign/ConsignAfterList.aspx", P("Action", "query") + P("IsSingle", "T")).Lists("Default").GetItem("Id", consigned).GetAttr("CId"));
-			Assert.Equal("部门审核(差旅费报销-张三)", site.Post(zhangsan, "businessframe/TaskBus.aspx", P("Action", "query") + P("WorkItemId", consigned))["TitleName"]);
+			Assert.NotNull(Post(zhangsan, "consign/WorklistSelect.aspx?IsSingle=T", "").Lists("Default").GetItem("Id", consigned));
+			Assert.Equal(itemId, Post(zhangsan, "consign/ConsignAfterList.aspx", P("Action", "query") + P("IsSingle", "T")).Lists("Default").GetItem("Id", consigned).GetAttr("CId"));
+			Assert.Equal("部门审核(差旅费报销-张三)", Post(zhangsan, "businessframe/TaskBus.aspx", P("Action", "query") + P("WorkItemId", consigned))["TitleName"]);
 
-			Assert.Equal("T", site.Post(admin, "consign/ConsignAfterEdit.aspx", P("Action", "delete") + "<Form Name='RecData'><Id>" + consigned + "</Id><CId>" + itemId + "</CId></Form>")["Flag"]);
+			Assert.Equal("T", Post(admin, "consign/ConsignAfterEdit.aspx", P("Action", "delete") + "<Form Name='RecData'><Id>" + consigned + "</Id><CId>" + itemId + "</CId></Form>")["Flag"]);
 			Assert.Equal("New", new DbRecord(Db, "WfWorkList", itemId)["State"]);
 			Assert.False(Db.CheckIsExist("SELECT Id FROM WfWorkList WHERE Id=:p0", consigned));
 		}
