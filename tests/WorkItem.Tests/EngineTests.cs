@@ -31,6 +31,15 @@ namespace WorkItem.Tests
 			return "W" + tag + "2";
 		}
 
+		/// <summary>A new flow of the project node PRJ00001 whose 领导审批 (TD00003) has these executors.</summary>
+		internal static string NewFlow(string executorType, string executor)
+		{
+			string itemId = NewFlow();
+			Db.ExecSql("UPDATE WfFlow SET NodeId='PRJ00001', LogicDefine=replace(LogicDefine, '<ExecutorType>SysUser</ExecutorType><Executor>USR00001,USR00002</Executor>', :p1) WHERE Id=:p0",
+				new DbRecord(Db, "WfWorkList", itemId)["FlowId"], "<ExecutorType>" + executorType + "</ExecutorType><Executor>" + executor + "</Executor>");
+			return itemId;
+		}
+
 		internal static DataStore Info(string result, string resultId)
 		{
 			DataStore info = new DataStore();
@@ -89,6 +98,33 @@ namespace WorkItem.Tests
 			Assert.Equal("USR00002", Waiting(item["FlowId"], "TD00003"));
 			// a done item cannot be submitted again
 			Assert.Throws<DbException>(() => new Goodway.Workflow.WorkItem(Db, item["Id"]).Submit(Info("T", "")));
+		}
+
+		[Fact]
+		public void SubmitRefusedForWantOfExecutorsChangesNothing()
+		{
+			string itemId = NewFlow("SysUser", "USR09999");
+			Goodway.Workflow.WorkItem item = new Goodway.Workflow.WorkItem(Db, itemId);
+			Assert.Throws<DbException>(() => item.Submit(Info("T", "")));
+			Assert.Equal("New", new DbRecord(Db, "WfWorkList", itemId)["State"]);
+			Assert.Equal("New", new DbRecord(Db, "WfTask", item["TaskId"])["State"]);
+			// the user chooses someone and submits again
+			DataStore info = Info("T", "");
+			DataList executors = new DataList();
+			Goodway.Workflow.WorkItem.TaskExecutor("TD00003", "USR00002", "zhangsan", executors);
+			info.Add(executors, "TaskExecutor");
+			Assert.Equal("TD00003", new Goodway.Workflow.WorkItem(Db, itemId).Submit(info));
+		}
+
+		[Theory]
+		[InlineData("SameDept", "PRO00001", "USR00001")]		// 技术部 (the owner admin's department).系统管理员
+		[InlineData("PrjRole", "Task.ROL00002", "USR00002")]	// a role of the flow's project node or a node above it
+		[InlineData("PrjRoleSelf", "ROL00001", "USR00001")]
+		public void DepartmentAndProjectExecutorsAreResolved(string executorType, string executor, string expected)
+		{
+			Goodway.Workflow.WorkItem item = new Goodway.Workflow.WorkItem(Db, NewFlow(executorType, executor));
+			Assert.Equal("TD00003", item.Submit(Info("T", "")));
+			Assert.Equal(expected, Waiting(item["FlowId"], "TD00003"));
 		}
 
 		[Fact]

@@ -88,11 +88,23 @@ namespace WorkItem.Tests
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.LoadXml(reply.ToString());
 			Assert.Equal("Multi", doc.SelectSingleNode("//Enum[@Name='Result']/Item[@Value='TD00003']/@DispatchType").Value);
-			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("TaskDefineId", "TD00002") + P("Result", "T") + P("ResultId", "TD00003") + P("FormId", formId) + P("ExcuteType", "2") + "<List Name='AuditUser'><Item Id='USR00001' UserName='admin'/></List>");
+			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("TaskDefineId", "TD00002") + P("Result", "T") + P("ResultId", "TD00003") + P("FormId", formId) + P("ExcuteType", "2") + P("SendMessage", "T") + "<List Name='AuditUser'><Item Id='USR00002' UserName='zhangsan'/></List>");
 			Assert.Equal("F", reply["IsFlag"]);
+			Assert.Equal("USR00002", EngineTests.Waiting(new DbRecord(Db, "WfWorkList", itemId)["FlowId"], "TD00003"));	// the sender only gets the message
 			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "gettype") + P("FormId", formId));
 			Assert.Equal("TD00002", reply["ExcuteFlowId"]);
 			Assert.Equal("2", reply["ExcuteState"]);
+		}
+
+		[Fact]
+		public void TaskBusOldMarksAnUrgentViseWithAFormInItsRelateId()
+		{
+			string itemId = EngineTests.NewFlow();
+			string relateId = "OAV00001&" + itemId;
+			Db.ExecSql("UPDATE WfWorkList SET FlowName='签报审批流程', RelateId=:p1 WHERE FlowId=(SELECT FlowId FROM WfWorkList WHERE Id=:p0)", itemId, relateId);
+			DataStore reply = Post(admin, "businessframe/TaskBusOld.aspx", P("Action", "submit") + P("WorkItemId", itemId) + P("Result", "T") + P("ResultId", "TD00003") + "<List Name='AuditUser'/>");
+			Assert.Equal("F", reply["IsFlag"]);
+			Assert.Equal("T", Db.QueryValue("SELECT min(CustomSign) FROM WfWorkList WHERE RelateId=:p0", relateId));
 		}
 
 		[Fact]

@@ -119,6 +119,16 @@ namespace Goodway.Workflow
 			if (route == null)
 				throw new DbException(DbResult.AppError, "没有与办理结果相符的流向", result + ":" + resultId);
 
+			// 先定下一任务与办理人，被拒的提交不改任何数据
+			string nextId = route.GetAttr("TaskId");
+			WfTaskDefine next = nextId.ToUpper() == "END" ? null : Flow.GetTaskDefine(nextId);
+			// 串行会签的受托人办完后交回委托人审核；多人办理的任务须全部办完
+			bool toConsignor = this["DispatchType"] == "Consign" && new WorkItem(db, this["ConsignParentId"])["ConsignType"] == "2";
+			bool waits = toConsignor || (!free && Task["DispatchType"] == "Multi" && db.CheckIsExist("SELECT Id FROM WfWorkList WHERE TaskId=@p0 AND Id<>@p1 AND State IN ('New','Consign')", this["TaskId"], this["Id"]));
+			DataTable users = waits || next == null || next.Type == "EndTask" ? null : Executors(info.Lists("TaskExecutor"), nextId, next);
+			if (users != null && users.Rows.Count == 0)
+				throw new DbException(DbResult.AppError, "下一任务没有办理人", nextId);
+
 			string now = Now();
 			record["State"] = "Finish";
 			record["FinishTime"] = now;
@@ -128,28 +138,17 @@ namespace Goodway.Workflow
 			if (info["Advice"] != null) record["Advice"] = info["Advice"];
 			record.Update();
 
-			// 串行会签的受托人办完后交回委托人审核
-			if (this["DispatchType"] == "Consign" && new WorkItem(db, this["ConsignParentId"])["ConsignType"] == "2")
-			{
+			if (toConsignor)
 				db.ExecSql("UPDATE WfWorkList SET State='New' WHERE Id=@p0", this["ConsignParentId"]);
-				return "";
-			}
-			// 多人办理的任务须全部办完
-			if (!free && Task["DispatchType"] == "Multi" && db.CheckIsExist("SELECT Id FROM WfWorkList WHERE TaskId=@p0 AND State IN ('New','Consign')", this["TaskId"]))
+			if (waits)
 				return "";
 			db.ExecSql("UPDATE WfWorkList SET State='Cancel', FinishTime=@p1 WHERE TaskId=@p0 AND State IN ('New','Consign')", this["TaskId"], now);
 			db.ExecSql("UPDATE WfTask SET State='Finish', FinishTime=@p1, Result=@p2 WHERE Id=@p0", this["TaskId"], now, record["Result"]);
-
-			string nextId = route.GetAttr("TaskId");
-			WfTaskDefine next = nextId.ToUpper() == "END" ? null : Flow.GetTaskDefine(nextId);
-			if (next == null || next.Type == "EndTask")
+			if (users == null)
 			{
 				CloseFlow(now);
 				return "end";
 			}
-			DataTable users = Executors(info.Lists("TaskExecutor"), nextId, next);
-			if (users.Rows.Count == 0)
-				throw new DbException(DbResult.AppError, "下一任务没有办理人", nextId);
 			CreateTask(next, route.GetAttr("TaskName") == "" ? next.Name : route.GetAttr("TaskName"), users, now);
 			return nextId;
 		}
@@ -203,6 +202,26 @@ namespace Goodway.Workflow
 					return db.QueryDataTable("SELECT Id AS \"Id\", UserName AS \"Name\" FROM OgUser WHERE Id IN (SELECT UserId FROM OgUserProperty WHERE Property IN (" + marks + ")) ORDER BY Id", executors);
 				case "NodeJoin":
 					return db.QueryDataTable("SELECT DISTINCT OwnerUserId AS \"Id\", OwnerUserName AS \"Name\" FROM WfWorkList WHERE TaskDefineId IN (" + marks + ") AND FlowId=@p" + executors.Length + " AND State='Finish'", args);
+				case "SameDept":	// 工作项主人所在部门里的角色（"部门.角色"，角色取末 8 位）
+					string roles = "";
+					for (int i = 0; i < executors.Length; i++)
+					{
+						roles += (i == 0 ? "" : ",") + "u.Property || '.' || @p" + i;
+						args[i] = executors[i].Substring(executors[i].Length - 8, 8);
+					}
+					args[executors.Length] = this["OwnerUserId"];
+					return db.QueryDataTable("SELECT Id AS \"Id\", UserName AS \"Name\" FROM OgUser WHERE Id IN (SELECT r.UserId FROM OgUserProperty r, OgUserProperty u JOIN OgProperty p ON p.Id = u.Property " +
+						"WHERE u.UserId=@p" + executors.Length + " AND p.PropertyType='PTE00001' AND r.Property IN (" + roles + ")) ORDER BY Id", args);
+				case "PrjRole":		// 流程所在项目节点及其上级节点的项目角色（"节点类型.角色" 或 "角色"）
+				case "PrjRoleSelf":	// 只取本节点的
+					DbAccess prjdb = new DbAccess(Config.Get("System", "ProjectCntString"));
+					string expr = "";
+					for (int i = 0; i < executors.Length; i++)
+						expr += (i == 0 ? "" : " OR ") + (executors[i].IndexOf('.') != -1 ? "NodeType || '.' || RoleId=@p" : "RoleId=@p") + i;
+					bool self = next.ExecutorType == "PrjRoleSelf";
+					args[executors.Length] = self ? Flow["NodeId"] : new DbRecord(prjdb, "DesignProject", Flow["NodeId"])["FullId"];
+					return prjdb.QueryDataTable("SELECT DISTINCT UserId AS \"Id\", UserName AS \"Name\" FROM PrjUserAndRole WHERE " +
+						(self ? "NodeId=@p" : "@p") + executors.Length + (self ? "" : " LIKE '%' || FullId || '%'") + " AND (" + expr + ") ORDER BY 1", args);
 			}
 			return users;
 		}

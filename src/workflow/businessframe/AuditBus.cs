@@ -364,8 +364,7 @@ namespace workflow.businessframe
                 if (sendMessage == "T")
                 {
                     WfFlow flow = new WfFlow(admindbAccess, workItem["FlowId"]);
-                    executor += this.UserState.UserId;
-					string receiver=flow.ExecutorDistinct(executor);
+					string receiver=flow.ExecutorDistinct(executor + this.UserState.UserId);
                     if(receiver!="")
                     {
                         MessageClient.EasySendNewMessage(admindbAccess, flow["Name"] + "-" +flow["RelateName"], "", receiver, flow["Name"]+"-"+flow["RelateName"]+ " 流程审批被打回，任务已发送到相关人员！意见批示：" + wds["Advice"], "high", "none", "either", this.UserState.UserId,this.UserState.UserName, "");

@@ -285,7 +285,7 @@ namespace workflow.businessframe
 				if (workItem["FlowName"].IndexOf("签报审批流程") != -1)
 				{
 					string sql = "select FileUrgency from FENTALOR_BeOfficeAuto..OfficeAutoVise where Id='"+
-						workItem["RelateId"]+"'";
+						workItem["RelateId"].Split('&')[0]+"'";
 					string fu = this.admindbAccess.QueryValue(sql).ToString();
 					if (fu == "急件" || fu == "特急")
 						this.admindbAccess.ExecSql("update WfWorkList set CustomSign='T' where RelateId='" + 
