@@ -60,10 +60,22 @@ namespace HrmsTests
             Assert.Equal(body.Id, text.Parent.Id);
             Assert.True(Item<HtmlInputRadioButton>(form).Checked);
             Assert.Equal(3, Item<HtmlTextArea>(form).TextRows);
+            Assert.Equal("x", Item<HtmlTextArea>(form).InputValue);
+            Assert.Equal("doc", Item<HtmlInputFile>(form).InputName);
+            Assert.Equal("file", Item<HtmlInputFile>(form).InputType);
             Assert.Equal(2, Item<HtmlSelect>(form).Items.Count);
             Assert.True(Item<HtmlInputFile>(form).Disabled);
             Assert.Equal("a.gif", Item<HtmlImage>(form).Src);
             new FormRuleService().DropForm(formId);
+        }
+
+        [Fact]
+        public void HtmlToXmlQuotesEveryUnquotedAttribute()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(FormUtils.HtmlToXml("<p><input type=text name=a></p>"));
+            Assert.Equal("text", doc.SelectSingleNode("/P/INPUT/@type").Value);
+            Assert.Equal("a", doc.SelectSingleNode("/P/INPUT/@name").Value);
         }
 
         [Fact]

@@ -145,8 +145,24 @@ namespace HrmsTests
             Assert.Equal(ActivityId(clone, "Approve"), Db.Scalar("SELECT ToActivityId FROM Wf_Transitions WHERE ProcessId = ? AND Name = 'submit'", clone));
             Assert.Equal(1, Db.Count("SELECT count(*) FROM Wf_ActivityVaraints WHERE ActivityId = ?", ActivityId(clone, "Apply")));
             Assert.Equal(1, Db.Count("SELECT count(*) FROM Wf_ProcessGagoryMembers WHERE ProcessId = ?", clone));
+            Assert.Equal(ActivityId(clone, "Apply"), Db.Scalar("SELECT StartActivityId FROM Wf_Processes WHERE Id = ?", clone));
+            Assert.Equal((short)1, Db.Scalar("SELECT IsBackTransition FROM Wf_Transitions WHERE ProcessId = ? AND Name = 'back'", clone));
             service.DropProcess(id + "," + clone + "," + second + ",");
             service.DropProcessCategory(category);
+        }
+
+        [Fact]
+        public void RefusedCreatesLeaveNoRows()
+        {
+            Guid id = Guid.NewGuid();
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(ProcessXml.Replace("<Header>", "<Header><Id>" + id + "</Id>").Replace("HR team</Name></Participant></Activity>", "nobody</Name></Participant></Activity>"));
+            Assert.Throws<Exception>(() => new WorkflowEnactmentRuleService().CreateProcess(doc, false));
+            Assert.Equal(0, ProcessRows(id));
+
+            int formRows = Db.FormRows();
+            Assert.Throws<FormatException>(() => Db.StoreForm("<p>a</p><input type=text name=a><textarea rows=x>t</textarea>"));
+            Assert.Equal(formRows, Db.FormRows());
         }
 
         [Fact]

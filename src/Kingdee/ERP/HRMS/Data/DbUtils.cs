@@ -31,6 +31,9 @@ namespace Kingdee.ERP.HRMS.Data
 		[ThreadStatic]
 		private static Dictionary<string, OdbcConnection> s_connections;
 
+		[ThreadStatic]
+		private static OdbcTransaction s_transaction;
+
 		public static string ConnectionString
 		{
 			get
@@ -247,7 +250,10 @@ namespace Kingdee.ERP.HRMS.Data
 
 		private static OdbcCommand MakeCommand(string sql, string connInfo, IDbDataParameter[] parameters)
 		{
-			OdbcCommand cmd = new OdbcCommand(sql, GetConnection(connInfo));
+			OdbcConnection conn = GetConnection(connInfo);
+			OdbcCommand cmd = new OdbcCommand(sql, conn);
+			if (s_transaction != null && s_transaction.Connection == conn)
+				cmd.Transaction = s_transaction;
 			if (parameters != null)
 			{
 				foreach (IDbDataParameter p in parameters)
@@ -279,6 +285,37 @@ namespace Kingdee.ERP.HRMS.Data
 				s_connections[connStr] = conn;
 			}
 			return conn;
+		}
+
+		/// <summary>
+		/// Runs work in one transaction on this thread's default connection: commits when it
+		/// returns, rolls back when it throws. A call made inside the work joins that transaction.
+		/// </summary>
+		public static T InTransaction<T>(Func<T> work)
+		{
+			if (s_transaction != null)
+				return work();
+			s_transaction = GetConnection(null).BeginTransaction();
+			try
+			{
+				T result = work();
+				s_transaction.Commit();
+				return result;
+			}
+			catch
+			{
+				s_transaction.Rollback();
+				throw;
+			}
+			finally
+			{
+				s_transaction = null;
+			}
+		}
+
+		public static void InTransaction(Action work)
+		{
+			InTransaction<object>(delegate { work(); return null; });
 		}
 
 		#endregion

@@ -39,14 +39,15 @@ namespace Kingdee.ERP.HRMS.Form
 
         /// <summary>
         /// Every item of the form in Sequence order, with the control columns (Disabled, Style,
-        /// TagName, InnerHtml) of those items that are controls.
+        /// TagName, InnerHtml, InputType, InputName, InputValue) of those items that are controls.
         /// </summary>
         public DataTable GetAllItemDataTable(Guid formId)
         {
-            return Select(@"SELECT d.*, c.Disabled, c.Style, c.TagName, b.InnerHtml
+            return Select(@"SELECT d.*, c.Disabled, c.Style, c.TagName, b.InnerHtml, i.InputType, i.InputName, i.InputValue
                 FROM Frm_FormItems d
                 left join Frm_HtmlControls c on c.Id = d.Id
                 left join Frm_HtmlContainerControls b on b.Id = d.Id
+                left join Frm_HtmlInputControls i on i.Id = d.Id
                 where d.FormId = ?
                 order by d.Sequence", formId);
         }

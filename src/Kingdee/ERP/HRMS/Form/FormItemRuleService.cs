@@ -9,9 +9,9 @@ using System.EnterpriseServices;
 namespace Kingdee.ERP.HRMS.Form
 {
 	/// <summary>
-	/// Every method marked AutoComplete votes to commit when it returns and to abort when it
-	/// throws, so one failure anywhere in a recursive create or drop rolls back the whole tree of
-	/// rows written in that transaction.
+	/// Under FormRuleService.CreateForm or DropForm, which run in one transaction, one failure
+	/// anywhere in a recursive create or drop rolls back the whole tree of rows written in that
+	/// transaction; called on its own, each statement commits.
 	/// </summary>
 	[Transaction(System.EnterpriseServices.TransactionOption.Required)]
 	public class FormItemRuleService:BaseRule

@@ -11,8 +11,8 @@ namespace Kingdee.ERP.HRMS.Form {
 #endregion using
 
     /// <summary>
-    /// Each public call runs in a new COM+ transaction, so work done here commits or rolls back on
-    /// its own, separately from any transaction of the caller.
+    /// CreateForm(XmlDocument) and DropForm each run in one transaction (DbUtils.InTransaction),
+    /// which joins the caller's transaction if there is one.
     /// </summary>
     [Transaction(TransactionOption.RequiresNew)]
     public class FormRuleService : BaseRule {
@@ -24,6 +24,10 @@ namespace Kingdee.ERP.HRMS.Form {
         /// <returns><c>formId</c>: the form id.</returns>
         [AutoComplete]
         public Guid CreateForm(System.Xml.XmlDocument xmlDoc) {
+            return DbUtils.InTransaction(() => CreateFormRows(xmlDoc));
+        }
+
+        private Guid CreateFormRows(System.Xml.XmlDocument xmlDoc) {
             // The header must be stored first because every body item is written with the id it
             // returns.
             Guid formId;
@@ -90,6 +94,10 @@ namespace Kingdee.ERP.HRMS.Form {
         /// <param name="formId"></param>
         [AutoComplete]
         public void DropForm(Guid formId) {
+            DbUtils.InTransaction(() => DropFormRows(formId));
+        }
+
+        private void DropFormRows(Guid formId) {
             // Only top-level items (ParentId null) are listed here, so DropFormItem is relied on
             // to remove each item's children.
             DbInfo rule = new DbInfo();

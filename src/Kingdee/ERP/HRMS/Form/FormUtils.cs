@@ -242,7 +242,7 @@ namespace Kingdee.ERP.HRMS.Form
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"true\" ");
 
             //3.处理属性名称没使用引号的情况
-            regex = new Regex(@"\s+(?<name>[^=\s]+)\s*=\s*(?<value>[^'""].*?)(?=$|\s+)");
+            regex = new Regex(@"(?:^|\s+)(?<name>[^=\s]+)\s*=\s*(?<value>[^'""].*?)(?=$|\s+)");
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"${value}\" ");
 
             //4.将临时的数字表示值转换为原有内容

@@ -28,9 +28,9 @@ namespace Kingdee.ERP.HRMS.Form
 			XmlUtils.GetAttributeIgnoreCase(node,"cols",out cols);
 			string rows;
 			XmlUtils.GetAttributeIgnoreCase(node,"rows",out rows);
-			// The initial value is the element's inner text, not an attribute, and is stored as
-			// long text with no length limit.
-			string val=node.InnerText;
+			// The initial value is the element's inner text (Base64 of UTF-8, decoded as every text
+			// node is), not an attribute, and is stored as long text with no length limit.
+			string val=new System.Text.UTF8Encoding().GetString(System.Convert.FromBase64String(node.InnerText));
 
 			string sql="\r\n\t\t\t\t\t\tINSERT INTO Frm_HtmlTextAreas\r\n\t\t\t\t\t\t\t(Id,TextCols, TextRows, InputValue)\r\n\t\t\t\t\t\tVALUES (?, ?, ?, ?)\r\n\t\t\t\t\t\t\t";
 			// Missing cols or rows give null columns; non-numeric values throw and roll back the

@@ -492,6 +492,11 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		[System.EnterpriseServices.AutoComplete]
 		public Guid CloneProcess(Guid source)
 		{
+			return DbUtils.InTransaction(() => CloneProcessRows(source));
+		}
+
+		private Guid CloneProcessRows(Guid source)
+		{
 			Guid id = Guid.NewGuid();
 
 			DbInfo dbInfo = new DbInfo();
@@ -509,9 +514,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			int version = (int)dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("Id", source));
 			
-			// StartActivityId and ResponsibleId are copied verbatim. They still refer to the
-			// source's activity and participant ids, not to the copies made below. CreationTime is
-			// also copied, not reset.
+			// StartActivityId is pointed at its copy once the activities are cloned below.
+			// ResponsibleId is copied verbatim and still refers to the source's participant id.
+			// CreationTime is also copied, not reset.
 			sql = 
 				@"
 				INSERT INTO Wf_Processes
@@ -573,6 +578,16 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
 				activityMaps.Add(sourceActivityId, destActivityId);
 			}
+
+			sql =
+				@"
+				SELECT StartActivityId
+					FROM Wf_Processes
+				WHERE Id= ? ";
+			Guid startActivityId = DbUtils.GetGuidValue(dbInfo.RunScalarCommand(sql,
+				DbUtils.MakeGuidInParam("Id", source)));
+			if( activityMaps.Contains(startActivityId) )
+				SetProcessStartActivity(id, (Guid)activityMaps[startActivityId]);
 
 			sql = 
 				@"
@@ -679,6 +694,11 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		/// </summary>
 		[System.EnterpriseServices.AutoComplete]
 		public void DropProcess(Guid processId)
+		{
+			DbUtils.InTransaction(() => DropProcessRows(processId));
+		}
+
+		private void DropProcessRows(Guid processId)
 		{
 			string sql = @" 
 					SELECT FormId
@@ -942,7 +962,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				processId = new Guid(idStr);
 			}
 
-			CreateProcess(processId, xmlDoc);
+			DbUtils.InTransaction(() => CreateProcess(processId, xmlDoc));
 
 			return processId;
 		}
@@ -1063,11 +1083,14 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
 			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header") as System.Xml.XmlNode;
 			
-			UpdateProcessInfo(processId, node);
+			DbUtils.InTransaction(() =>
+			{
+				UpdateProcessInfo(processId, node);
 
-			DropProcessBody(processId);
+				DropProcessBody(processId);
 
-			CreateProcessBody(processId, xmlDoc);
+				CreateProcessBody(processId, xmlDoc);
+			});
 		}
 
 		[System.EnterpriseServices.AutoComplete]
@@ -1267,8 +1290,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			sql = 
 				@"
 				INSERT INTO Wf_Transitions
-					(Id, FromActivityId, ToActivityId, ProcessId, Name, Label, Layout, Description)
-				SELECT ?, ?, ?, ?, Name, Label, Layout, Description
+					(Id, FromActivityId, ToActivityId, ProcessId, Name, Label, Layout, Description, IsBackTransition)
+				SELECT ?, ?, ?, ?, Name, Label, Layout, Description, IsBackTransition
 				FROM Wf_Transitions
 				WHERE Id= ? ";
 			// Both ends are looked up in activityMaps and unboxed. An end activity that was not
