@@ -20,7 +20,9 @@ rm -rf test-results && mkdir -p test-results
 status=0
 for dll in tests/*/bin/Release/net48/*.Tests.dll; do
   name=$(basename "$dll" .dll)
-  xvfb-run -a mono "$runner" "$dll" -noshadow -xml "test-results/$name.xml" || status=1
+  # The export tool's save dialog remembers its folder under ~/.mono: that run gets a HOME of its own.
+  home=$HOME; [ "$name" = ExportTool.Tests ] && home="$PWD/test-results"
+  HOME="$home" xvfb-run -a mono "$runner" "$dll" -noshadow -xml "test-results/$name.xml" || status=1
 done
 python3 - <<'PY'
 import glob, xml.etree.ElementTree as ET

@@ -85,7 +85,6 @@ namespace SqlServerStub
                         else if (type == 0x10) Send(Login(msg));
                         else if (type == 0x01) Send(Execute(Ucs2(msg, AllHeaders(msg), msg.Length - AllHeaders(msg)), new Dictionary<string, object>()));
                         else if (type == 0x03) Send(Rpc(msg));
-                        else if (type == 0x06) Send(Done(0x20, 0, 0));
                         else throw new IOException("unexpected packet type " + type);
                     }
                     catch (SqlError e)
@@ -215,16 +214,7 @@ namespace SqlServerStub
         static object ReadValue(byte[] m, ref int pos)
         {
             byte type = m[pos++];
-            if (type == 0x26 || type == 0x68)
-            {
-                pos++;
-                int len = m[pos++];
-                long v = 0;
-                for (int i = len - 1; i >= 0; i--) v = (v << 8) | m[pos + i];
-                pos += len;
-                return len == 0 ? null : (object)v;
-            }
-            if (type != 0xE7 && type != 0xA7) throw new SqlError(8016, "The SQL Server stand-in does not take parameters of type 0x" + type.ToString("X2") + ".");
+            if (type != 0xE7) throw new SqlError(8016, "The SQL Server stand-in does not take parameters of type 0x" + type.ToString("X2") + ".");
             ushort max = BitConverter.ToUInt16(m, pos);
             pos += 2 + 5;
             var ms = new MemoryStream();
@@ -245,7 +235,7 @@ namespace SqlServerStub
                 ms.Write(m, pos, len);
                 pos += len;
             }
-            return type == 0xE7 ? Encoding.Unicode.GetString(ms.ToArray()) : Encoding.GetEncoding(1252).GetString(ms.ToArray());
+            return Encoding.Unicode.GetString(ms.ToArray());
         }
 
         static int AllHeaders(byte[] m)

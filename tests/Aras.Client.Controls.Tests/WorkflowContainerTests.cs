@@ -296,5 +296,27 @@ namespace Aras.Client.Controls.Tests
 
             Assert.Equal(new[] { "drop a 90,120", "click a", "menu", "double", "edit 0", "double", "edit 0", "edit 2" }, log);
         }
+
+        [Fact]
+        public void ScriptChangesRepaintWhereTheStepIsShown()
+        {
+            WorkflowContainer container = Show("<Process nodeSize=\"30\"><Node id=\"a\" x=\"40\" y=\"600\"/></Process>");
+            Workflow canvas = Canvas(container);
+            canvas.AutoScrollPosition = new Point(0, 300);
+            List<Rectangle> invalidated = new List<Rectangle>();
+            canvas.Invalidated += delegate(object sender, InvalidateEventArgs e) { invalidated.Add(e.InvalidRect); };
+            IActivityComIncoming a = container.GetNode("a");
+
+            // Loading selected "a". Scrolled down as far as it goes, "a" is shown that much higher.
+            a.SetBgColor("#ff0000");
+            a.SetSelected(false);
+            a.SetSelected(true);
+            a.SetLabel1("below");
+            Assert.Equal(4, invalidated.Count);
+            for (int i = 0; i < 3; i++)
+                Assert.True(invalidated[i].Contains(new Rectangle(40, 600 + canvas.AutoScrollPosition.Y, 30, 30)), invalidated[i].ToString());
+            // Label1 lies outside the step's region, so the whole canvas is redrawn.
+            Assert.Equal(canvas.ClientRectangle, invalidated[3]);
+        }
     }
 }

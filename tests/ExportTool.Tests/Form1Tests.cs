@@ -194,6 +194,7 @@ namespace ExportTool.Tests
             public readonly List<string> Captions = new List<string>();
             public string SaveAs;
             readonly HashSet<Form> answered = new HashSet<Form>();
+            readonly Dictionary<Form, DateTime> seen = new Dictionary<Form, DateTime>();
 
             public Dialogs()
             {
@@ -206,10 +207,14 @@ namespace ExportTool.Tests
             {
                 foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
                 {
-                    if (dialog is Form1 || !dialog.Visible || !answered.Add(dialog)) continue;
-                    Captions.Add(dialog.Text);
+                    if (dialog is Form1 || !dialog.Visible || answered.Contains(dialog)) continue;
+                    if (!seen.ContainsKey(dialog)) seen[dialog] = DateTime.Now;
                     var controls = All(dialog).ToList();
                     var fileName = controls.OfType<ComboBox>().FirstOrDefault(c => c.Text == "Config.json");
+                    // Mono lists the file dialog's folder on a worker thread that calls back into the dialog: answer once it is done.
+                    if (fileName != null && DateTime.Now - seen[dialog] < TimeSpan.FromSeconds(1)) continue;
+                    answered.Add(dialog);
+                    Captions.Add(dialog.Text);
                     if (fileName != null && SaveAs != null) fileName.Text = SaveAs;
                     string answer = fileName == null ? "OK" : SaveAs != null ? "Save" : "Cancel";
                     controls.OfType<Button>().First(b => b.Text == answer).PerformClick();

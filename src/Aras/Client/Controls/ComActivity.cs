@@ -234,7 +234,8 @@ namespace Aras.Client.Controls
             try
             {
                 this.text1 = value;
-                this.Repaint();
+                // Label1 lies below the name, outside the item's region, so the whole control is redrawn.
+                workflow.Invalidate();
             }
             catch (Exception ex)
             {

@@ -135,7 +135,14 @@ namespace Aras.Client.Controls {
 		internal void MarkObsolete (WFItem wfi){ 
 			// Update scroll bars.
 			SetAutoScrollMinSize();
-			base.Invalidate(wfi.GetWFItemRegion(5));
+			InvalidateItem(wfi);
+		}
+
+		// Item regions are in diagram coordinates; the scroll offset moves them to where the item is shown.
+		private void InvalidateItem(WFItem wfi) {
+			Region region = wfi.GetWFItemRegion(5);
+			region.Translate(AutoScrollPosition.X, AutoScrollPosition.Y);
+			base.Invalidate(region);
 		}
 
 		internal Activity GetSelectedNode(){
@@ -585,7 +592,7 @@ namespace Aras.Client.Controls {
 		
         internal void dehighlightItem() {
             if (HighlightedItemVar != null) {
-                Invalidate(HighlightedItemVar.GetWFItemRegion(5));
+                InvalidateItem(HighlightedItemVar);
                 HighlightedItemVar = null;
             }
 		}
@@ -671,7 +678,7 @@ namespace Aras.Client.Controls {
             }
             dehighlightItem();
             HighlightedItemVar = area;
-            Invalidate(area.GetWFItemRegion(5));
+            InvalidateItem(area);
         }
 
         protected override void OnPaint(PaintEventArgs e)
