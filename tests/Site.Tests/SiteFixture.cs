@@ -16,6 +16,7 @@ namespace Site.Tests
 		private Process host;
 		public string Url;
 		public CookieContainer Cookies = new CookieContainer();
+		public string ContentType;	// of the last reply
 
 		public SiteFixture()
 		{
@@ -64,7 +65,10 @@ namespace Site.Tests
 				request.GetRequestStream().Write(body, 0, body.Length);
 			}
 			using (WebResponse response = request.GetResponse())
+			{
+				ContentType = response.ContentType;
 				return new StreamReader(response.GetResponseStream(), Encoding.UTF8).ReadToEnd();
+			}
 		}
 
 		public DataStore Post(string page, string xml)

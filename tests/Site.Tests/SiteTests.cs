@@ -110,6 +110,7 @@ namespace Site.Tests
 		public void PagesRenderTheirResponseDs()
 		{
 			string page = site.Send("businessframe/PrjChooseRole.aspx", null, site.Cookies);
+			Assert.Equal("text/html; charset=utf-8", site.ContentType);
 			Assert.Contains("<xml id=\"ResponseDs\"><DataStore><List Name=\"Default\" /><Enum Name=\"Type\"><Item Text=\"部门\" Value=\"PTE00001\" />", page);
 			Assert.Contains("<Item Text=\"负责人\" Value=\"NodeRole\" /></Enum>", page);
 			Assert.Contains("<title>流向设置</title>", site.Send("customformflowdefine/WfRouteSetting.aspx", null, site.Cookies));

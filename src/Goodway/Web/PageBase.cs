@@ -99,6 +99,7 @@ namespace Goodway.Web
 		protected override void OnLoad(EventArgs e)
 		{
 			if (!IsSubmit) Response.ContentType = "text/xml";
+			Response.Charset = Response.ContentEncoding.WebName;	// web.config's responseEncoding, named in the Content-Type
 			if (!IsCancelLogin && UserState == null)
 			{
 				if (!IsSubmit) ErrorHandle(DbResult.AppError, "没有登录！");

@@ -1,6 +1,6 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="workflow.businessframe.BusinessTrack" %>
 <html>
-<head><meta charset="utf-8" /><title>业务跟踪</title></head>
+<head><meta charset="utf-8" /><title>业务跟踪</title><script src="/workflow/workflow.js"></script></head>
 <body>
 <div id="DetailTable"><%= DetailTableHTML %></div>
 </body>
