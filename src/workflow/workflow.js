@@ -36,17 +36,18 @@ function ExecuteSubmit(funcType, taskId, flag, isEnd, nextHisUser, nextName, dis
     var users = '';
     if (isAllowSelectUser == 'T' && isEnd != 'T') {
         var list = PostDs({ Action: 'getuserlist', Executer: executor, ExecuterType: executorType, FlowId: DsValue(item, 'FlowId') }).getElementsByTagName('Item');
-        var shown = [], ids = [];
+        var shown = [], ids = [], names = [];
         for (var i = 0; i < list.length; i++) {
             ids.push(list[i].getAttribute('Id'));
-            shown.push(list[i].getAttribute('Id') + ' ' + (list[i].getAttribute('UserName') || list[i].getAttribute('Name')));
+            names.push(list[i].getAttribute('UserName') || list[i].getAttribute('Name'));
+            shown.push(ids[i] + ' ' + names[i]);
         }
         var chosen = prompt(nextName + '\n' + shown.join('\n'), ids.join(','));
         if (chosen == null) return;
         chosen = ',' + chosen.replace(/\s/g, '') + ',';
         for (var i = 0; i < list.length; i++)
             if (chosen.indexOf(',' + ids[i] + ',') != -1)
-                users += '<Item Id="' + XmlText(ids[i]) + '" UserName="' + XmlText(list[i].getAttribute('UserName') || list[i].getAttribute('Name')) + '"/>';
+                users += '<Item Id="' + XmlText(ids[i]) + '" UserName="' + XmlText(names[i]) + '"/>';
     }
     var reply = PostDs({ Action: 'submit', WorkItemId: DsValue(item, 'WorkItemId'), TaskDefineId: DsValue(item, 'TaskDefineId'),
         FlowId: DsValue(item, 'FlowId'), FormId: DsValue(item, 'FormId'), Result: flag, ResultId: taskId, ResultName: name,
