@@ -56,12 +56,12 @@ namespace WebHost
 				Host current = Current(null);
 				try
 				{
-					reply = current.Process(request.HttpMethod, request.Url.AbsolutePath, request.Url.Query.TrimStart('?'),
+					reply = current.Process(request.HttpMethod, request.Url.LocalPath, request.Url.Query.TrimStart('?'),
 						headers.ToArray(), body.ToArray(), request.RemoteEndPoint.Address.ToString(), request.LocalEndPoint.Port);
 				}
 				catch (AppDomainUnloadedException)
 				{
-					reply = Current(current).Process(request.HttpMethod, request.Url.AbsolutePath, request.Url.Query.TrimStart('?'),
+					reply = Current(current).Process(request.HttpMethod, request.Url.LocalPath, request.Url.Query.TrimStart('?'),
 						headers.ToArray(), body.ToArray(), request.RemoteEndPoint.Address.ToString(), request.LocalEndPoint.Port);
 				}
 				HttpListenerResponse response = context.Response;

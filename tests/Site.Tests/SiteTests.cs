@@ -111,6 +111,8 @@ namespace Site.Tests
 		{
 			string page = site.Send("businessframe/PrjChooseRole.aspx", null, site.Cookies);
 			Assert.Equal("text/html; charset=utf-8", site.ContentType);
+			site.Send("images/audit/%E5%A1%AB%E5%86%99%E7%94%B3%E8%AF%B7_1.png", null, site.Cookies);
+			Assert.Equal("image/png", site.ContentType);
 			Assert.Contains("<xml id=\"ResponseDs\"><DataStore><List Name=\"Default\" /><Enum Name=\"Type\"><Item Text=\"部门\" Value=\"PTE00001\" />", page);
 			Assert.Contains("<Item Text=\"负责人\" Value=\"NodeRole\" /></Enum>", page);
 			Assert.Contains("<title>流向设置</title>", site.Send("customformflowdefine/WfRouteSetting.aspx", null, site.Cookies));
