@@ -52,17 +52,20 @@ namespace WebHost
 				request.InputStream.CopyTo(body);
 				List<string[]> headers = new List<string[]>();
 				foreach (string name in request.Headers.AllKeys) headers.Add(new string[] { name, request.Headers[name] });
+				Func<Host, Reply> process = delegate(Host to)
+				{
+					return to.Process(request.HttpMethod, request.Url.LocalPath, request.Url.Query.TrimStart('?'),
+						headers.ToArray(), body.ToArray(), request.RemoteEndPoint.Address.ToString(), request.LocalEndPoint.Port);
+				};
 				Reply reply;
 				Host current = Current(null);
 				try
 				{
-					reply = current.Process(request.HttpMethod, request.Url.LocalPath, request.Url.Query.TrimStart('?'),
-						headers.ToArray(), body.ToArray(), request.RemoteEndPoint.Address.ToString(), request.LocalEndPoint.Port);
+					reply = process(current);
 				}
 				catch (AppDomainUnloadedException)
 				{
-					reply = Current(current).Process(request.HttpMethod, request.Url.LocalPath, request.Url.Query.TrimStart('?'),
-						headers.ToArray(), body.ToArray(), request.RemoteEndPoint.Address.ToString(), request.LocalEndPoint.Port);
+					reply = process(Current(current));
 				}
 				HttpListenerResponse response = context.Response;
 				response.StatusCode = reply.Status;
