@@ -56,7 +56,11 @@ namespace WorkFlow
                     // PendEdit comes before the copy so the workspace item is checked out (made
                     // writable) before File.Copy overwrites it.
                     adaptor.Workspace.PendEdit(filename);
-                    CopyFileTempToDMS(localFolderPath, filename);
+                    if (!CopyFileTempToDMS(localFolderPath, filename))
+                    {
+                        adaptor.Workspace.Undo(filename);
+                        throw new IOException("Copy of " + localFolderPath + " to " + filename + " failed");
+                    }
                     adaptor.WriteToLogFile("FH Upload - Update File..");
                 }
                 PendingChange[] pendingChanges = adaptor.Workspace.GetPendingChanges();

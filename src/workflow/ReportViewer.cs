@@ -259,7 +259,7 @@ namespace WorkFlow
             }
             catch (Exception)
             {
-
+                throw;
             }
 
 

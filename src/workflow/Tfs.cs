@@ -57,8 +57,7 @@ namespace WorkFlow
         {
             WriteToLogFile("CreateWorkSpace Start...");
 
-            // When AssignServer fails it only logs, so Server stays null and CreateWorkspace below
-            // throws.
+            // When AssignServer fails it logs and rethrows the error.
             AssignServer();
             WriteToLogFile("Before GetWorkspace...");
             //get existing workspaces
@@ -155,6 +154,7 @@ namespace WorkFlow
             catch (Exception ex)
             {
                 WriteToLogFile("AssignServer-" + ex.Message);
+                throw;
             }
         }
 
@@ -182,10 +182,10 @@ namespace WorkFlow
             string strFileName = "WorkFlowLog" + DateTime.Now.ToString("ddMMyyyy");
 
             // LogFile must end in a path separator, because the name is appended straight onto it;
-            // a doubled backslash is collapsed below.
+            // a doubled backslash is collapsed below, past the first character so a share prefix stays.
             string strPath = ConfigurationManager.AppSettings["LogFile"].ToString() + strFileName + ".txt";
 
-            strPath = strPath.Replace(@"\\", @"\");      
+            strPath = strPath.Substring(0, 1) + strPath.Substring(1).Replace(@"\\", @"\");      
 
             if (!File.Exists(strPath))
             {

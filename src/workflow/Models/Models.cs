@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Configuration;
 using System.IO;
 using System.Security.Cryptography;
 using System.Collections;
@@ -544,11 +545,11 @@ namespace workflow.Models
 
 
         /// <summary>
-        /// 密钥，24位 byte[]
+        /// 密钥，24位 byte[]，取自配置项 CryptKey（Base64）
         /// </summary>
         private static byte[] Key()
         {
-            return new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24 };
+            return Convert.FromBase64String(ConfigurationManager.AppSettings["CryptKey"]);
         }
 
         /// <summary>
@@ -719,8 +720,8 @@ namespace workflow.Models
         {
             get
             {
-                WorkNodeLog log = GetWorkNodeLog(CurrentNode);
-                return (log.UnsignedActors.Count == 0 && log.UnreadActors.Count == 0);
+                WorkNodeLog log = CurrentWorkNodeLog;
+                return log == null || (log.UnsignedActors.Count == 0 && log.UnreadActors.Count == 0);
             }
         }
         public WorkNodeLog CurrentWorkNodeLog

@@ -57,11 +57,11 @@ namespace workflow.AppLogic.Utils
         public static Control BuildControlByField(FieldTypeValue fieldTypeValue, bool personCanEdit, bool personIsAuthor, bool fieldIsinternal, string fieldName, string docText)
         {
             //如果注册的创建器的个数为0，则调用初始化函数
-            if (creators.Count == 0)
+            lock (creators)
             {
-                // The registry fills lazily on the first call. Nothing guards this against
-                // concurrent first requests, so two threads may both run init.
-                init();
+                // The registry fills lazily on the first call, under a lock so concurrent first
+                // requests see it only when it is whole.
+                if (creators.Count == 0) init();
             }
                 //循环所有的创建器，依次判断是否能够创建，如果能够创建，则马上调用创建器进行创建客户端显示元素
                 Control result;
@@ -81,9 +81,9 @@ namespace workflow.AppLogic.Utils
         
         public static string GetTextByDynamicControl(Control dControl)
         {
-            if (creators.Count == 0)
+            lock (creators)
             {
-                init();
+                if (creators.Count == 0) init();
             }
             string text = "";
             foreach (ICreator creator in creators)
