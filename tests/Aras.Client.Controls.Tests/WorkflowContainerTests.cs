@@ -27,8 +27,8 @@ namespace Aras.Client.Controls.Tests
             "<list id=\"L\"><userdata key=\"lk\" value=\"lv\"/></list></Node>" +
             "<Node id=\"b\" name=\"Review\" x=\"200\" y=\"40\"/>" +
             "<Node id=\"c\" name=\"Done\" x=\"200\" y=\"200\"/>" +
-            "<Transition id=\"t1\" sourceNode=\"a\" destinationNode=\"b\" name=\"go\" lineColor=\"#c03030\" nameX=\"5\" nameY=\"6\">" +
-            "<Segment x=\"100\" y=\"20\"/><userdata key=\"tk\" value=\"tv\"/></Transition>" +
+            "<Transition id=\"t1\" sourceNode=\"a\" destinationNode=\"b\" name=\"go &amp; &lt;stop&gt;\" lineColor=\"#c03030\" nameX=\"5\" nameY=\"6\">" +
+            "<Segment x=\"100\" y=\"20\"/><userdata key=\"tk\" value=\"t&quot;v\"/></Transition>" +
             "<Transition id=\"t2\" sourceNode=\"b\" destinationNode=\"c\"/>" +
             "<Transition id=\"bad\" sourceNode=\"b\" destinationNode=\"nowhere\"/>" +
             "</Process>";
@@ -139,7 +139,8 @@ namespace Aras.Client.Controls.Tests
             ILinkComIncoming t1 = copy.GetTransition("t1");
             Assert.Equal("#C03030", t1.GetColor());
             Assert.Equal("100,20", t1.GetAllSegments());
-            Assert.Equal("tv", t1.GetUserdata("tk"));
+            Assert.Equal("t\"v", t1.GetUserdata("tk"));
+            Assert.Equal("go & <stop>", t1.GetName());
             IActivityComIncoming a = copy.GetNode("a");
             Assert.Contains("nameColor=\"#112233\"", a.GetXML());
             Assert.Equal("lv", a.GetListUserdata("L", "lk"));

@@ -363,6 +363,8 @@ namespace Aras.Client.Controls
 			aux2.X -= (float)(arrowSize * Math.Cos(endAngle + angle));
 			aux2.Y -= (float)(arrowSize * Math.Sin(endAngle + angle));
 
+			if (arrow != null)
+				arrow.Dispose();
 			arrow = new GraphicsPath();
 			PointF[] points = { aux1, (PointF)p2, aux2 };
 			arrow.AddPolygon(points);

@@ -786,8 +786,8 @@ namespace Aras.Client.Controls {
 			Point realCoords = GetRealCoords(e);
 			int X = realCoords.X;
 			int Y = realCoords.Y;
-            if (e.Button == MouseButtons.Left) {
-                LeftButtonWasClickedLast = true;
+            LeftButtonWasClickedLast = e.Button == MouseButtons.Left;
+            if (LeftButtonWasClickedLast) {
                 LeftButtonWasClickedAt = new Point(X, Y);
             }
 

@@ -370,7 +370,10 @@ namespace Aras.Client.Controls
             try
             {
                 if (workflow != null)
+                {
                     this.Controls.Remove(workflow);
+                    workflow.Dispose();
+                }
 
                 InsertWorkflow();
             }
