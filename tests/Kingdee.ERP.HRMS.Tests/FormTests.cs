@@ -29,7 +29,7 @@ namespace HrmsTests
         {
             XmlDocument doc = new XmlDocument();
             XmlElement root = (XmlElement)doc.AppendChild(doc.CreateElement("HTMLCODE"));
-            new FormParser().Parse("<p>Hi</p><input type=text name=a size=3><select name=s><option selected>1</select><textarea rows=3>t</textarea>", root);
+            new FormParser().Parse("<p>Hi</p><input type=text name=a size=3><select name=s><option selected>1</select><textarea rows=3>t</textarea><select><option>2<option>3</select>", root);
 
             Assert.Equal("<p>Hi</p>", Encoding.UTF8.GetString(Convert.FromBase64String(root.FirstChild.Value)));
             XmlElement input = (XmlElement)root.SelectSingleNode("input");
@@ -38,6 +38,7 @@ namespace HrmsTests
             Assert.Equal("s", root.SelectSingleNode("select/@name").Value);
             Assert.Equal("true", root.SelectSingleNode("select/option/@selected").Value);
             Assert.Equal("3", root.SelectSingleNode("textarea/@rows").Value);
+            Assert.Equal(2, root.SelectNodes("select")[1].SelectNodes("option").Count);
         }
 
         [Fact]
@@ -66,6 +67,11 @@ namespace HrmsTests
             Assert.Equal(2, Item<HtmlSelect>(form).Items.Count);
             Assert.True(Item<HtmlInputFile>(form).Disabled);
             Assert.Equal("a.gif", Item<HtmlImage>(form).Src);
+            Assert.Equal(0, Item<HtmlSelect>(form).SelectedIndex);
+            // An item whose type row is gone loads as null.
+            Guid imageId = Item<HtmlImage>(form).Id;
+            DbUtils.RunCommand("DELETE FROM Frm_HtmlImages WHERE Id = ?", DbUtils.MakeGuidInParam("Id", imageId));
+            Assert.Null(FormItemFactory.Instance.GetFormItem(imageId));
             new FormRuleService().DropForm(formId);
         }
 
@@ -73,8 +79,9 @@ namespace HrmsTests
         public void HtmlToXmlQuotesEveryUnquotedAttribute()
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(FormUtils.HtmlToXml("<p><input type=text name=a></p>"));
+            doc.LoadXml(FormUtils.HtmlToXml("<p><input type=text name=a><br/><input name=b></input>a &amp; b</p>"));
             Assert.Equal("text", doc.SelectSingleNode("/P/INPUT/@type").Value);
+            Assert.Equal("b", doc.SelectSingleNode("/P/INPUT[2]/@name").Value);
             Assert.Equal("a", doc.SelectSingleNode("/P/INPUT/@name").Value);
         }
 
@@ -124,6 +131,11 @@ namespace HrmsTests
             Assert.Equal(FormItemType.Literal, FormItemFactory.Instance.GetItemType(first));
             Assert.Equal(second, FormItemFactory.Instance.GetFormItemId(formId, "item1"));
             Assert.Equal(Guid.Empty, FormItemFactory.Instance.GetFormItemId(formId, "none"));
+
+            LiteralRuleService literals = new LiteralRuleService();
+            Guid dropped = literals.CreateLiteral(formId, FormItemRuleService.FormItemTypeLiteral, Guid.Empty, 2, "x", "", "", "three");
+            literals.DropLiteral(dropped);
+            Assert.Equal(0, Db.Count("SELECT count(*) FROM Frm_FormItems WHERE Id = ?", dropped));
 
             service.DropFormItem(second);
             Assert.Null(FormItemFactory.Instance.GetLiteral(child));

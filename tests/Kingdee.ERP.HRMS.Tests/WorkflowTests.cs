@@ -147,7 +147,11 @@ namespace HrmsTests
             Assert.Equal(1, Db.Count("SELECT count(*) FROM Wf_ProcessGagoryMembers WHERE ProcessId = ?", clone));
             Assert.Equal(ActivityId(clone, "Apply"), Db.Scalar("SELECT StartActivityId FROM Wf_Processes WHERE Id = ?", clone));
             Assert.Equal((short)1, Db.Scalar("SELECT IsBackTransition FROM Wf_Transitions WHERE ProcessId = ? AND Name = 'back'", clone));
-            service.DropProcess(id + "," + clone + "," + second + ",");
+            // The responsible and the participant links are the clone's own, and outlive the source.
+            service.DropProcess(id);
+            Assert.Equal(Db.Scalar("SELECT Id FROM Wf_Participants WHERE ProcessId = ? AND Name = 'HR team'", clone), Db.Scalar("SELECT ResponsibleId FROM Wf_Processes WHERE Id = ?", clone));
+            Assert.Equal(3, Db.Count("SELECT count(*) FROM Wf_ActivityParticipants p JOIN Wf_Participants r ON r.Id = p.ParticipantId AND r.ProcessId = ? JOIN Wf_Activities a ON a.Id = p.ActivityId", clone));
+            service.DropProcess(clone + "," + second + ",");
             service.DropProcessCategory(category);
         }
 

@@ -246,8 +246,9 @@ namespace Kingdee.ERP.HRMS.Form
 
             }
             // Form is assigned after construction for every type. Literal also receives the form
-            // in its constructor.
-            formItem.Form = form;
+            // in its constructor. An item whose type row is missing gives null.
+            if (formItem != null)
+                formItem.Form = form;
             return formItem;
         }
 

@@ -160,7 +160,7 @@ namespace Kingdee.ERP.HRMS.Form
             node.AppendChild(elm);
 
             //1.解析<select>
-            string pattern = @"(?<tagString><(?<tagName>[a-z0-9]+)\s+.*?>)(?<content>.*?)</\k<tagName>>";
+            string pattern = @"(?<tagString><(?<tagName>[a-z0-9]+)(?:\s+.*?)?>)(?<content>.*?)</\k<tagName>>";
             Regex regex = new Regex(pattern, RegexOptions.Singleline | RegexOptions.IgnoreCase);
             Match match = regex.Match(tagString);
 
@@ -364,14 +364,14 @@ namespace Kingdee.ERP.HRMS.Form
 
             //2.处理只有属性而没有值的情况，
             //  特殊性：它不能有 "=" 号表示值，但其本身却即使该属性名称也作为有效属性值
-            regex = new Regex(@"(?:\s+)(?<name>[^=\s>]+)(?=\s+[^=]|$)");
+            regex = new Regex(@"(?:\s+)(?<name>[^=\s>'""][^=\s>]*)(?=\s+[^=]|$)");
             // A bare attribute such as "checked" becomes checked="true". This runs while quoted
             // values are hidden as numbered tokens, so words inside values are not mistaken for
             // attributes.
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"true\" ");
 
             //3.处理属性名称没使用引号的情况
-            regex = new Regex(@"\s+(?<name>[^=\s]+)\s*=\s*(?<value>[^'""].*?)(?=$|\s+)");
+            regex = new Regex(@"\s+(?<name>[^=\s]+)\s*=\s*(?<value>[^'""\s].*?)(?=$|\s+)");
             // Unquoted values are wrapped in double quotes; this works because every quoted value
             // is already a token with no spaces in it.
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"${value}\" ");

@@ -142,9 +142,9 @@ namespace Kingdee.ERP.HRMS.Form
         /// </summary>
         protected static string RemoveEntityRef(string htmlText)
         {
-            Regex regex = new Regex(@"&[a-z0-9]+?;", RegexOptions.IgnoreCase);
+            Regex regex = new Regex(@"&(?!(?:amp|lt|gt|quot|apos);)[a-z0-9]+?;", RegexOptions.IgnoreCase);
             // Entities are replaced by a space, because XML does not define HTML named entities
-            // such as &nbsp;.
+            // such as &nbsp;. The five that XML defines are kept.
             return regex.Replace(htmlText, " ");
         }
 
@@ -156,9 +156,9 @@ namespace Kingdee.ERP.HRMS.Form
         /// <example>&lt;img src="" border="1"&gt; ==&gt; &lt;img src=""  border="1"/&gt;</example>
         protected static string AddSlash(string htmlText)
         {
-            // Only void elements are self-closed. The negative lookahead skips tags that are
-            // immediately followed by their own close tag.
-            Regex regex = new Regex(@"<(?<name>(?:input|img|br|hr|frame|meta))\b(?<attr>.*?)(?!/)>(?!</{name})", RegexOptions.IgnoreCase);
+            // Only void elements are self-closed. Tags already self-closed, and tags that are
+            // immediately followed by their own close tag, are skipped.
+            Regex regex = new Regex(@"<(?<name>(?:input|img|br|hr|frame|meta))\b(?<attr>[^>]*?)(?<!/)>(?!</\k<name>>)", RegexOptions.IgnoreCase);
             return regex.Replace(htmlText, @"<${name} ${attr}/>");
         }
 
@@ -238,11 +238,11 @@ namespace Kingdee.ERP.HRMS.Form
 
             //2.处理只有属性而没有值的情况，如<input checked> ==> <input checked="true"> 该方法共用性最好
             //  特殊性：它不能有 "=" 号表示值，但其本身却即使该属性名称也作为有效属性值
-            regex = new Regex(@"(?:^|\s+)(?<name>[^=\s]+)(?=\s+[^=]|$)");
+            regex = new Regex(@"(?:^|\s+)(?<name>[^=\s'""][^=\s]*)(?=\s+[^=]|$)");
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"true\" ");
 
             //3.处理属性名称没使用引号的情况
-            regex = new Regex(@"(?:^|\s+)(?<name>[^=\s]+)\s*=\s*(?<value>[^'""].*?)(?=$|\s+)");
+            regex = new Regex(@"(?:^|\s+)(?<name>[^=\s]+)\s*=\s*(?<value>[^'""\s].*?)(?=$|\s+)");
             newHtmlText = regex.Replace(newHtmlText, " ${name}=\"${value}\" ");
 
             //4.将临时的数字表示值转换为原有内容

@@ -11,7 +11,7 @@ using Kingdee.ERP.HRMS.Data;
     /// Base layer for every HTML control; each specific control type adds a row with the same Id in
     /// its own table.
     /// </summary>
-    [Transaction(TransactionOption.RequiresNew)]
+    [Transaction(TransactionOption.Required)]
     public class HtmlControlRuleService : BaseRule {
         [AutoComplete]
         public Guid CreateHtmlControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {

@@ -12,7 +12,7 @@ namespace Kingdee.ERP.HRMS.Form {
     /// Middle layer for input elements; check box, file and radio button rows each add a row with
     /// the same id.
     /// </summary>
-    [Transaction(TransactionOption.RequiresNew)]
+    [Transaction(TransactionOption.Required)]
     public class HtmlInputControlRuleService : BaseRule {
         [AutoComplete]
         public Guid CreateHtmlInputControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {

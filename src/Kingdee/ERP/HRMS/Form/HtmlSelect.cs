@@ -54,10 +54,10 @@ namespace Kingdee.ERP.HRMS.Form
 			DbUtils.GetValue(dataRow, "DataSource", out DataSource);
 			DbUtils.GetValue(dataRow, "DataTextField", out DataTextField);
 			DbUtils.GetValue(dataRow, "DataValueField", out DataValueField);
-			// Fallbacks when a column holds no value: Multiple false, SelectedIndex 1 and
-			// ControlSize 1.
+			// Fallbacks when a column holds no value: Multiple false, SelectedIndex 0 (the first
+			// option) and ControlSize 1.
 			DbUtils.GetValue(dataRow, "Multiple", out Multiple, false);
-			DbUtils.GetValue(dataRow, "SelectedIndex", out SelectedIndex, 1);
+			DbUtils.GetValue(dataRow, "SelectedIndex", out SelectedIndex, 0);
 			DbUtils.GetValue(dataRow, "ControlSize", out ControlSize, 1);
 		}
 

@@ -37,9 +37,8 @@ namespace Kingdee.ERP.HRMS.Form
 			string selectedIndex;
 			XmlUtils.GetAttributeIgnoreCase(node,"SelectedIndex",out selectedIndex);
 			string size;
-			// The size is read from the "ControlSize" attribute, while the input text service
-			// reads "Size".
-			XmlUtils.GetAttributeIgnoreCase(node,"ControlSize",out size);
+			// The size is read from the "Size" attribute, as the input text service reads it.
+			XmlUtils.GetAttributeIgnoreCase(node,"Size",out size);
 			
 			string sql="\r\n\t\t\t\t\t\tINSERT INTO Frm_HtmlSelects\r\n\t\t\t\t\t\t\t(Id, DataMember, DataSource, DataTextField, DataValueField, \r\n\t\t\t\t\t\t\t\tMultiple, SelectedIndex,ControlSize)\r\n\t\t\t\t\t\tVALUES (?, ?, ?, ?, ?, ?, ?, ?)\r\n\t\t\t\t\t\t\t";
 			// Each absent attribute becomes a null column. Multiple goes through TransBool only

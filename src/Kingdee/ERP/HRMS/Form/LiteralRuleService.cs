@@ -32,10 +32,10 @@ namespace Kingdee.ERP.HRMS.Form
         [AutoComplete]
 		public void DropLiteral(Guid literalId)
 		{
-			// Only the literal row is deleted here; the form item row created by CreateLiteral is
-			// left as it is.
+			// The literal row goes first, then the form item row created by CreateLiteral.
 			string sql="\r\n\t\t\t\t\t\tDELETE FROM Frm_Literals\r\n\t\t\t\t\t\t\tWHERE Id= ?\r\n\t\t\t\t\t\t";
 			RunCommand(sql,DbUtils.MakeGuidInParam("Id",literalId));
+			new FormItemRuleService().DropRootFormItem(literalId);
 		}
 	}
 }

@@ -67,7 +67,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
 			// Participant links are copied by id only. The clone points at the same
 			// Wf_Participants rows as the source, so cloning into another process assumes those
-			// participant ids are valid there too.
+			// participant ids are valid there too; CloneProcess then points them at its own copies.
 			sql = 
 				@"
 				INSERT INTO Wf_ActivityParticipants
@@ -486,8 +486,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
 		/// <summary>
 		/// Copies a process as a new version of the same definition. Its variables and category
-		/// memberships are copied first, then its activities, then its transitions. Transitions go
-		/// last because they must be pointed at the copied activities.
+		/// memberships are copied first, then its activities and participants, then its
+		/// transitions. Transitions go last because they must be pointed at the copied activities.
 		/// </summary>
 		[System.EnterpriseServices.AutoComplete]
 		public Guid CloneProcess(Guid source)
@@ -514,9 +514,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			int version = (int)dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("Id", source));
 			
-			// StartActivityId is pointed at its copy once the activities are cloned below.
-			// ResponsibleId is copied verbatim and still refers to the source's participant id.
-			// CreationTime is also copied, not reset.
+			// StartActivityId and ResponsibleId are pointed at their copies once the activities and
+			// participants are cloned below. CreationTime is copied, not reset.
 			sql = 
 				@"
 				INSERT INTO Wf_Processes
@@ -588,6 +587,32 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				DbUtils.MakeGuidInParam("Id", source)));
 			if( activityMaps.Contains(startActivityId) )
 				SetProcessStartActivity(id, (Guid)activityMaps[startActivityId]);
+
+			// Each participant is copied into the clone, and the responsible and the cloned
+			// activities' links are pointed at the copy, so dropping the source leaves them intact.
+			Guid responsibleId = DbUtils.GetGuidValue(dbInfo.RunScalarCommand(
+				"SELECT ResponsibleId FROM Wf_Processes WHERE Id= ? ", DbUtils.MakeGuidInParam("Id", source)));
+			dbInfo.RunSelectCommand("SELECT Id FROM Wf_Participants WHERE ProcessId= ? ", out dt,
+				DbUtils.MakeGuidInParam("ProcessId", source));
+			foreach( System.Data.DataRow dr in dt.Rows )
+			{
+				Guid sourceParticipantId = DbUtils.GetGuidValue(dr[0]);
+				Guid destParticipantId = Guid.NewGuid();
+				RunCommand(@"
+				INSERT INTO Wf_Participants
+					(Id, ProcessId, ParticipantType, ParticipantId, Name, Description)
+				SELECT ?, ?, ParticipantType, ParticipantId, Name, Description
+				FROM Wf_Participants
+				WHERE Id= ? ", DbUtils.MakeGuidInParam("Id", destParticipantId),
+					DbUtils.MakeGuidInParam("ProcessId", id), DbUtils.MakeGuidInParam("Id", sourceParticipantId));
+				RunCommand(@"
+				UPDATE Wf_ActivityParticipants SET ParticipantId = ?
+				WHERE ParticipantId = ? AND ActivityId IN (SELECT Id FROM Wf_Activities WHERE ProcessId = ?)",
+					DbUtils.MakeGuidInParam("ParticipantId", destParticipantId),
+					DbUtils.MakeGuidInParam("ParticipantId", sourceParticipantId), DbUtils.MakeGuidInParam("ProcessId", id));
+				if( sourceParticipantId == responsibleId )
+					SetProcessResponsible(id, destParticipantId);
+			}
 
 			sql = 
 				@"
