@@ -159,9 +159,10 @@ namespace WorkFlow
                   !string.IsNullOrWhiteSpace(txtPass1.Text))) &&
                 cmbDatabases1.SelectedItem != null;
 
-            // When the repository mirrors MES, it is valid exactly when MES is.
+            // When the repository mirrors MES, it is valid when MES is and a repository database
+            // is chosen.
             bool repoOk = chkSameAsFirst.Checked
-                ? mesOk
+                ? mesOk && cmbDatabases2.SelectedItem != null
                 : (!string.IsNullOrWhiteSpace(txtServer2.Text) &&
                     (rbWinAuth2.Checked ||
                      (rbSqlAuth2.Checked &&

@@ -64,6 +64,20 @@ namespace ExportTool.Tests
                 Assert.True(Get<TextBox>(form, "txtServer2").Enabled);
                 Assert.Empty(Get<ComboBox>(form, "cmbDatabases2").Items);
             });
+
+            // Ticked before the MES list was ever opened: no repository database is listed yet.
+            Run((form, dialogs) =>
+            {
+                Get<TextBox>(form, "txtServer1").Text = Server;
+                Get<RadioButton>(form, "rbSqlAuth1").Checked = true;
+                Get<TextBox>(form, "txtUser1").Text = "exporter";
+                Get<TextBox>(form, "txtPass1").Text = "Export#2024";
+                Get<CheckBox>(form, "chkSameAsFirst").Checked = true;
+                DropDown(Get<ComboBox>(form, "cmbDatabases1"));
+                Assert.False(Get<Button>(form, "ExportButton").Enabled);
+                DropDown(Get<ComboBox>(form, "cmbDatabases2"));
+                Assert.True(Get<Button>(form, "ExportButton").Enabled);
+            });
         }
 
         [Fact]
