@@ -74,7 +74,7 @@ namespace workflow
 			for(int i=0;i<dl.GetItemCount();i++)
 			{
 				condition = dl.GetItem(i).GetAttr("Condition");
-				condition = condition.Split('\'')[1];
+				condition = WfTaskDefine.Flag(condition);
 				de.AddItem(dl.GetItem(i).GetAttr("Name"),condition);
 			}
 			de.SetName("Result");

@@ -62,6 +62,31 @@ namespace WorkItem.Tests
 		}
 
 		[Fact]
+		public void TraceGridKeepsEachStepOfATaskHandledTwiceInARow()
+		{
+			string itemId = EngineTests.NewFlow();
+			string flowId = new DbRecord(Db, "WfWorkList", itemId)["FlowId"];
+			Db.ExecSql("INSERT INTO WfWorkList (Id, FlowId, TaskId, TaskName, TaskDefineId, OwnerUserId, OwnerUserName, CreateTime, State) VALUES (:p0, :p1, :p2, '部门审核', 'TD00002', 'USR00002', 'zhangsan', '2026-12-01 09:30', 'New')",
+				itemId + "b", flowId, itemId + "T");
+			string grid = site.Send("businessframe/FlowTraceList.aspx?FlowId=" + flowId, null, admin);
+			Assert.Contains("'" + itemId + "'", grid);
+			Assert.Contains("'" + itemId + "b'", grid);
+		}
+
+		[Fact]
+		public void RoutesWithoutAQuotedConditionStillLoad()
+		{
+			string itemId = EngineTests.NewFlow();
+			Db.ExecSql("UPDATE WfFlow SET LogicDefine=replace(LogicDefine, '<Item TaskId=\"TD00001\" Name=\"退回\"', '<Item TaskId=\"TD00009\" Name=\"转出\" Type=\"OuterLink\" TaskName=\"\" Condition=\"\"/><Item TaskId=\"TD00001\" Name=\"退回\"') WHERE Id=:p0",
+				new DbRecord(Db, "WfWorkList", itemId)["FlowId"]);
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			doc.LoadXml(Post(admin, "WfAuditAdvice.aspx", P("Action", "select") + P("ItemId", itemId)).ToString());
+			Assert.Equal("", doc.SelectSingleNode("//Enum[@Name='Result']/Item[@Text='转出']/@Value").Value);
+			doc.LoadXml(Post(admin, "businessframe/TaskBusOld.aspx", P("Action", "query") + P("WorkItemId", itemId)).ToString());
+			Assert.Equal("", doc.SelectSingleNode("//Item[@Value='TD00009']/@Flag").Value);
+		}
+
+		[Fact]
 		public void AuditAdviceSubmitsByTheChosenResult()
 		{
 			string itemId = EngineTests.NewItem(new DbRecord(Db, "WfWorkList", EngineTests.NewFlow())["FlowId"], "TD00002", "USR00001");
@@ -94,6 +119,10 @@ namespace WorkItem.Tests
 			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "gettype") + P("FormId", formId));
 			Assert.Equal("TD00002", reply["ExcuteFlowId"]);
 			Assert.Equal("2", reply["ExcuteState"]);
+			// a form not submitted yet has no step recorded
+			Db.ExecSql("INSERT INTO PrjAuditInfo (Id, NodeId, GroupId, ExcuteFlowId, ExcuteState) VALUES (:p0, 'PRJ00001', 'GRP00001', '', '')", "N" + formId);
+			reply = Post(admin, "businessframe/AuditBus.aspx", P("Action", "gettype") + P("FormId", "N" + formId));
+			Assert.Equal("", reply["ExcuteFlowId"]);
 		}
 
 		[Fact]

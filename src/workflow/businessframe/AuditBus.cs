@@ -155,10 +155,10 @@ namespace workflow.businessframe
 				toNode.SetAttr("Text", list.GetValue(i,"Name"));
 				toNode.SetAttr("Value", list.GetValue(i,"TaskId"));
 				toNode.SetAttr("Type", list.GetValue(i,"Type"));  //OuterLink 为外部连接
-				toNode.SetAttr("Flag", list.GetValue(i,"Condition").Split('\'')[1]);
+				toNode.SetAttr("Flag", WfTaskDefine.Flag(list.GetValue(i,"Condition")));
 				toNode.SetAttr("NextHisUser",GetHisByTaskId(disList,list.GetValue(i,"TaskId")));
 				fromNode=toNode;	//以下属性写到返回的流向上
-				fromNode.SetAttr("Flag", fromNode.GetAttr("Condition").Split('\'')[1]);
+				fromNode.SetAttr("Flag", WfTaskDefine.Flag(fromNode.GetAttr("Condition")));
 
 				//查询是否有默认值配置
 				DataItem parameterNode=parameterList.GetItem("Key", fromNode.GetAttr("Flag") );
@@ -188,7 +188,7 @@ namespace workflow.businessframe
                     //办理方式
                     fromNode.SetAttr("DispatchType", taskDefine.DispatchType == null ? "Single" : taskDefine.DispatchType);                    
 					fromNode.SetAttr("NextName", (fromNode.GetAttr("TaskName") == "" ? taskDefine.Name: fromNode.GetAttr("TaskName")));
-					fromNode.SetAttr("ExecutorType", ( taskDefine.Type== null ? "" : taskDefine.ExecutorType));
+					fromNode.SetAttr("ExecutorType", ( taskDefine.ExecutorType== null ? "" : taskDefine.ExecutorType));
 					fromNode.SetAttr("Executor", ( taskDefine.Executor== null ? "" : taskDefine.Executor));
 					if(taskDefine.Type=="EndTask")
 						fromNode.SetAttr("IsEnd","T");
@@ -612,10 +612,10 @@ namespace workflow.businessframe
                 string executeSate=rec["ExcuteState"];
                 string flowId = rec["ExcuteFlowId"];
 
-                ds["ExcuteFlowId"] = flowId.Substring(flowId.LastIndexOf(',') + 1, 7);
+                ds["ExcuteFlowId"] = flowId.Substring(flowId.LastIndexOf(',') + 1, Math.Min(7, flowId.Length - flowId.LastIndexOf(',') - 1));
                 ds["ExcuteState"] = executeSate.Substring(executeSate.LastIndexOf(',') + 1, executeSate.Length - executeSate.LastIndexOf(',') - 1);
 
-                ds["SecondTaskId"] = flowId.Substring(flowId.IndexOf(',') + 1, 7);
+                ds["SecondTaskId"] = flowId.Substring(flowId.IndexOf(',') + 1, Math.Min(7, flowId.Length - flowId.IndexOf(',') - 1));
 
 
                 return ds;
@@ -671,13 +671,13 @@ namespace workflow.businessframe
             string trialName = "";
             for (int i = 0; i < list.GetItemCount(); i++)
             {
-                if (designName.IndexOf(list.GetItem(i).GetAttr("DesignName"))<0)
+                if (Array.IndexOf(designName.Split(','), list.GetItem(i).GetAttr("DesignName")) < 0)
                     designName = designName + list.GetItem(i).GetAttr("DesignName")+",";
-                if (collateName.IndexOf(list.GetItem(i).GetAttr("CollateName")) < 0)
+                if (Array.IndexOf(collateName.Split(','), list.GetItem(i).GetAttr("CollateName")) < 0)
                     collateName = collateName + list.GetItem(i).GetAttr("CollateName") + ",";
-                if (auditName.IndexOf(list.GetItem(i).GetAttr("AuditName")) < 0)
+                if (Array.IndexOf(auditName.Split(','), list.GetItem(i).GetAttr("AuditName")) < 0)
                     auditName = auditName + list.GetItem(i).GetAttr("AuditName") + ",";
-                if (trialName.IndexOf(list.GetItem(i).GetAttr("TrialName")) < 0)
+                if (Array.IndexOf(trialName.Split(','), list.GetItem(i).GetAttr("TrialName")) < 0)
                     trialName = trialName + list.GetItem(i).GetAttr("TrialName") + ",";
             }
 

@@ -119,7 +119,7 @@ namespace workflow.businessframe
 			for(int i=0;i<outgoing.GetItemCount();i++)
 			{
 				targetTaskItem = outgoing.GetItem(i);
-				targetTaskItem.SetAttr("Flag",targetTaskItem.GetAttr("Condition").Split('\'')[1]);
+				targetTaskItem.SetAttr("Flag",WfTaskDefine.Flag(targetTaskItem.GetAttr("Condition")));
                 DataItem p = parameterList.GetItem("Key", targetTaskItem.GetAttr("Flag"));
                 bool isDisplay = true;
                 if (p != null && p.GetAttr("DefaultValue").Trim() != "") isDisplay = false;
@@ -142,7 +142,7 @@ namespace workflow.businessframe
 						targetTaskItem.SetAttr("IsAllowSelectUser",taskDefine.IsAllowSelectUser);
 					targetTaskItem.SetAttr("DispatchType",(taskDefine.DispatchType==null) ? "Single" : taskDefine.DispatchType);
 					targetTaskItem.SetAttr("NextName",(targetTaskItem.GetAttr("TaskName")=="")?taskDefine.Name:targetTaskItem.GetAttr("TaskName"));
-					targetTaskItem.SetAttr("ExecutorType",taskDefine.Type==null? "" :taskDefine.ExecutorType);
+					targetTaskItem.SetAttr("ExecutorType",taskDefine.ExecutorType==null? "" :taskDefine.ExecutorType);
                     targetTaskItem.SetAttr("Executor", taskDefine.Executor == null ? "" : taskDefine.Executor);
 					if(taskDefine.Type =="EndTask")
 						targetTaskItem.SetAttr("IsEnd","T");

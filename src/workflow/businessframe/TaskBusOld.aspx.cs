@@ -93,7 +93,7 @@ namespace workflow.businessframe
 				item = dataEnum.AddItem(outgoingList.GetValue(i, "Name"), outgoingList.GetValue(i, "TaskId"));//id为Name对应TaskId值
 				//itemType:普通，查签节点，沟通节点
 				item.SetAttr("Type", outgoingList.GetValue(i, "Type"));
-				item.SetAttr("Flag" , outgoingList.GetValue(i, "Condition").Split('\'')[1] );
+				item.SetAttr("Flag" , WfTaskDefine.Flag(outgoingList.GetValue(i, "Condition")) );
                 item.SetAttr("NextHisUser", GetHisByTaskId(hisitems, outgoingList.GetValue(i, "TaskId")));
 
 				if (outgoingList.GetValue(i, "TaskId").ToUpper() == "END")
@@ -109,7 +109,7 @@ namespace workflow.businessframe
 					#region 查询要完成转发功能
                     item.SetAttr("DispatchType", wfTaskDefine.DispatchType == null ? "Single" : wfTaskDefine.DispatchType);
 					item.SetAttr("NextName" , (outgoingList.GetValue(i, "TaskName") == "" ? wfTaskDefine.Name : outgoingList.GetValue(i, "TaskName")));
-					item.SetAttr("ExecutorType", wfTaskDefine.Type == null ? "" : wfTaskDefine.ExecutorType);
+					item.SetAttr("ExecutorType", wfTaskDefine.ExecutorType == null ? "" : wfTaskDefine.ExecutorType);
 					item.SetAttr("Executor", wfTaskDefine.Executor == null ? "" : wfTaskDefine.Executor);
 					XmlNode params1 = xmlDocument.SelectSingleNode("//Element[@ID='" + item.GetAttr("TaskId") +"']/Params/IsAllowSelectUser");
 					if ( params1 != null && params1.InnerText.Trim() == "F" )

@@ -229,7 +229,7 @@ namespace workflow.businessframe
 			foreach (DataRow dr in dt.Rows)
 			{
 				//(注意)过滤通过同一物理环节产生的多记录集(RS条件串)
-				if (dtNew.Select("TaskId like '%" + dr["TaskId"].ToString() + "%'").Length > 0) continue;
+				if (dtNew.Select("',' + TaskId + ',' like '%," + dr["TaskId"].ToString() + ",%'").Length > 0) continue;
 
 
 				//查询环节记录
@@ -286,7 +286,7 @@ namespace workflow.businessframe
 				{          
 					if ((object)this.data[x, y2] != null)
 					{
-						if (y != 0)
+						if (y != 0 && y != y2)
 						{
 							this.FillinDirect(ref this.data, x - 1, y, y2);  //防止同行合并
 							// "24" marks a move to a lower-numbered task column and "14" a move to

@@ -153,7 +153,7 @@ namespace workflow.consign
 				
 				DataStore ds						= DbTool.GetResultDs(result);
 
-				ds["Flag"]						= "T";
+				ds["Flag"]						= result == DbResult.Success ? "T" : "F";
 				return ds;
 			}
 			catch(DbException e)			{ return DbTool.GetResultDs(e.Result, e.ErrorMsg); }

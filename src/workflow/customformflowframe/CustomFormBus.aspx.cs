@@ -83,7 +83,7 @@ namespace workflow.customformflowframe
 			{
 				diLine = dlLines.GetItem(i);
 				//获取属性
-				diLine.SetAttr("Flag", diLine.GetAttr("Condition").Split(new char[]{'\''})[1]);
+				diLine.SetAttr("Flag", WfTaskDefine.Flag(diLine.GetAttr("Condition")));
 				diNode = dlParaList.GetItem("Key", diLine.GetAttr("Flag"));
 				if(diNode != null && diNode.GetAttr("DefaultValue").Trim() != "") continue;
 
@@ -107,7 +107,7 @@ namespace workflow.customformflowframe
 						diLine.SetAttr("IsAllowSelectUser", wfTaskDefine.IsAllowSelectUser);
 					diLine.SetAttr("DispatchType", wfTaskDefine.DispatchType == null ? "Single" : wfTaskDefine.DispatchType);
 					diLine.SetAttr("NextName", diLine.GetAttr("TaskName") == "" ? wfTaskDefine.Name : diLine.GetAttr("TaskName"));
-					diLine.SetAttr("ExecutorType", wfTaskDefine.Type == null ? "" : wfTaskDefine.ExecutorType);
+					diLine.SetAttr("ExecutorType", wfTaskDefine.ExecutorType == null ? "" : wfTaskDefine.ExecutorType);
 					diLine.SetAttr("Executor", wfTaskDefine.Executor == null ? "" : wfTaskDefine.Executor);
 					if(wfTaskDefine.Type == "EndTask") diLine.SetAttr("IsEnd", "T");
 					else diLine.SetAttr("IsEnd", "F");

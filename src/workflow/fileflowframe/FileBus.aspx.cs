@@ -104,7 +104,7 @@ namespace workflow.fileflowframe
             {
                 di = dl.GetItem(i);        //获得TastId
 
-                di.SetAttr("Flag", di.GetAttr("Condition").Split('\'')[1]);
+                di.SetAttr("Flag", WfTaskDefine.Flag(di.GetAttr("Condition")));
 
 
                 DataItem item = pl.GetItem("Key", di.GetAttr("Flag"));        //存储流程选择的默认值信息
@@ -134,7 +134,7 @@ namespace workflow.fileflowframe
                     di.SetAttr("DispatchType", (wbTask.DispatchType == null) ? "Single" : wbTask.DispatchType);
 
                     di.SetAttr("NextName", (di.GetAttr("TaskName") == "") ? wbTask.Name : di.GetAttr("TaskName"));
-                    di.SetAttr("ExecutorType", (wbTask.Type == null) ? "" : wbTask.ExecutorType);
+                    di.SetAttr("ExecutorType", (wbTask.ExecutorType == null) ? "" : wbTask.ExecutorType);
                     di.SetAttr("Executor", (wbTask.Executor == null) ? "" : wbTask.Executor);
                     
 
