@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using oracle.client;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace workflow
 {
@@ -11,7 +12,8 @@ namespace workflow
 	public abstract class WorkflowParser
 	{
 		/// <summary>
-		/// Created lazily with no locking; all callers share one instance and so one XmlDocument.
+		/// Created lazily with no locking; all callers share one instance and so one XmlDocument,
+		/// which Parser uses for one caller at a time.
 		/// </summary>
 		private static WorkflowParser workflowParser = null;
 
@@ -43,6 +45,7 @@ namespace workflow
 		/// </summary>
 		/// <param name="fileName">工作流定义信息的xml文件路径</param>
 		/// <returns>Workflow的对象实体</returns>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public override Workflow Parser(String fileName)
 		{
 			// With no resolver, external DTDs and entities are not fetched while loading.

@@ -147,6 +147,26 @@ namespace Engine.Tests
 		// ---- rules ----
 
 		[Fact]
+		public void ParserServesTwoThreadsAtOnce()
+		{
+			String a = "<workflow id='wa'>", b = "<workflow id='wb'>";
+			for (int i = 0; i < 20; i++) {
+				a += "<step id='a" + i + "'/>";
+				b += "<step id='b" + i + "'/>";
+			}
+			Exception error = null;
+			System.Threading.Thread other = new System.Threading.Thread(() => {
+				try {
+					for (int i = 0; i < 100; i++) Assert.Equal("b19", ids(parse(b + "</workflow>").getOrderedSteps())[19]);
+				} catch (Exception e) { error = e; }
+			});
+			other.Start();
+			for (int i = 0; i < 100; i++) Assert.Equal("a19", ids(parse(a + "</workflow>").getOrderedSteps())[19]);
+			other.Join();
+			Assert.Null(error);
+		}
+
+		[Fact]
 		public void Next_DisagreeGoesToNo_MissingResultsStay()
 		{
 			Workflow wf = parse(Flow);
