@@ -68,6 +68,8 @@ namespace WorkItem.Tests
 			string flowId = new DbRecord(Db, "WfWorkList", itemId)["FlowId"];
 			Db.ExecSql("INSERT INTO WfWorkList (Id, FlowId, TaskId, TaskName, TaskDefineId, OwnerUserId, OwnerUserName, CreateTime, State) VALUES (:p0, :p1, :p2, '部门审核', 'TD00002', 'USR00002', 'zhangsan', '2026-12-01 09:30', 'New')",
 				itemId + "b", flowId, itemId + "T");
+			// a route straight to END, which has no element of its own
+			Db.ExecSql("UPDATE WfFlow SET LogicDefine=replace(LogicDefine, '<Item TaskId=\"TD00001\" Name=\"退回\"', '<Item TaskId=\"END\" Name=\"结束\" Type=\"\" TaskName=\"\" Condition=\"Result=''E''\"/><Item TaskId=\"TD00001\" Name=\"退回\"') WHERE Id=:p0", flowId);
 			string grid = site.Send("businessframe/FlowTraceList.aspx?FlowId=" + flowId, null, admin);
 			Assert.Contains("'" + itemId + "'", grid);
 			Assert.Contains("'" + itemId + "b'", grid);

@@ -102,11 +102,12 @@ namespace workflow.businessframe
 		/// <summary>
 		/// Depth-first walk along Outgoing items whose Condition has no 'F'. A task's name is added
 		/// only on the first visit, so each id appears once and keeps its first-visit position; a task
-		/// already visited is not walked again, so a loop of routes ends.
+		/// already visited is not walked again, so a loop of routes ends. A route to a task with no
+		/// element, such as END, adds no column.
 		/// </summary>
 		private void GetNodeId(string nodeId, XmlElement xmlEle, ref System.Collections.Specialized.NameValueCollection tacheNames)
 		{
-			if (tacheNames.Get(nodeId) != null) return;
+			if (tacheNames.Get(nodeId) != null || xmlEle.SelectSingleNode("//Element [@ID='" + nodeId + "']") == null) return;
 			XmlNodeList outgoingList = xmlEle.SelectNodes("//Element [@ID='" + nodeId + "']//Setting//Lists//List [@Name='Outgoing']//Item[ not (contains(@Condition,'F'))]");
 			if (tacheNames.Get(nodeId)==""||(object)tacheNames.Get(nodeId)==null)tacheNames.Add(nodeId, xmlEle.SelectSingleNode("//Element [@ID='" + nodeId + "']//Setting//DataStore//Forms//Form [@Name='BasicInfo']//Name").InnerText);
 			foreach (XmlNode outgoingNode in outgoingList)
