@@ -580,18 +580,17 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
 			sql =
 				@"
-				SELECT StartActivityId
+				SELECT StartActivityId, ResponsibleId
 					FROM Wf_Processes
 				WHERE Id= ? ";
-			Guid startActivityId = DbUtils.GetGuidValue(dbInfo.RunScalarCommand(sql,
-				DbUtils.MakeGuidInParam("Id", source)));
+			dbInfo.RunSelectCommand(sql, out dt, DbUtils.MakeGuidInParam("Id", source));
+			Guid startActivityId = DbUtils.GetGuidValue(dt.Rows[0]["StartActivityId"]);
+			Guid responsibleId = DbUtils.GetGuidValue(dt.Rows[0]["ResponsibleId"]);
 			if( activityMaps.Contains(startActivityId) )
 				SetProcessStartActivity(id, (Guid)activityMaps[startActivityId]);
 
 			// Each participant is copied into the clone, and the responsible and the cloned
 			// activities' links are pointed at the copy, so dropping the source leaves them intact.
-			Guid responsibleId = DbUtils.GetGuidValue(dbInfo.RunScalarCommand(
-				"SELECT ResponsibleId FROM Wf_Processes WHERE Id= ? ", DbUtils.MakeGuidInParam("Id", source)));
 			dbInfo.RunSelectCommand("SELECT Id FROM Wf_Participants WHERE ProcessId= ? ", out dt,
 				DbUtils.MakeGuidInParam("ProcessId", source));
 			foreach( System.Data.DataRow dr in dt.Rows )
