@@ -55,51 +55,50 @@ namespace WorkFlow
                 {
                     case "Department Indent":
                         DataSet dsIndent = new DataSet();
-                        DataTable dt = new DataTable("INDENT_WF_REMARK");
+                        DataTable dtIndentRemark = new DataTable("INDENT_WF_REMARK");
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.DIVISION_ID = rptDivisionId;
                         beRpt.VERSION_NO = rptVersionNo;
 
                         dsIndent = bsRpt.DMS_DepartmentIndentReport(beRpt);
-                        dt = bsRpt.INV_INDENT_WF_REMARK(beRpt);
+                        dtIndentRemark = bsRpt.INV_INDENT_WF_REMARK(beRpt);
 
                         pairs.Add("INV_INDENT_NUMBER", dsIndent.Tables[0]);
                         pairs.Add("Inv_Pending_Qty", dsIndent.Tables[1]);
-                        pairs.Add("INDENT_WF_REMARK", dt);
+                        pairs.Add("INDENT_WF_REMARK", dtIndentRemark);
                         pairs.Add("COMPANY_DIV_DTL", GetDivisionData(rptDivisionId, "COM"));
 
                         break;
 
                     case "Service Indent":
                         DataSet dsSer = new DataSet();
-                        DataTable dt2 = new DataTable("INDENT_WF_REMARK");
+                        DataTable dtServiceRemark = new DataTable("INDENT_WF_REMARK");
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.DIVISION_ID = rptDivisionId;
                         beRpt.VERSION_NO = rptVersionNo;
 
                         dsSer = bsRpt.DMS_ServiceIndentReport(beRpt);
-                        dt2 = bsRpt.INV_INDENT_WF_REMARK(beRpt);
+                        dtServiceRemark = bsRpt.INV_INDENT_WF_REMARK(beRpt);
 
                         pairs.Add("INV_INDENT_NUMBER", dsSer.Tables[0]);
-                        pairs.Add("INDENT_WF_REMARK", dt2);
+                        pairs.Add("INDENT_WF_REMARK", dtServiceRemark);
                         pairs.Add("COMPANY_DIV_DTL", GetDivisionData(rptDivisionId, "COM"));
 
                         break;
 
                     case "Auto Indent":
-                        DataSet dsSeryyy = new DataSet();
-                        DataSet dsSer1 = new DataSet();
+                        DataSet dsAutoIndent = new DataSet();
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.DIVISION_ID = rptDivisionId;
                         beRpt.VERSION_NO = rptVersionNo;
 
-                        dsSer1 = bsRpt.DMS_AutoIndentReport(beRpt);
+                        dsAutoIndent = bsRpt.DMS_AutoIndentReport(beRpt);
 
-                        pairs.Add("INV_INDENT_AUTOTYPE", dsSer1.Tables[0]);
-                        pairs.Add("Inv_Pending_Qty", dsSer1.Tables[1]);
+                        pairs.Add("INV_INDENT_AUTOTYPE", dsAutoIndent.Tables[0]);
+                        pairs.Add("Inv_Pending_Qty", dsAutoIndent.Tables[1]);
                         pairs.Add("COMPANY_DIV_DTL", GetDivisionData(rptDivisionId, "COM"));
 
 
@@ -125,8 +124,8 @@ namespace WorkFlow
 
                     case "Comparative Chart":
                         DataTable dtPur = new DataTable("Purchase_ComparativeReport");
-                        DataTable dt5 = new DataTable("CC_WF_REMARK");
-                        DataTable dt6 = new DataTable("TECHNICAL_WF_REMARK");
+                        DataTable dtCcRemark = new DataTable("CC_WF_REMARK");
+                        DataTable dtTechnicalRemark = new DataTable("TECHNICAL_WF_REMARK");
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.ENQ_NO = rptEnqId;
@@ -134,13 +133,13 @@ namespace WorkFlow
                         beRpt.VERSION_NO = rptVersionNo;
 
                         dtPur = bsRpt.DMS_ComparativeChartReport(beRpt);
-                        dt5 = bsRpt.CC_WF_REMARKS(beRpt);
-                        dt6 = bsRpt.TECHNICAL_WF_REMARKS(beRpt);
+                        dtCcRemark = bsRpt.CC_WF_REMARKS(beRpt);
+                        dtTechnicalRemark = bsRpt.TECHNICAL_WF_REMARKS(beRpt);
 
                         pairs.Add("Purchase_ComparativeReport", dtPur);
                         pairs.Add("Mkt_Division_Address", GetDivisionData(rptDivisionId, "MKT"));
-                        pairs.Add("CC_WF_REMARK", dt5);
-                        pairs.Add("TECHNICAL_WF_REMARK", dt6);
+                        pairs.Add("CC_WF_REMARK", dtCcRemark);
+                        pairs.Add("TECHNICAL_WF_REMARK", dtTechnicalRemark);
                         break;
 
                     // These three labels share one path. The same entity is queried three times
@@ -150,33 +149,33 @@ namespace WorkFlow
                     case "Repeat Order Finalization Sheet":
                         beRpt.DIVISION_ID = rptDivisionId;
 
-                        DataTable dt7 = new DataTable("PUR_OFS_IND_RPT");
-                        DataTable dt8 = new DataTable("OFS_WF_REMARK");
+                        DataTable dtOfsIndent = new DataTable("PUR_OFS_IND_RPT");
+                        DataTable dtOfsRemark = new DataTable("OFS_WF_REMARK");
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.VERSION_NO = rptVersionNo;
-                        dt7 = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "INDENT");
-                        pairs.Add("PUR_OFS_IND_RPT", dt7);
+                        dtOfsIndent = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "INDENT");
+                        pairs.Add("PUR_OFS_IND_RPT", dtOfsIndent);
 
-                        DataTable dt71 = new DataTable("PUR_OFS_ENQ_SUP");
-
-                        beRpt.DOCUMENT_NO = rptNo;
-                        beRpt.VERSION_NO = rptVersionNo;
-                        dt71 = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "SUPPLIER");
-                        pairs.Add("PUR_OFS_ENQ_SUP", dt71);
-
-
-                        DataTable dt72 = new DataTable("PUR_OFS_CC_RPT");
+                        DataTable dtOfsSupplier = new DataTable("PUR_OFS_ENQ_SUP");
 
                         beRpt.DOCUMENT_NO = rptNo;
                         beRpt.VERSION_NO = rptVersionNo;
-                        dt72 = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "CC");
+                        dtOfsSupplier = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "SUPPLIER");
+                        pairs.Add("PUR_OFS_ENQ_SUP", dtOfsSupplier);
 
-                        dt8 = bsRpt.OFS_WF_REMARKS(beRpt);
+
+                        DataTable dtOfsCc = new DataTable("PUR_OFS_CC_RPT");
+
+                        beRpt.DOCUMENT_NO = rptNo;
+                        beRpt.VERSION_NO = rptVersionNo;
+                        dtOfsCc = bsRpt.DMS_OrderFinalizationSheetReport(beRpt, "CC");
+
+                        dtOfsRemark = bsRpt.OFS_WF_REMARKS(beRpt);
 
 
-                        pairs.Add("PUR_OFS_CC_RPT", dt72);
-                        pairs.Add("OFS_WF_REMARK", dt8);
+                        pairs.Add("PUR_OFS_CC_RPT", dtOfsCc);
+                        pairs.Add("OFS_WF_REMARK", dtOfsRemark);
                         pairs.Add("Mkt_Division_Address", GetDivisionData(rptDivisionId, "MKT"));
                         break;
 
