@@ -32,7 +32,7 @@ namespace WorkFlow
         /// </summary>
         public bool Upload(string filename, string localFolderPath, string strComment)
         {
-            bool blnStaus = false;
+            bool blnStatus = false;
             try
             {
                 string strLogMessage = string.Empty;
@@ -86,17 +86,17 @@ namespace WorkFlow
                         WorkspaceCheckInParameters parameters = new WorkspaceCheckInParameters(pc, strComment + strLogMessage) { Author = author, OverrideGatedCheckIn = true };
                         adaptor.Workspace.CheckIn(parameters);
                         adaptor.WriteToLogFile("FH Upload -After Check In File");
-                        blnStaus = true;
+                        blnStatus = true;
                     }
                 }
             }
             catch (Exception ex)
             {
                 adaptor.WriteToLogFile("FH -" + ex.Message);
-                blnStaus = false;
+                blnStatus = false;
             }
 
-            return blnStaus;
+            return blnStatus;
         }
 
 
@@ -161,8 +161,8 @@ namespace WorkFlow
         {
             // The path starts from the local folder of the first mapping, so the workspace must
             // have at least one working folder.
-            string serverPath = Path.Combine(adaptor.Workspace.Folders[0].LocalItem, rootFolder) + "\\" + filename;
-            Item item = adaptor.Server.GetItem(serverPath, VersionSpec.Latest);
+            string localPath = Path.Combine(adaptor.Workspace.Folders[0].LocalItem, rootFolder) + "\\" + filename;
+            Item item = adaptor.Server.GetItem(localPath, VersionSpec.Latest);
 
             return GetFileString(item);
         }
@@ -177,10 +177,10 @@ namespace WorkFlow
         /// </summary>
         public string Read_Display(string filename)
         {
-            string serverPath = Path.Combine(adaptor.Workspace.Folders[0].LocalItem, rootFolder) + "\\" + filename;
-            Item item = adaptor.Server.GetItem(serverPath, VersionSpec.Latest);
-            item.DownloadFile(serverPath);
-            return serverPath;
+            string localPath = Path.Combine(adaptor.Workspace.Folders[0].LocalItem, rootFolder) + "\\" + filename;
+            Item item = adaptor.Server.GetItem(localPath, VersionSpec.Latest);
+            item.DownloadFile(localPath);
+            return localPath;
         }
 
         #endregion Display values from TFS
@@ -199,9 +199,9 @@ namespace WorkFlow
                 using (MemoryStream ms = new MemoryStream())
                 {
                     s.CopyTo(ms);
-                    using (StreamReader val = new StreamReader(new MemoryStream(ms.ToArray())))
+                    using (StreamReader reader = new StreamReader(new MemoryStream(ms.ToArray())))
                     {
-                        fileData = val.ReadToEnd();
+                        fileData = reader.ReadToEnd();
                     }
                 }
             }
