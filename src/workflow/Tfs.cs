@@ -189,13 +189,11 @@ namespace WorkFlow
 
             if (!File.Exists(strPath))
             {
-                StreamWriter sw = File.CreateText(strPath);
-                return sw;
+                return File.CreateText(strPath);
             }
             else
             {
-                StreamWriter sw = File.AppendText(strPath);
-                return sw;
+                return File.AppendText(strPath);
             }
 
 
