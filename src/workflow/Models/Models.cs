@@ -108,8 +108,7 @@ namespace workflow.Models
 
             foreach (Node node in flow.Nodes)
             {
-                Node cNode = node;
-                foreach (Field field in cNode.Fields)
+                foreach (Field field in node.Fields)
                 {
                     field.Form = form;
                     form.Fields.Add(field);
@@ -123,21 +122,21 @@ namespace workflow.Models
         private string GetCloneName(string name)
         {
             string result = string.Empty;
-            bool sign = false;
+            bool isFree = false;
             name = name + "_克隆";
-            int c = 0;
-            while (!sign)
+            int suffix = 0;
+            while (!isFree)
             {
-                if (c == 0)
+                if (suffix == 0)
                 {
                     result = name;
                 }
                 else
                 {
-                    result = name + c.ToString();
+                    result = name + suffix.ToString();
                 }
-                sign = Flow.FindAllByProperty("Name", result).Length == 0;
-                c++;
+                isFree = Flow.FindAllByProperty("Name", result).Length == 0;
+                suffix++;
             }
             return result;
         }

@@ -14,7 +14,7 @@ namespace workflow.Models
 	/// </summary>
 	public class WorkFlowException : System.Exception
 	{
-		public WorkFlowException(string ex) : base(ex)
+		public WorkFlowException(string message) : base(message)
 		{ 
 		}
 	}
@@ -31,8 +31,8 @@ namespace workflow.Models
 		/// The argument is the clashing name, not a message; it is wrapped into the exception's
 		/// fixed message text.
 		/// </summary>
-		public WorkFlowNameExistsException(string ex)
-			: base(String.Format("名称[{0}]已经存在！",ex))
+		public WorkFlowNameExistsException(string name)
+			: base(String.Format("名称[{0}]已经存在！",name))
 		{ }
 	}
 	#endregion
