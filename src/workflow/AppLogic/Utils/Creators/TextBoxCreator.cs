@@ -19,8 +19,7 @@ namespace workflow.AppLogic.Utils.Creators
                 case FieldTypeValue.Date:
                 case FieldTypeValue.Strings:
                 case FieldTypeValue.Numbric:
-                    TextBox tb = new TextBox();
-                    return tb;
+                    return new TextBox();
                 default: return null;
             }
         }
