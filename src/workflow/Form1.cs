@@ -648,8 +648,7 @@ namespace WorkFlow
 
                 cmd.Parameters.AddWithValue("@spName", spName);
                 // A NULL @output comes back as DBNull, which ToString turns into an empty string.
-                var result = cmd.ExecuteScalar()?.ToString() ?? string.Empty;
-                return result;
+                return cmd.ExecuteScalar()?.ToString() ?? string.Empty;
             }
 
             catch (Exception)
