@@ -167,12 +167,12 @@ namespace workflow
 					// creates Hooks.Archive. A value without a comma throws
 					// IndexOutOfRangeException; the type needs a public parameterless constructor
 					// and must implement IRunable.
-					String path2 = stepPath + "/" + step.GetAttribute("act").Split(',')[0] + ".dll";
-					String classname2 = step.GetAttribute("act").Split(',')[1];
-					Assembly ass = Assembly.LoadFrom(path2);
-					Type t = ass.GetType(classname2);
-					IRunable obj = (IRunable)Activator.CreateInstance(t);
-					stepObject.setAct(obj);
+					String dllFile = stepPath + "/" + step.GetAttribute("act").Split(',')[0] + ".dll";
+					String typeName = step.GetAttribute("act").Split(',')[1];
+					Assembly ass = Assembly.LoadFrom(dllFile);
+					Type t = ass.GetType(typeName);
+					IRunable act = (IRunable)Activator.CreateInstance(t);
+					stepObject.setAct(act);
 				}
 
 				//解析步骤中的动作定义
@@ -218,24 +218,23 @@ namespace workflow
 		private Object createObj(String codebase, String className)
 		{
 			String path = AppDomain.CurrentDomain.BaseDirectory + "bin";
-			String path2 = String.Empty;
-			String classname = String.Empty;
+			String dllFile = String.Empty;
+			String typeName = String.Empty;
 			// Without a comma the assembly is the codebase: class "Ns.Cls" with codebase "Lib"
 			// loads bin/Lib.dll. With a comma, the text before the first comma names the assembly
 			// and the rest names the type.
 			if (className.IndexOf(",") == -1) {
-				path2 = path + "/" + codebase + ".dll";
-				classname = className;
+				dllFile = path + "/" + codebase + ".dll";
+				typeName = className;
 			} else {	//如果绑定文件不同与上述相应的规则
-				path2 = path + "/" + className.Substring(0, className.IndexOf(",")) + ".dll";
-				classname = className.Substring(className.IndexOf(",") + 1);
+				dllFile = path + "/" + className.Substring(0, className.IndexOf(",")) + ".dll";
+				typeName = className.Substring(className.IndexOf(",") + 1);
 			}
-			Assembly ass = Assembly.LoadFrom(path2);
+			Assembly ass = Assembly.LoadFrom(dllFile);
 			// GetType returns null for an unknown name, and CreateInstance then throws
 			// ArgumentNullException.
-			Type t = ass.GetType(classname);
-			Object obj = Activator.CreateInstance(t);
-			return obj;
+			Type t = ass.GetType(typeName);
+			return Activator.CreateInstance(t);
 		}
 	}
 }
