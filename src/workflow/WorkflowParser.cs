@@ -62,7 +62,7 @@ namespace workflow
 			if (!root.GetAttribute("valid").Equals(String.Empty)) {
 				// Any value other than "true", in any letter case, marks the definition invalid;
 				// an absent attribute keeps it valid.
-				if(!root.GetAttribute("valid").ToLower().Equals("true") && !root.GetAttribute("valid").ToString().ToLower().Equals("true")) {
+				if(!root.GetAttribute("valid").ToLower().Equals("true")) {
 					workflow.setValid(false);
 				}
 			}
