@@ -181,13 +181,13 @@ namespace workflow
 			ParamAdapter pStepId = new ParamAdapter("pStepId", currentState, OracleType.VarChar, 20);
 			ParamAdapter pOID = new ParamAdapter("pOID", oid, OracleType.VarChar, 20);
 
-			IList s = new ArrayList();
-			s.Add(pAid);
-			s.Add(pStepId);
-			s.Add(pOID);
+			IList queryParams = new ArrayList();
+			queryParams.Add(pAid);
+			queryParams.Add(pStepId);
+			queryParams.Add(pOID);
 
 			DataTable rs;
-			rs = DBHelper.query(query, s).Tables[0];
+			rs = DBHelper.query(query, queryParams).Tables[0];
 			int i;
 			Hashtable actionAndAresult = new Hashtable();
 			for (i = 0; i < rs.Rows.Count; i++) {
@@ -240,10 +240,10 @@ namespace workflow
 				//如果到了终止则改变任务状态
 				if (nextStep.getType().Equals("end")) {
 					String ssql = "SELECT CONSUMERID FROM T_EN_ARCHIVESBAG WHERE ID = :pId";
-					Object o = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
+					Object consumer = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
 					// A bag with no row gives an empty customer id, and the consumer update still
 					// runs with it.
-					String cid = (o == null) ? String.Empty : o.ToString();
+					String cid = (consumer == null) ? String.Empty : consumer.ToString();
 					String endTask = "UPDATE T_EN_CONSUMER SET STATE ='' WHERE CUSTOMER_ID = :pCustomerId";
 					CommandAdapter endStep = new CommandAdapter(endTask, paramList(textParam("pCustomerId", cid)));
 					sqlCommandAdpaters.Add(endStep);
@@ -286,8 +286,8 @@ namespace workflow
 						sqlCommandAdpaters.Add(handleStep);
 						if (nextStep.getType().Equals("end")) {
 							String ssql = "SELECT CONSUMERID FROM T_EN_ARCHIVESBAG WHERE ID = :pId";
-							Object o = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
-							String cid = (o == null) ? String.Empty : o.ToString();
+							Object consumer = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
+							String cid = (consumer == null) ? String.Empty : consumer.ToString();
 							String endTask = "UPDATE T_EN_CONSUMER SET STATE ='' WHERE CUSTOMER_ID = :pCustomerId";
 							CommandAdapter endStep = new CommandAdapter(endTask, paramList(textParam("pCustomerId", cid)));
 							sqlCommandAdpaters.Add(endStep);
@@ -454,8 +454,8 @@ namespace workflow
 			//如果到了终止则改变任务状态
 			if (nextStep.getType().Equals("end")) {
 				String ssql = "SELECT CONSUMERID FROM T_EN_ARCHIVESBAG WHERE ID = :pId";
-				Object o = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
-				String cid = (o == null) ? String.Empty : o.ToString();
+				Object consumer = queryScalar(ssql, paramList(numberParam("pId", archivesbagId)));
+				String cid = (consumer == null) ? String.Empty : consumer.ToString();
 				String endTask = "UPDATE T_EN_CONSUMER SET STATE ='' WHERE CUSTOMER_ID = :pCustomerId";
 				CommandAdapter endStep = new CommandAdapter(endTask, paramList(textParam("pCustomerId", cid)));
 				commandAdapters.Add(endStep);
@@ -476,11 +476,11 @@ namespace workflow
 		public static String getCurrentOID(String archivesbagId)
 		{
 			String sql = "SELECT CURRENTOID FROM T_EN_ARCHIVESBAG WHERE ID = :pId";
-			Object o = queryScalar(sql, paramList(numberParam("pId", archivesbagId)));
+			Object currentOid = queryScalar(sql, paramList(numberParam("pId", archivesbagId)));
 			// No row and a NULL column both give an empty string, which next treats as no current
 			// object.
-			if (o != null && o != DBNull.Value) {
-				return o.ToString();
+			if (currentOid != null && currentOid != DBNull.Value) {
+				return currentOid.ToString();
 			}
 			return String.Empty;
 		}
