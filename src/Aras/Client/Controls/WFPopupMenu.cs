@@ -64,7 +64,7 @@ namespace Aras.Client.Controls
         {
             // Mode 1 switches the canvas into link-drawing mode. The link is made by later mouse
             // actions, not here.
-            workflow.SetWorkbenchMode(1);
+            workflow.SetWorkbenchMode(Workflow.LINK_MODE);
         }
 
         private void delLink_Click(Object sender, EventArgs e)

@@ -642,7 +642,7 @@ namespace Aras.Client.Controls {
         
         private void drawMovingLine(Point point) {
             // Draws the rubber-band line only while a step is selected in LINK_MODE (1).
-            if (HighlightedItemVar != null && HighlightedItemVar is Activity && workbenchMode==1) {
+            if (HighlightedItemVar != null && HighlightedItemVar is Activity && workbenchMode==LINK_MODE) {
                     movingline = true;
 				movingPoint = point;
                     Invalidate();
