@@ -354,7 +354,7 @@ namespace Aras.Client.Controls
             {
                 // A new wrapper is made each call, but all of them share the workflow's one combo
                 // box.
-                return (IComboBoxWrapperComIncoming)(new ComboBoxWrapper(workflow.tfc));
+                return new ComboBoxWrapper(workflow.tfc);
             }
             catch (Exception ex)
             {

@@ -135,7 +135,7 @@ namespace Aras.Client.Controls
 						// The circle is about 5+prec across and centred near the bend point. For
 						// prec=4, w=4 and the diameter is 9.
 						float w = 2f + prec / 2f;
-						ellipse.AddEllipse(part_i.X - w, part_i.Y - w, (float)(5 + prec), (float)(5 + prec));
+						ellipse.AddEllipse(part_i.X - w, part_i.Y - w, 5 + prec, 5 + prec);
 						region.Union(ellipse);
 					}
 					p = part_i;
@@ -293,8 +293,8 @@ namespace Aras.Client.Controls
 		{
 			p1 = GetSourceActivity().GetCenter();
 			p2 = GetDestinationActivity().GetCenter();
-			Point p = parts.Count == 0 ? new Point(new Size(p2)) : new Point(new Size(parts[0]));
-			Point pp = parts.Count == 0 ? new Point(new Size(p1)) : new Point(new Size(parts[parts.Count - 1]));
+			Point p = parts.Count == 0 ? p2 : parts[0];
+			Point pp = parts.Count == 0 ? p1 : parts[parts.Count - 1];
 
 			int dx = p1.X - p.X;
 			int dy = p1.Y - p.Y;
@@ -355,18 +355,18 @@ namespace Aras.Client.Controls
 			// dx and dy from the destination-side leg.
 			double angle = (dx < 0 ? Math.PI : 0) + Math.Atan((double)dy / dx);
 
-			PointF aux1 = (PointF)p2;
+			PointF aux1 = p2;
 			aux1.X -= (float)(arrowSize * Math.Cos(startAngle + angle));
 			aux1.Y -= (float)(arrowSize * Math.Sin(startAngle + angle));
 
-			PointF aux2 = (PointF)p2;
+			PointF aux2 = p2;
 			aux2.X -= (float)(arrowSize * Math.Cos(endAngle + angle));
 			aux2.Y -= (float)(arrowSize * Math.Sin(endAngle + angle));
 
 			if (arrow != null)
 				arrow.Dispose();
 			arrow = new GraphicsPath();
-			PointF[] points = { aux1, (PointF)p2, aux2 };
+			PointF[] points = { aux1, p2, aux2 };
 			arrow.AddPolygon(points);
 		}
 
@@ -612,7 +612,7 @@ namespace Aras.Client.Controls
 			}
 			else if (partDragging > -1)
 			{
-				parts[partDragging] = new Point(new Size(p));
+				parts[partDragging] = p;
 			}
 			Repaint();
 		}

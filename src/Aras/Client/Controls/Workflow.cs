@@ -385,7 +385,7 @@ namespace Aras.Client.Controls {
 					node.SetMask(i,Attr);
 				}
 			}
-			ParseUserData(NodeEl,(WFItem)node);
+			ParseUserData(NodeEl,node);
 		}
 		private void ParseTransition(XmlElement TransitionEl){
 			string ID=TransitionEl.GetAttribute("id");
@@ -422,7 +422,7 @@ namespace Aras.Client.Controls {
 					transition.AddSegment(new Point(x,y));
 				}
 			}
-			ParseUserData(TransitionEl,(WFItem)transition);
+			ParseUserData(TransitionEl,transition);
 		}
 		private static void ParseUserData(XmlElement WFINode,WFItem wfi){
 			Activity node=wfi as Activity;
