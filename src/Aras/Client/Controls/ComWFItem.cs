@@ -148,9 +148,7 @@ namespace Aras.Client.Controls
                 return new Size(0, 0);
             }
 
-            Size tileSize = new Size(TextRenderer.MeasureText(this.name, nameFont).Width, (int)nameFont.GetHeight());
-
-            return tileSize;
+            return new Size(TextRenderer.MeasureText(this.name, nameFont).Width, (int)nameFont.GetHeight());
         }
 
         internal abstract Point GetNameLocation();

@@ -394,8 +394,7 @@ namespace Aras.Client.Controls
 		{
 			try
 			{
-				Point P = new Point(x, y);
-				AddSegment(P);
+				AddSegment(new Point(x, y));
 				Repaint();
 			}
 			catch (Exception ex)
@@ -427,9 +426,8 @@ namespace Aras.Client.Controls
 				Point pp = new Point(x, y);
 				foreach (Point p in parts)
 				{
-					Point p2 = new Point(new Size(p));
 					// Bend points are hit within a 5×5 box running from -2 to +2 around the point.
-					if ((new Rectangle(p2.X - 2, p2.Y - 2, 5, 5)).Contains(pp))
+					if ((new Rectangle(p.X - 2, p.Y - 2, 5, 5)).Contains(pp))
 					{
 						parts.Remove(p);
 						// The break is required because the list is changed during foreach;
@@ -453,8 +451,7 @@ namespace Aras.Client.Controls
 				Point pp = new Point(x, y);
 				foreach (Point p in parts)
 				{
-					Point p2 = new Point(new Size(p));
-					if ((new Rectangle(p2.X - 2, p2.Y - 2, 5, 5)).Contains(pp))
+					if ((new Rectangle(p.X - 2, p.Y - 2, 5, 5)).Contains(pp))
 					{
 						return true;
 					}
@@ -552,8 +549,7 @@ namespace Aras.Client.Controls
 			// for any segment
 			foreach (Point pp in parts)
 			{
-				Point p2 = new Point(new Size(pp));
-				if ((new Rectangle(p2.X - 2, p2.Y - 2, 5, 5)).Contains(p))
+				if ((new Rectangle(pp.X - 2, pp.Y - 2, 5, 5)).Contains(p))
 				{
 					// For duplicate bend points, IndexOf returns the first match.
 					partDragging = parts.IndexOf(pp);

@@ -45,8 +45,7 @@ namespace Aras.Client.Controls
             // A new step is placed at the point where the menu was opened and given a default
             // name.
             Point p = workflow.GetPopupLocation();
-            Activity ca = new Activity(workflow, "activityName", p.X, p.Y);
-            workflow.AddItem(ca);
+            workflow.AddItem(new Activity(workflow, "activityName", p.X, p.Y));
         }
 
         private void delAct_Click(Object sender, EventArgs e)

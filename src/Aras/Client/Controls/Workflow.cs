@@ -543,9 +543,7 @@ namespace Aras.Client.Controls {
 		internal virtual Activity[] getActivity2(string id1, string id2) {
 			bool foundFirst = false;
 			bool foundSecond = false;
-			Activity[] activityArray ;
-			Activity[] activityArrayReturned = new Activity[2];
-			activityArray = activityArrayReturned;
+			Activity[] activityArray = new Activity[2];
 			if (string.IsNullOrEmpty(id1) || string.IsNullOrEmpty(id2)) {
 				return activityArray;
 			}
@@ -657,8 +655,7 @@ namespace Aras.Client.Controls {
                     WFItem item = (WFItem)itemsArray[i];
 					// The first hit in list order wins, even though later items are painted on top
 					// of it.
-					bool isInto=item.Contains(ref point);
-                    if (isInto) {
+                    if (item.Contains(ref point)) {
 						itemAt = item;
 						break;
 					}
@@ -701,10 +698,9 @@ namespace Aras.Client.Controls {
             if (movingline && HighlightedItemVar != null && HighlightedItemVar is Activity)
             {
                 Point point = ((Activity)HighlightedItemVar).GetCenter();
-                Point p2 = movingPoint;
                 using (Pen pen = new Pen(Color.Red))
                 {
-                    graphics.DrawLine(pen, point, p2);
+                    graphics.DrawLine(pen, point, movingPoint);
                 }
             }
         }

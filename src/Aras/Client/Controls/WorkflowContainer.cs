@@ -608,8 +608,7 @@ namespace Aras.Client.Controls
 
         private static string GetCodeBase()
         {
-            Assembly a = Assembly.GetExecutingAssembly();
-            return StripFileName(a.CodeBase);
+            return StripFileName(Assembly.GetExecutingAssembly().CodeBase);
         }
 
         /// <summary>
