@@ -535,9 +535,9 @@ namespace Aras.Client.Controls
 		/// A press can start both a name drag and a bend-point drag; MouseDragged gives the name
 		/// priority.
 		/// </summary>
-		internal void MousePressed(MouseEventArgs event_Renamed)
+		internal void MousePressed(MouseEventArgs e)
 		{
-			Point p = new Point(event_Renamed.X, event_Renamed.Y);
+			Point p = new Point(e.X, e.Y);
 			// for the name
 			if (ContainsName(ref p))
 			{
@@ -589,15 +589,15 @@ namespace Aras.Client.Controls
 			}
 		}
 
-		internal void MouseReleased(MouseEventArgs event_Renamed)
+		internal void MouseReleased(MouseEventArgs e)
 		{
 			nameDragging = false;
 			partDragging = -1;
 		}
 
-		internal void MouseDragged(MouseEventArgs event_Renamed)
+		internal void MouseDragged(MouseEventArgs e)
 		{
-			Point p = new Point(event_Renamed.X, event_Renamed.Y);
+			Point p = new Point(e.X, e.Y);
 			if (nameDragging)
 			{
 				Point center = GetSourceActivity().GetCenter();
