@@ -23,19 +23,19 @@ namespace Aras.Client.Controls
         internal int xCor;
         internal int yCor;
         internal int sideLength = 25;
-        private Size text2_size2Repaint = new Size();
+        private Size label2RepaintSize = new Size();
 
         internal List<Link> predLinks = new List<Link>();
         internal List<Link> succLinks = new List<Link>();
         private Color bgColor;
 
         internal string[] masks = new string[5];
-        internal string text1;
-        private Color text1Color;
-        internal string text2;
-        private Color text2Color;
-        internal Font text1Font;
-        internal Font text2Font;
+        internal string label1;
+        private Color label1Color;
+        internal string label2;
+        private Color label2Color;
+        internal Font label1Font;
+        internal Font label2Font;
         internal Rectangle shapeObject;
 
         internal Hashtable lists;
@@ -48,11 +48,11 @@ namespace Aras.Client.Controls
             this.sideLength = workflow.act_SideLength;
             this.bgColor = workflow.act_bgColor;
             this.nameColor = workflow.act_nameColor;
-            this.text1Color = workflow.act_text1Color;
-            this.text2Color = workflow.act_text2Color;
+            this.label1Color = workflow.act_label1Color;
+            this.label2Color = workflow.act_label2Color;
             this.nameFont = workflow.act_nameFont;
-            this.text1Font = workflow.act_text1Font;
-            this.text2Font = workflow.act_text2Font;
+            this.label1Font = workflow.act_label1Font;
+            this.label2Font = workflow.act_label2Font;
 
             // A new step gets image key "0" only when an image is already registered. That key is
             // not checked to exist.
@@ -99,10 +99,10 @@ namespace Aras.Client.Controls
                 }
 
                 Point corner = rect.Location;
-                // This area above the box matches where Paint draws label2. text2_size2Repaint is
+                // This area above the box matches where Paint draws label2. label2RepaintSize is
                 // set by SetLabel2 to the larger of the old and new label widths, so both the old
                 // and new text fall inside it.
-                r = new Rectangle(new Point(corner.X + rect.Width / 2 - this.text2_size2Repaint.Width / 2, rect.Location.Y - this.text2_size2Repaint.Height), this.text2_size2Repaint);
+                r = new Rectangle(new Point(corner.X + rect.Width / 2 - this.label2RepaintSize.Width / 2, rect.Location.Y - this.label2RepaintSize.Height), this.label2RepaintSize);
                 r.Width += 4;
                 r.Height += 4;
                 temp.Union(r);
@@ -233,7 +233,7 @@ namespace Aras.Client.Controls
         {
             try
             {
-                this.text1 = value;
+                this.label1 = value;
                 // Label1 lies below the name, outside the item's region, so the whole control is redrawn.
                 workflow.Invalidate();
             }
@@ -248,7 +248,7 @@ namespace Aras.Client.Controls
         {
             try
             {
-                return text1;
+                return label1;
             }
             catch (Exception ex)
             {
@@ -262,11 +262,11 @@ namespace Aras.Client.Controls
             try
             {
                 // The old width is kept so the region covers the previous, possibly wider, label.
-                // On the first call text2 is still null.
-                int w1 = TextRenderer.MeasureText(text2, text2Font).Width;
-                int w2 = TextRenderer.MeasureText(value, text2Font).Width;
-                this.text2_size2Repaint = new Size(Math.Max(w1, w2), (int)text2Font.GetHeight());
-                this.text2 = value;
+                // On the first call label2 is still null.
+                int w1 = TextRenderer.MeasureText(label2, label2Font).Width;
+                int w2 = TextRenderer.MeasureText(value, label2Font).Width;
+                this.label2RepaintSize = new Size(Math.Max(w1, w2), (int)label2Font.GetHeight());
+                this.label2 = value;
 
                 // This redraws the whole control rather than calling Repaint, because the label
                 // above the box can extend outside the area MarkObsolete covers.
@@ -283,7 +283,7 @@ namespace Aras.Client.Controls
         {
             try
             {
-                return text2;
+                return label2;
             }
             catch (Exception ex)
             {
@@ -325,7 +325,7 @@ namespace Aras.Client.Controls
                 return;
             }
 
-            this.text1Color = InternalUtils.StringToColor(value);
+            this.label1Color = InternalUtils.StringToColor(value);
             if (CallRepaint)
             {
                 this.Repaint();
@@ -339,7 +339,7 @@ namespace Aras.Client.Controls
                 return;
             }
 
-            this.text2Color = InternalUtils.StringToColor(value);
+            this.label2Color = InternalUtils.StringToColor(value);
             if (CallRepaint)
             {
                 this.Repaint();
@@ -353,7 +353,7 @@ namespace Aras.Client.Controls
                 return;
             }
 
-            this.text1Font = Workflow.JavaAWTFontDecode(value);
+            this.label1Font = Workflow.JavaAWTFontDecode(value);
             if (CallRepaint)
             {
                 this.Repaint();
@@ -367,7 +367,7 @@ namespace Aras.Client.Controls
                 return;
             }
 
-            this.text2Font = Workflow.JavaAWTFontDecode(value);
+            this.label2Font = Workflow.JavaAWTFontDecode(value);
             if (CallRepaint)
             {
                 this.Repaint();
@@ -741,34 +741,34 @@ namespace Aras.Client.Controls
                                     }
                                     slotTop += slotHeight;
                                     slotTop += gap;
-                                    slotHeight = (int)text1Font.GetHeight();
+                                    slotHeight = (int)label1Font.GetHeight();
                                     {
                                         {
                                             {
-                                                if (!String.IsNullOrEmpty(text1))
+                                                if (!String.IsNullOrEmpty(label1))
                                                 {
                                                     // The width is measured with nameFont but the text
-                                                    // is drawn with text1Font, so centring is exact only
+                                                    // is drawn with label1Font, so centring is exact only
                                                     // when the two fonts match.
-                                                    w1 = TextRenderer.MeasureText(text1, nameFont).Width;
+                                                    w1 = TextRenderer.MeasureText(label1, nameFont).Width;
                                                     x1 = shapeObjectActual.X + (shapeObjectActual.Width - w1) / 2;
                                                     y1 = shapeObjectActual.Bottom + slotTop;
-                                                    br.Color = this.text1Color;
-                                                    g.DrawString(this.text1, this.text1Font, br, x1, y1);
+                                                    br.Color = this.label1Color;
+                                                    g.DrawString(this.label1, this.label1Font, br, x1, y1);
                                                 }
-                                                slotHeight = (int)this.text2Font.GetHeight();
+                                                slotHeight = (int)this.label2Font.GetHeight();
                                                 {
                                                     {
                                                         {
-                                                            if (!String.IsNullOrEmpty(text2))
+                                                            if (!String.IsNullOrEmpty(label2))
                                                             {
-                                                                w2 = TextRenderer.MeasureText(text2, nameFont).Width;
+                                                                w2 = TextRenderer.MeasureText(label2, nameFont).Width;
                                                                 x2 = shapeObjectActual.X + (shapeObjectActual.Width - w2) / 2;
-                                                                // Label2 is drawn above the box, one text2Font line
+                                                                // Label2 is drawn above the box, one label2Font line
                                                                 // above its top edge, not below it.
                                                                 y2 = shapeObjectActual.Y - slotHeight;
-                                                                br.Color = this.text2Color;
-                                                                g.DrawString(this.text2, this.text2Font, br, x2, y2);
+                                                                br.Color = this.label2Color;
+                                                                g.DrawString(this.label2, this.label2Font, br, x2, y2);
                                                             }
                                                         }
                                                     }
@@ -809,18 +809,18 @@ namespace Aras.Client.Controls
                         retVal += " mask" + i + "=\"" + SecurityElement.Escape(masks[i]) + "\"";
                 retVal += " nameFont=\"" + Workflow.getFontXML(this.nameFont) + "\"";
 
-                if (text1 != null)
+                if (label1 != null)
                 {
-                    retVal += " label1=\"" + SecurityElement.Escape(this.text1) + "\"";
-                    retVal += " label1Color=\"" + Workflow.getColorXML(this.text1Color) + "\"";
-                    retVal += " label1Font=\"" + Workflow.getFontXML(this.text1Font) + "\"";
+                    retVal += " label1=\"" + SecurityElement.Escape(this.label1) + "\"";
+                    retVal += " label1Color=\"" + Workflow.getColorXML(this.label1Color) + "\"";
+                    retVal += " label1Font=\"" + Workflow.getFontXML(this.label1Font) + "\"";
                 }
 
-                if (text2 != null)
+                if (label2 != null)
                 {
-                    retVal += " label2=\"" + SecurityElement.Escape(this.text2) + "\"";
-                    retVal += " label2Color=\"" + Workflow.getColorXML(this.text2Color) + "\"";
-                    retVal += " label2Font=\"" + Workflow.getFontXML(this.text2Font) + "\"";
+                    retVal += " label2=\"" + SecurityElement.Escape(this.label2) + "\"";
+                    retVal += " label2Color=\"" + Workflow.getColorXML(this.label2Color) + "\"";
+                    retVal += " label2Font=\"" + Workflow.getFontXML(this.label2Font) + "\"";
                 }
 
                 retVal += ">";

@@ -22,11 +22,11 @@ namespace Aras.Client.Controls {
         internal int act_SideLength=25;
         internal Color act_bgColor=Color.White;
         internal Color act_nameColor=Color.Blue;
-        internal Color act_text1Color=Color.Gray;
-        internal Color act_text2Color=Color.Gray;
+        internal Color act_label1Color=Color.Gray;
+        internal Color act_label2Color=Color.Gray;
         internal Font  act_nameFont = new Font("Arial", 9, FontStyle.Regular);
-        internal Font act_text1Font;
-        internal Font act_text2Font;
+        internal Font act_label1Font;
+        internal Font act_label2Font;
         internal Color link_nameColor=Color.Black;
         internal Color link_linkColor=Color.FromArgb(157,157,161);
         internal Font link_nameFont;
@@ -83,8 +83,8 @@ namespace Aras.Client.Controls {
             tf.BringToFront();
 			tfc.Visible=false;
 			tfc.KeyDown+=new KeyEventHandler(tf_KeyDown);
-			act_text1Font = act_nameFont;
-			act_text2Font = act_nameFont;
+			act_label1Font = act_nameFont;
+			act_label2Font = act_nameFont;
 			link_nameFont = act_nameFont;
 
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
@@ -177,12 +177,12 @@ namespace Aras.Client.Controls {
 			
 			toReturn +=" nodeBgColor=\""+getColorXML(act_bgColor)+"\"";
 			toReturn +=" nodeNameColor=\""+getColorXML(act_nameColor)+"\"";
-			toReturn +=" nodeLabel1Color=\""+getColorXML(act_text1Color)+"\"";
-			toReturn +=" nodeLabel2Color=\""+getColorXML(act_text2Color)+"\"";
+			toReturn +=" nodeLabel1Color=\""+getColorXML(act_label1Color)+"\"";
+			toReturn +=" nodeLabel2Color=\""+getColorXML(act_label2Color)+"\"";
 			
 			toReturn +=" nodeNameFont=\""+getFontXML(act_nameFont)+"\"";
-			toReturn +=" nodeLabel1Font=\""+getFontXML(act_text1Font)+"\"";
-			toReturn +=" nodeLabel2Font=\""+getFontXML(act_text2Font)+"\"";
+			toReturn +=" nodeLabel1Font=\""+getFontXML(act_label1Font)+"\"";
+			toReturn +=" nodeLabel2Font=\""+getFontXML(act_label2Font)+"\"";
 
 			toReturn +=" transitionLineColor=\""+getColorXML(link_linkColor)+"\"";
 			toReturn +=" transitionNameColor=\""+getColorXML(link_nameColor)+"\"";
@@ -266,11 +266,11 @@ namespace Aras.Client.Controls {
 			}
 			Attr=ProcessNd.GetAttribute("nodeLabel1Color");
 			if(!string.IsNullOrEmpty(Attr)){
-				act_text1Color=InternalUtils.StringToColor(Attr);
+				act_label1Color=InternalUtils.StringToColor(Attr);
 			}
 			Attr=ProcessNd.GetAttribute("nodeLabel2Color");
 			if(!string.IsNullOrEmpty(Attr)){
-				act_text2Color=InternalUtils.StringToColor(Attr);
+				act_label2Color=InternalUtils.StringToColor(Attr);
 			}
 			Attr=ProcessNd.GetAttribute("nodeNameFont");
 			if(!string.IsNullOrEmpty(Attr)){
@@ -278,11 +278,11 @@ namespace Aras.Client.Controls {
 			}
 			Attr=ProcessNd.GetAttribute("nodeLabel1Font");
 			if(!string.IsNullOrEmpty(Attr)){
-				act_text1Font=JavaAWTFontDecode(Attr);
+				act_label1Font=JavaAWTFontDecode(Attr);
 			}
 			Attr=ProcessNd.GetAttribute("nodeLabel2Font");
 			if(!string.IsNullOrEmpty(Attr)){
-				act_text2Font=JavaAWTFontDecode(Attr);
+				act_label2Font=JavaAWTFontDecode(Attr);
 			}
 			Attr=ProcessNd.GetAttribute("transitionLineColor");
 			if(!string.IsNullOrEmpty(Attr)){
