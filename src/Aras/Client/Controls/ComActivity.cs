@@ -146,11 +146,11 @@ namespace Aras.Client.Controls
             const int offset = 4;
             // The name's anchor point is its text baseline, one text line plus 4 px below the box.
             // ContainsName and GetWFItemRegion subtract the height again to get its top.
-            int halfof = offset + s.Height;
+            int baselineOffset = offset + s.Height;
 
 
             int x = r.X + r.Width / 2 - s.Width / 2;
-            int y = r.Y + r.Height + halfof;
+            int y = r.Y + r.Height + baselineOffset;
             return new Point(x, y);
 
         }
@@ -611,16 +611,16 @@ namespace Aras.Client.Controls
                 Rectangle shapeObjectActual = this.Bounds;
 
                 g.FillRectangle(br, shapeObjectActual);
-                Image v1 = null;
+                Image picture = null;
 
                 if (!String.IsNullOrEmpty(this.image) && workflow.GifImagesSrc.ContainsKey(this.image))
                 {
-                    v1 = workflow.GetImage(workflow.GifImagesSrc[this.image]);
+                    picture = workflow.GetImage(workflow.GifImagesSrc[this.image]);
 
-                    if (v1 != null)
+                    if (picture != null)
                     {
-                        float cx = (v1.Width - this.sideLength) / 2f;
-                        float cy = (v1.Height - this.sideLength) / 2f;
+                        float cx = (picture.Width - this.sideLength) / 2f;
+                        float cy = (picture.Height - this.sideLength) / 2f;
 
                         // When the image is smaller than the box on an axis, the whole image is
                         // taken on that axis and drawn offset into the box. Example: side 25,
@@ -628,12 +628,12 @@ namespace Aras.Client.Controls
                         // middle side-by-side square is cropped out.
                         RectangleF srcRect = new RectangleF(cx < 0 ? 0 : cx, 
                                                         cy < 0 ? 0 : cy, 
-                                                        cx < 0 ? v1.Width : sideLength, 
-                                                        cy < 0 ? v1.Height : sideLength);
+                                                        cx < 0 ? picture.Width : sideLength, 
+                                                        cy < 0 ? picture.Height : sideLength);
 
                         // The -cx/-cy offset is applied only on the axis where the image is
                         // smaller, which centres it in the box.
-                        g.DrawImage(v1, 
+                        g.DrawImage(picture, 
                                 xCor + (cx < 0 ? -cx : 0), 
                                 yCor + (cy < 0 ? -cy : 0), 
                                 srcRect, 
@@ -654,9 +654,9 @@ namespace Aras.Client.Controls
                 }
 
 
-                // Masks are taken in order 0 to 4. Each later mask that is present replaces v1 and
+                // Masks are taken in order 0 to 4. Each later mask that is present replaces picture and
                 // its position, so only the last one found is drawn.
-                v1 = null;
+                picture = null;
                 {
                     int cx = -1;
                     {
@@ -666,7 +666,7 @@ namespace Aras.Client.Controls
                         if (masks[0] != null 
                             && workflow.GifImagesSrc.ContainsKey(masks[0]))
                         {
-                            v1 = workflow.GetImage(workflow.GifImagesSrc[masks[0]]);
+                            picture = workflow.GetImage(workflow.GifImagesSrc[masks[0]]);
                             cx = shapeObjectActual.X;
                             cy = shapeObjectActual.Y;
                         }
@@ -674,51 +674,51 @@ namespace Aras.Client.Controls
                         if (masks[1] != null 
                             && workflow.GifImagesSrc.ContainsKey(masks[1]))
                         {
-                            v1 = workflow.GetImage(workflow.GifImagesSrc[masks[1]]);
-                            // When a later mask's image does not load, v1 becomes null and cx/cy
+                            picture = workflow.GetImage(workflow.GifImagesSrc[masks[1]]);
+                            // When a later mask's image does not load, picture becomes null and cx/cy
                             // keep the last position. No badge is drawn in that case.
-                            if (v1 != null && v1.Width > -1)
+                            if (picture != null && picture.Width > -1)
                             {
-                                cx = shapeObjectActual.X + shapeObjectActual.Width - v1.Width;
+                                cx = shapeObjectActual.X + shapeObjectActual.Width - picture.Width;
                                 cy = shapeObjectActual.Y;
                             }
                         }
                         if (masks[2] != null 
                             && workflow.GifImagesSrc.ContainsKey(masks[2]))
                         {
-                            v1 = workflow.GetImage(workflow.GifImagesSrc[masks[2]]);
-                            if (v1 != null && v1.Width > -1 && v1.Height > -1)
+                            picture = workflow.GetImage(workflow.GifImagesSrc[masks[2]]);
+                            if (picture != null && picture.Width > -1 && picture.Height > -1)
                             {
 
-                                cx = shapeObjectActual.X + shapeObjectActual.Width - v1.Width;
-                                cy = shapeObjectActual.Y + shapeObjectActual.Height - v1.Height;
+                                cx = shapeObjectActual.X + shapeObjectActual.Width - picture.Width;
+                                cy = shapeObjectActual.Y + shapeObjectActual.Height - picture.Height;
                             }
                         }
                         if (masks[3] != null 
                             && workflow.GifImagesSrc.ContainsKey(masks[3]))
                         {
-                            v1 = workflow.GetImage(workflow.GifImagesSrc[masks[3]]);
-                            if (v1 != null && v1.Height > -1)
+                            picture = workflow.GetImage(workflow.GifImagesSrc[masks[3]]);
+                            if (picture != null && picture.Height > -1)
                             {
                                 cx = shapeObjectActual.X;
-                                cy = shapeObjectActual.Y + shapeObjectActual.Height - v1.Height;
+                                cy = shapeObjectActual.Y + shapeObjectActual.Height - picture.Height;
                             }
                         }
                         if (masks[4] != null 
                             && workflow.GifImagesSrc.ContainsKey(masks[4]))
                         {
-                            v1 = workflow.GetImage(workflow.GifImagesSrc[masks[4]]);
-                            if (v1 != null && v1.Height > -1 && v1.Width > -1)
+                            picture = workflow.GetImage(workflow.GifImagesSrc[masks[4]]);
+                            if (picture != null && picture.Height > -1 && picture.Width > -1)
                             {
-                                cx = shapeObjectActual.X + (shapeObjectActual.Width - v1.Width) / 2;
-                                cy = shapeObjectActual.Y + (shapeObjectActual.Height - v1.Height) / 2;
+                                cx = shapeObjectActual.X + (shapeObjectActual.Width - picture.Width) / 2;
+                                cy = shapeObjectActual.Y + (shapeObjectActual.Height - picture.Height) / 2;
                             }
                         }
 
                         // If mask 0 is found but its image is null, nothing is drawn here.
-                        if (v1 != null)
+                        if (picture != null)
                         {
-                            g.DrawImage(v1, cx, cy);
+                            g.DrawImage(picture, cx, cy);
                         }
                         {
                             // Text is stacked below the box. The name comes first, gap 2 px below
