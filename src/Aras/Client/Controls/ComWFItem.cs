@@ -70,30 +70,30 @@ namespace Aras.Client.Controls
 
             if (nameEditor == 0)
             {
-                TextBox tf = workflow.tf;
-                tf.Text = this.name;
-                tf.Font = nameFont;
-                tf.ForeColor = nameColor;
-                tf.Bounds = new Rectangle(np, ns);
-                tf.Visible = true;
-                tf.Select(this.name.Length, 0);
-                tf.Focus();
+                TextBox nameTextBox = workflow.nameTextBox;
+                nameTextBox.Text = this.name;
+                nameTextBox.Font = nameFont;
+                nameTextBox.ForeColor = nameColor;
+                nameTextBox.Bounds = new Rectangle(np, ns);
+                nameTextBox.Visible = true;
+                nameTextBox.Select(this.name.Length, 0);
+                nameTextBox.Focus();
             }
             else if (nameEditor == 1)
             {
-                workflow.tfc.Items.Clear();
-                workflow.tfc.Items.Add(this.name);
+                workflow.nameComboBox.Items.Clear();
+                workflow.nameComboBox.Items.Add(this.name);
                 // The empty entry lets the user clear the name from the combo.
-                workflow.tfc.Items.Add("");
-                workflow.tfc.SelectedItem = this.name;
+                workflow.nameComboBox.Items.Add("");
+                workflow.nameComboBox.SelectedItem = this.name;
 
-                workflow.tfc.Font = nameFont;
-                workflow.tfc.ForeColor = nameColor;
+                workflow.nameComboBox.Font = nameFont;
+                workflow.nameComboBox.ForeColor = nameColor;
 
-                ns = workflow.tfc.Size;
-                workflow.tfc.Bounds = new Rectangle(np, ns);
-                workflow.tfc.Visible = true;
-                workflow.tfc.Focus();
+                ns = workflow.nameComboBox.Size;
+                workflow.nameComboBox.Bounds = new Rectangle(np, ns);
+                workflow.nameComboBox.Visible = true;
+                workflow.nameComboBox.Focus();
             }
         }
 
@@ -109,12 +109,12 @@ namespace Aras.Client.Controls
                 {
                     if (this.nameEditor == 0)
                     {
-                        this.SetName(workflow.tf.Text);
+                        this.SetName(workflow.nameTextBox.Text);
                     }
                     else if (this.nameEditor == 1)
                     {
                         // A null selection sets the name to null.
-                        this.SetName((string)workflow.tfc.SelectedItem);
+                        this.SetName((string)workflow.nameComboBox.SelectedItem);
                     }
                 }
 
@@ -122,11 +122,11 @@ namespace Aras.Client.Controls
 
                 if (this.nameEditor == 0)
                 {
-                    workflow.tf.Visible = false;
+                    workflow.nameTextBox.Visible = false;
                 }
                 else if (this.nameEditor == 1)
                 {
-                    workflow.tfc.Visible = false;
+                    workflow.nameComboBox.Visible = false;
                 }
 
                 workflow.editItem = null;
@@ -352,7 +352,7 @@ namespace Aras.Client.Controls
             {
                 // A new wrapper is made each call, but all of them share the workflow's one combo
                 // box.
-                return new ComboBoxWrapper(workflow.tfc);
+                return new ComboBoxWrapper(workflow.nameComboBox);
             }
             catch (Exception ex)
             {

@@ -43,8 +43,8 @@ namespace Aras.Client.Controls {
 		internal const int LINK_MODE=1;
 		internal const int NEUTRAL_MODE=-1;
 
-		internal TextBox tf;
-		internal ComboBox tfc;
+		internal TextBox nameTextBox;
+		internal ComboBox nameComboBox;
 		internal WFItem editItem;
 		internal int workbenchMode=NEUTRAL_MODE;
 		internal bool movingline=false;
@@ -72,17 +72,17 @@ namespace Aras.Client.Controls {
 			this.AutoScroll = true;
 			this.BackColor = Color.White;
 
-			tf = new TextBox();
-			this.Controls.Add(tf);
-			tf.BringToFront();
-			tf.Visible=false;
-            tf.KeyDown += tf_KeyDown;
-            tfc=new ComboBox();
-			tfc.DropDownStyle=ComboBoxStyle.DropDown;
-			this.Controls.Add(tfc);
-            tf.BringToFront();
-			tfc.Visible=false;
-			tfc.KeyDown+=new KeyEventHandler(tf_KeyDown);
+			nameTextBox = new TextBox();
+			this.Controls.Add(nameTextBox);
+			nameTextBox.BringToFront();
+			nameTextBox.Visible=false;
+            nameTextBox.KeyDown += nameEditor_KeyDown;
+            nameComboBox=new ComboBox();
+			nameComboBox.DropDownStyle=ComboBoxStyle.DropDown;
+			this.Controls.Add(nameComboBox);
+            nameTextBox.BringToFront();
+			nameComboBox.Visible=false;
+			nameComboBox.KeyDown+=new KeyEventHandler(nameEditor_KeyDown);
 			act_label1Font = act_nameFont;
 			act_label2Font = act_nameFont;
 			link_nameFont = act_nameFont;
@@ -896,7 +896,7 @@ namespace Aras.Client.Controls {
             return container.ProcessNameEdit(mode, wfi, saveFlg);
         }
 
-        private void tf_KeyDown(object src, KeyEventArgs ke){
+        private void nameEditor_KeyDown(object src, KeyEventArgs ke){
             if(ke.KeyCode == Keys.Escape){
                 // Escape and Enter both end the edit. The argument passed to EditNameCancel tells
                 // it whether the text is kept.
