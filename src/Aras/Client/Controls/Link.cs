@@ -355,18 +355,18 @@ namespace Aras.Client.Controls
 			// dx and dy from the destination-side leg.
 			double angle = (dx < 0 ? Math.PI : 0) + Math.Atan((double)dy / dx);
 
-			PointF aux1 = p2;
-			aux1.X -= (float)(arrowSize * Math.Cos(startAngle + angle));
-			aux1.Y -= (float)(arrowSize * Math.Sin(startAngle + angle));
+			PointF wing1 = p2;
+			wing1.X -= (float)(arrowSize * Math.Cos(startAngle + angle));
+			wing1.Y -= (float)(arrowSize * Math.Sin(startAngle + angle));
 
-			PointF aux2 = p2;
-			aux2.X -= (float)(arrowSize * Math.Cos(endAngle + angle));
-			aux2.Y -= (float)(arrowSize * Math.Sin(endAngle + angle));
+			PointF wing2 = p2;
+			wing2.X -= (float)(arrowSize * Math.Cos(endAngle + angle));
+			wing2.Y -= (float)(arrowSize * Math.Sin(endAngle + angle));
 
 			if (arrow != null)
 				arrow.Dispose();
 			arrow = new GraphicsPath();
-			PointF[] points = { aux1, p2, aux2 };
+			PointF[] points = { wing1, p2, wing2 };
 			arrow.AddPolygon(points);
 		}
 
@@ -570,21 +570,21 @@ namespace Aras.Client.Controls
 				return;
 			}
 			int i = parts.Count;
-			Point pp = p1;
+			Point legStart = p1;
 			// j == i stands for the last leg, which ends at p2.
 			for (int j = 0; j <= i; j++)
 			{
-				Point ppp = j < i ? parts[j] : p2;
+				Point legEnd = j < i ? parts[j] : p2;
 				using (GraphicsPath path = new GraphicsPath())
 				{
-					AddLineToGraphicsPath(path, pp, ppp, 3);
+					AddLineToGraphicsPath(path, legStart, legEnd, 3);
 					if (path.IsVisible(p))
 					{
 						parts.Insert(j, p);
 						break;
 					}
 					else
-						pp = ppp;
+						legStart = legEnd;
 				}
 			}
 		}
