@@ -844,15 +844,15 @@ namespace Aras.Client.Controls
 
                     while (listKeys.MoveNext())
                     {
-                        string key1 = (string)listKeys.Current;
-                        retVal += "\n\t<list id=\"" + SecurityElement.Escape(key1) + "\">";
-                        Hashtable scope = (Hashtable)this.lists[key1];
+                        string listId = (string)listKeys.Current;
+                        retVal += "\n\t<list id=\"" + SecurityElement.Escape(listId) + "\">";
+                        Hashtable scope = (Hashtable)this.lists[listId];
                         IEnumerator scopeKeys = scope.Keys.GetEnumerator();
 
                         while (scopeKeys.MoveNext())
                         {
-                            string key2 = (string)scopeKeys.Current;
-                            retVal += "\n\t\t<userdata key=\"" + SecurityElement.Escape(key2) + "\" value=\"" + SecurityElement.Escape((string)scope[key2]) + "\"/>";
+                            string key = (string)scopeKeys.Current;
+                            retVal += "\n\t\t<userdata key=\"" + SecurityElement.Escape(key) + "\" value=\"" + SecurityElement.Escape((string)scope[key]) + "\"/>";
                         }
 
                         retVal += "\n\t</list>";

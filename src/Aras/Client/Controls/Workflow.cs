@@ -610,25 +610,23 @@ namespace Aras.Client.Controls {
 
                 Link link = item as Link;
                 if (link != null) {
-                    Activity activity = link.GetSourceActivity();
-                    activity.DeleteLink(link);
+                    link.GetSourceActivity().DeleteLink(link);
 
-                    Activity activity2 = link.GetDestinationActivity();
-                    activity2.DeleteLink(link);
+                    link.GetDestinationActivity().DeleteLink(link);
                 } else {
-                    Activity activity1 = item as Activity;
-                    if (activity1 != null) {
+                    Activity activity = item as Activity;
+                    if (activity != null) {
                         // The far ends' lists change; the step's own lists, iterated here, do not.
-                        foreach (Link link1 in activity1.succLinks) {
-                            itemsArray.Remove(link1);
-                            if (link1.GetDestinationActivity() != activity1)
-                                link1.GetDestinationActivity().DeleteLink(link1);
+                        foreach (Link succLink in activity.succLinks) {
+                            itemsArray.Remove(succLink);
+                            if (succLink.GetDestinationActivity() != activity)
+                                succLink.GetDestinationActivity().DeleteLink(succLink);
                         }
 
-                        foreach (Link link2 in activity1.predLinks) {
-                            itemsArray.Remove(link2);
-                            if (link2.GetSourceActivity() != activity1)
-                                link2.GetSourceActivity().DeleteLink(link2);
+                        foreach (Link predLink in activity.predLinks) {
+                            itemsArray.Remove(predLink);
+                            if (predLink.GetSourceActivity() != activity)
+                                predLink.GetSourceActivity().DeleteLink(predLink);
                         }
                     } 
                 }
