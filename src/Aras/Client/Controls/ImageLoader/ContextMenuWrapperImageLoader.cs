@@ -14,11 +14,11 @@ namespace Aras.Client.Controls.ImageLoader
         private ContextMenuStrip contextMenuStrip;
         
         internal ContextMenuWrapperImageLoader(string imageUrl, 
-            ToolStripMenuItemWrapper wfoToolStripMenuItem, ContextMenuStrip contextMenuStrip) :
+            ToolStripMenuItemWrapper toolStripMenuItemWrapper, ContextMenuStrip contextMenuStrip) :
             base(contextMenuStrip, new String[] { imageUrl })
         {
             this.imageUrl = imageUrl;
-            this.toolStripMenuItemWrapper = wfoToolStripMenuItem;
+            this.toolStripMenuItemWrapper = toolStripMenuItemWrapper;
             this.contextMenuStrip = contextMenuStrip;
         }
 

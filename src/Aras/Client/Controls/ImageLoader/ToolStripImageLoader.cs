@@ -15,13 +15,13 @@ namespace Aras.Client.Controls.ImageLoader
         private ToolStrip toolStrip;
 
         internal ToolStripImageLoader(string imageUrl, 
-            ToolStripMenuItemWrapper wfoToolStripMenuItem, 
+            ToolStripMenuItemWrapper toolStripMenuItemWrapper, 
             ToolStrip toolStrip) :
             base(toolStrip, new String[] { imageUrl })
         {
             this.imageUrl = imageUrl;
             this.toolStrip = toolStrip;
-            this.toolStripMenuItemWrapper = wfoToolStripMenuItem;
+            this.toolStripMenuItemWrapper = toolStripMenuItemWrapper;
         }
 
         /// <summary>
