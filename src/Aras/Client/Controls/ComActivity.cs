@@ -78,7 +78,7 @@ namespace Aras.Client.Controls
         {
             // The hit region grows by 2 px on every side so the 3x3 selection handles drawn at the
             // corners count as inside. The prec argument is not used here.
-            Rectangle rect = new Rectangle(this.shapeObject.X, this.shapeObject.Y, this.shapeObject.Width, this.shapeObject.Height);
+            Rectangle rect = this.shapeObject;
             rect.Offset(-2, -2);
             rect.Width += 4;
             rect.Height += 4;
