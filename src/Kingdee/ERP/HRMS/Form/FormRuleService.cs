@@ -57,7 +57,6 @@ namespace Kingdee.ERP.HRMS.Form {
 								VALUES (?, ?, ?, ?)
 							";
             Guid id = Guid.NewGuid();
-            string sqlw = sql;
             // Name is sent at most 50 characters, Layout 2000 and Description 500, matching the
             // sizes given to the parameters.
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
@@ -66,7 +65,7 @@ namespace Kingdee.ERP.HRMS.Form {
 																	 , DbUtils.MakeNVarCharInParam("Layout", layout, 2000)
 																	 , DbUtils.MakeNVarCharInParam("Description", description, 500)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
 
@@ -81,10 +80,9 @@ namespace Kingdee.ERP.HRMS.Form {
 								delete from Frm_Forms
 									where Id = ?
 							";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", formId)};
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
 
         }
 

@@ -24,12 +24,11 @@ namespace Kingdee.ERP.HRMS.Form {
 									(Id,InnerHtml)
 								VALUES (?, ?)
 							";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", html)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -43,10 +42,9 @@ namespace Kingdee.ERP.HRMS.Form {
 								delete from Frm_HtmlContainerControls
 									where Id = ?
 							";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", formId)};
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlControlRuleService srv = new HtmlControlRuleService();
             srv.DropHtmlControl(formId);
         }

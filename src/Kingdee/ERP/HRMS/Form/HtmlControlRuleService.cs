@@ -31,14 +31,13 @@ using Kingdee.ERP.HRMS.Data;
 							(Id,Disabled,Style,TagName  )
 						VALUES (?, ?, ?, ?)
 					";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																	 , DbUtils.MakeBitInParam("Disabled", isDisabled)
 																	 , DbUtils.MakeNVarCharInParam("Style", XmlUtils.GetString(node,"style"), 500)
 																	 , DbUtils.MakeNVarCharInParam("TagName", node.Name, 50)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
 
@@ -52,11 +51,10 @@ using Kingdee.ERP.HRMS.Data;
 						DELETE FROM Frm_HtmlControls
 							WHERE Id= ?
 						";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", literalId)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             FormItemRuleService srv = new FormItemRuleService();
             srv.DropRootFormItem(literalId);
         }
@@ -76,12 +74,11 @@ using Kingdee.ERP.HRMS.Data;
             else {
                 isDisabled = (bool)value;
             }
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeBitInParam("Disabled", isDisabled)
 																	 , DbUtils.MakeGuidInParam("Id", itemId)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
         }
     }
 }

@@ -26,12 +26,11 @@ namespace Kingdee.ERP.HRMS.Form {
 									(Id,InnerHtml)
 								VALUES (?, ?)
 							";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", xx)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -45,10 +44,9 @@ namespace Kingdee.ERP.HRMS.Form {
 								delete from Frm_HtmlGenericControls
 									where Id = ?
 							";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", formId)};
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlControlRuleService srv = new HtmlControlRuleService();
             srv.DropHtmlControl(formId);
         }

@@ -41,7 +41,6 @@ namespace Kingdee.ERP.HRMS.Form {
 						(Id,Align,Alt,Border,Height,Src,Width )
 					VALUES (?, ?, ?, ?, ?, ?, ?)
 				";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]
 												{
 													DbUtils.MakeGuidInParam("Id", id)
@@ -52,7 +51,7 @@ namespace Kingdee.ERP.HRMS.Form {
 													, DbUtils.MakeNVarCharInParam("Src",  src , 500)
 													, DbUtils.MakeNVarCharInParam("Width",  width , 50)
 												};
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -65,11 +64,10 @@ namespace Kingdee.ERP.HRMS.Form {
 					DELETE FROM Frm_HtmlImages
 						WHERE Id= ?
 					";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlControlRuleService srv = new HtmlControlRuleService();
             srv.DropHtmlControl(id);
         }

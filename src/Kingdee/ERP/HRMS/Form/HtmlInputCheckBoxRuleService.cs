@@ -25,12 +25,11 @@ using Kingdee.ERP.HRMS.Data;
 						(Id,Checked )
 					VALUES (?, ?)
 				";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																	 , chk==null ? DbUtils.MakeBitInParam("Checked", (object)null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -43,11 +42,10 @@ using Kingdee.ERP.HRMS.Data;
 					DELETE FROM Frm_HtmlInputCheckBoxes
 						WHERE Id= ?
 					";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlInputControlRuleService srv = new HtmlInputControlRuleService();
             srv.DropHtmlInputControl(id);
         }

@@ -32,7 +32,6 @@ namespace Kingdee.ERP.HRMS.Form {
 						(Id,MaxLength,ControlSize,Accept)
 					VALUES (?, ?, ?, ?)
 				";
-            string sqlw = sql;
 
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
@@ -40,7 +39,7 @@ namespace Kingdee.ERP.HRMS.Form {
 																	 , size==null ? DbUtils.MakeInt32InParam("ControlSize"): DbUtils.MakeInt32InParam("ControlSize", int.Parse(size))
 																	 , DbUtils.MakeNVarCharInParam("Accept", accept, 50)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -53,11 +52,10 @@ namespace Kingdee.ERP.HRMS.Form {
 					DELETE FROM Frm_HtmlInputFiles
 						WHERE Id= ?
 					";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlInputControlRuleService srv = new HtmlInputControlRuleService();
             srv.DropHtmlInputControl(id);
         }

@@ -25,13 +25,12 @@ namespace Kingdee.ERP.HRMS.Form {
 						(Id,Checked,InputValue)
 					VALUES (?, ?, ?)
 				";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																	 , chk==null ? DbUtils.MakeBitInParam("Checked", (object)null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
 																	 , DbUtils.MakeNVarCharInParam("InputValue", XmlUtils.GetAttributeIgnoreCase(node, "value"), 50)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             return id;
         }
         /// <summary>
@@ -44,11 +43,10 @@ namespace Kingdee.ERP.HRMS.Form {
 					DELETE FROM Frm_HtmlInputRadioButtons
 						WHERE Id= ?
 					";
-            string sqlw = sql;
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
 																 };
-            this.RunCommand(sqlw, ParamList);
+            this.RunCommand(sql, ParamList);
             HtmlInputControlRuleService srv = new HtmlInputControlRuleService();
             srv.DropHtmlInputControl(id);
         }
