@@ -35,18 +35,18 @@ namespace Kingdee.ERP.HRMS.Form {
         /// DropHtmlContainerControl
         /// </summary>
         [AutoComplete]
-        public void DropHtmlContainerControl(Guid formId) {
-            // The parameter named formId is the control's item id. The container row goes first,
+        public void DropHtmlContainerControl(Guid itemId) {
+            // The parameter named itemId is the control's item id. The container row goes first,
             // then the lower layers beneath it.
             string sql = @"
 								delete from Frm_HtmlContainerControls
 									where Id = ?
 							";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
-																	 DbUtils.MakeGuidInParam("Id", formId)};
+																	 DbUtils.MakeGuidInParam("Id", itemId)};
             this.RunCommand(sql, ParamList);
             HtmlControlRuleService srv = new HtmlControlRuleService();
-            srv.DropHtmlControl(formId);
+            srv.DropHtmlControl(itemId);
         }
     }
 }

@@ -45,18 +45,18 @@ using Kingdee.ERP.HRMS.Data;
         /// DropHtmlControl
         /// </summary>
         [AutoComplete]
-        public void DropHtmlControl(Guid literalId) {
+        public void DropHtmlControl(Guid itemId) {
             // Deletes this layer, then the base form item, so the item row is removed last.
             string sql = @"
 						DELETE FROM Frm_HtmlControls
 							WHERE Id= ?
 						";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
-																	 DbUtils.MakeGuidInParam("Id", literalId)
+																	 DbUtils.MakeGuidInParam("Id", itemId)
 																 };
             this.RunCommand(sql, ParamList);
             FormItemRuleService srv = new FormItemRuleService();
-            srv.DropRootFormItem(literalId);
+            srv.DropRootFormItem(itemId);
         }
 
         [AutoComplete]

@@ -37,18 +37,18 @@ namespace Kingdee.ERP.HRMS.Form {
         /// DropHtmlGenericControl
         /// </summary>
         [AutoComplete]
-        public void DropHtmlGenericControl(Guid formId) {
-            // The parameter named formId is the control's item id; the generic row is deleted
+        public void DropHtmlGenericControl(Guid itemId) {
+            // The parameter named itemId is the control's item id; the generic row is deleted
             // before the base layers.
             string sql = @"
 								delete from Frm_HtmlGenericControls
 									where Id = ?
 							";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
-																	 DbUtils.MakeGuidInParam("Id", formId)};
+																	 DbUtils.MakeGuidInParam("Id", itemId)};
             this.RunCommand(sql, ParamList);
             HtmlControlRuleService srv = new HtmlControlRuleService();
-            srv.DropHtmlControl(formId);
+            srv.DropHtmlControl(itemId);
         }
     }
 }

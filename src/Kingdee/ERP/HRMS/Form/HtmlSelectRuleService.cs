@@ -58,18 +58,18 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The formId argument is the select's own item id, the same id that was returned by
+        /// The itemId argument is the select's own item id, the same id that was returned by
         /// CreateHtmlSelect.
         /// </summary>
         [AutoComplete]
-		public void DropHtmlSelect(Guid formId)
+		public void DropHtmlSelect(Guid itemId)
 		{
 			// The select row goes first and the container control row after it, the reverse of the
 			// order used on create.
 			string sql="\r\n\t\t\t\t\t\t\t\tdelete from Frm_HtmlSelects\r\n\t\t\t\t\t\t\t\t\twhere Id = ?\r\n\t\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",formId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			HtmlContainerControlRuleService controlService=new HtmlContainerControlRuleService();
-			controlService.DropHtmlContainerControl(formId);
+			controlService.DropHtmlContainerControl(itemId);
 		}
 	}
 }

@@ -62,16 +62,16 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The formId argument is the cell's item id; the cell row is deleted before its container
+        /// The itemId argument is the cell's item id; the cell row is deleted before its container
         /// control row.
         /// </summary>
         [AutoComplete]
-		public void DropHtmlTableCell(Guid formId)
+		public void DropHtmlTableCell(Guid itemId)
 		{
 			string sql="\r\n\t\t\t\t\t\t\t\tdelete from Frm_HtmlTableCells\r\n\t\t\t\t\t\t\t\t\twhere Id = ?\r\n\t\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",formId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			HtmlContainerControlRuleService controlService=new HtmlContainerControlRuleService();
-			controlService.DropHtmlContainerControl(formId);
+			controlService.DropHtmlContainerControl(itemId);
 		}
 	}
 }

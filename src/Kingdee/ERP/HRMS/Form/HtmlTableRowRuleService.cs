@@ -50,16 +50,16 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The formId argument is the row's item id; the derived row is removed before the
+        /// The itemId argument is the row's item id; the derived row is removed before the
         /// container control row.
         /// </summary>
         [AutoComplete]
-		public void DropHtmlTableRow(Guid formId)
+		public void DropHtmlTableRow(Guid itemId)
 		{
 			string sql="\r\n\t\t\t\t\t\t\t\tdelete from Frm_HtmlTableRows\r\n\t\t\t\t\t\t\t\t\twhere Id = ?\r\n\t\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",formId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			HtmlContainerControlRuleService controlService=new HtmlContainerControlRuleService();
-			controlService.DropHtmlContainerControl(formId);
+			controlService.DropHtmlContainerControl(itemId);
 		}
 	}
 }

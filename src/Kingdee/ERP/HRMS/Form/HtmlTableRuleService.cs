@@ -58,16 +58,16 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The formId argument is the table's item id; the table row is deleted before its
+        /// The itemId argument is the table's item id; the table row is deleted before its
         /// container control row.
         /// </summary>
         [AutoComplete]
-		public void DropHtmlTable(Guid formId)
+		public void DropHtmlTable(Guid itemId)
 		{
 			string sql="\r\n\t\t\t\t\t\t\t\tdelete from Frm_HtmlTables\r\n\t\t\t\t\t\t\t\t\twhere Id = ?\r\n\t\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",formId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			HtmlContainerControlRuleService controlService=new HtmlContainerControlRuleService();
-			controlService.DropHtmlContainerControl(formId);
+			controlService.DropHtmlContainerControl(itemId);
 		}
 	}
 }

@@ -45,16 +45,16 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The formId argument is the text area's item id; its row is removed before the container
+        /// The itemId argument is the text area's item id; its row is removed before the container
         /// control row.
         /// </summary>
         [AutoComplete]
-		public void DropHtmlTextArea(Guid formId)
+		public void DropHtmlTextArea(Guid itemId)
 		{
 			string sql="\r\n\t\t\t\t\t\t\t\tdelete from Frm_HtmlTextAreas\r\n\t\t\t\t\t\t\t\t\twhere Id = ?\r\n\t\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",formId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			HtmlContainerControlRuleService controlService=new HtmlContainerControlRuleService();
-			controlService.DropHtmlContainerControl(formId);
+			controlService.DropHtmlContainerControl(itemId);
 		}
 	}
 }

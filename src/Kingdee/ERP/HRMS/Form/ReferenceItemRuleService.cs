@@ -37,16 +37,16 @@ namespace Kingdee.ERP.HRMS.Form
 		}
 
         /// <summary>
-        /// The literalId argument is the reference item's id. The reference row is deleted before
+        /// The itemId argument is the reference item's id. The reference row is deleted before
         /// its root form item.
         /// </summary>
         [AutoComplete]
-		public void DropReferenceItem(Guid literalId)
+		public void DropReferenceItem(Guid itemId)
 		{
 			string sql="\r\n\t\t\t\t\t\tDELETE FROM Frm_ReferenceItems\r\n\t\t\t\t\t\t\tWHERE Id= ?\r\n\t\t\t\t\t\t";
-			RunCommand(sql,DbUtils.MakeGuidInParam("Id",literalId));
+			RunCommand(sql,DbUtils.MakeGuidInParam("Id",itemId));
 			FormItemRuleService itemService=new FormItemRuleService();
-			itemService.DropRootFormItem(literalId);
+			itemService.DropRootFormItem(itemId);
 		}
 	}
 }
