@@ -382,8 +382,6 @@ namespace Kingdee.ERP.HRMS.Form
 		private Guid CreateHtmlControlInternal(Guid frmId, int itemType, Guid parentId,
 			string tagName, bool disabled)
 		{
-			FormItemRuleService svr = new FormItemRuleService();
-			
 			// The base Frm_FormItems row is written first, and the Frm_HtmlControls row reuses its
 			// id.
 			Guid itemId = CreateFormItem(frmId, itemType, parentId);
@@ -476,8 +474,6 @@ namespace Kingdee.ERP.HRMS.Form
 			new DbInfo().RunSelectCommand(strSQL, out result,
 				DbUtils.MakeGuidInParam("ParentId", frmItemId)
 				);
-
-			frmItemId.ToString();
 
 			// Children are dropped first, depth first, so no item is deleted while rows still name
 			// it as their parent.
@@ -621,18 +617,17 @@ namespace Kingdee.ERP.HRMS.Form
 				DbUtils.MakeGuidInParam("Id", formItemId));
 
 		}
-		public bool ExistActor(Guid formItemId, Guid activityIds)
+		public bool ExistActor(Guid formItemId, Guid activityId)
 		{
 			string strSQL = @"
 								select count(*) from Frm_FormItemActivities								
 								WHERE FormItemId = ? AND ActivityId = ?
 								";
 			// Returns true when at least one row links this item to this activity.
-			object obj = new DbInfo().RunScalarCommand(strSQL,
+			int count = (int)new DbInfo().RunScalarCommand(strSQL,
 				DbUtils.MakeGuidInParam("FormItemId", formItemId),
-				DbUtils.MakeGuidInParam("ActivityId", activityIds));
-			int Result =   (int)obj ;
-			if (Result > 0) return true;
+				DbUtils.MakeGuidInParam("ActivityId", activityId));
+			if (count > 0) return true;
 			return false;
 		}
 		[AutoComplete]
