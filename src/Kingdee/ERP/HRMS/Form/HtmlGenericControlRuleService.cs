@@ -17,10 +17,10 @@ namespace Kingdee.ERP.HRMS.Form {
         public Guid CreateHtmlGenericControl(Guid frmId, Guid parentId, int typeCode, XmlNode node) {
             HtmlControlRuleService srv = new HtmlControlRuleService();
             Guid id = srv.CreateHtmlControl(frmId, parentId, typeCode, node);
-            string xx;
+            string innerHtml;
             // The text comes from an "innerhtml" value read with exact case, not from the node's
             // own inner XML.
-            XmlUtils.GetValue(node, "innerhtml", out xx);
+            XmlUtils.GetValue(node, "innerhtml", out innerHtml);
             string sql = @"
 								INSERT INTO Frm_HtmlGenericControls
 									(Id,InnerHtml)
@@ -28,7 +28,7 @@ namespace Kingdee.ERP.HRMS.Form {
 							";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
-																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", xx)
+																	 , DbUtils.MakeLongVarWCharInParam("InnerHtml", innerHtml)
 																 };
             this.RunCommand(sql, ParamList);
             return id;
