@@ -98,17 +98,17 @@ namespace Kingdee.ERP.HRMS.Form {
         private void DropFormRows(Guid formId) {
             // Only top-level items (ParentId null) are listed here, so DropFormItem is relied on
             // to remove each item's children.
-            DbInfo rule = new DbInfo();
+            DbInfo dbInfo = new DbInfo();
             string sql = @"
 					SELECT ID FROM Frm_FormItems
 							WHERE ParentId is null and FormId = ?
 					";
-            DataTable dtFormId;
-            rule.RunSelectCommand(sql, out dtFormId, new IDbDataParameter[] { DbUtils.MakeGuidInParam("FormId", formId) });
-            FormItemRuleService baseRule = new FormItemRuleService();
+            DataTable rootItems;
+            dbInfo.RunSelectCommand(sql, out rootItems, new IDbDataParameter[] { DbUtils.MakeGuidInParam("FormId", formId) });
+            FormItemRuleService itemRule = new FormItemRuleService();
             // A form with no items skips the loop and only the form row is deleted.
-            foreach (DataRow row in dtFormId.Rows) {
-                baseRule.DropFormItem(DbUtils.GetGuidValue(row[0]));
+            foreach (DataRow row in rootItems.Rows) {
+                itemRule.DropFormItem(DbUtils.GetGuidValue(row[0]));
             }
             // drop form
             DropRootForm(formId);
