@@ -460,19 +460,19 @@ namespace Kingdee.ERP.HRMS.Form
 
 		public FormItemType GetItemType(Guid frmItemId)
 		{
-			object retObj;
+			object typeCode;
 			string sqlString = @"
 					SELECT Type_ 
 						FROM Frm_FormItems 
 							WHERE Id = ?
 				";
 
-			retObj = DbUtils.RunScalarCommand(
+			typeCode = DbUtils.RunScalarCommand(
 				sqlString,
 				Isolation.ReadCommitted,
                 DbUtils.MakeGuidInParam("Id", frmItemId));
 			// The stored Type_ integer is cast directly to FormItemType.
-			return (FormItemType)(DbUtils.GetInt32Value(retObj));
+			return (FormItemType)(DbUtils.GetInt32Value(typeCode));
 		}
 
 		public int SetItemSequence(FormItem frmItem, int sequence)
