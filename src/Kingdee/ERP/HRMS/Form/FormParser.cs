@@ -172,7 +172,6 @@ namespace Kingdee.ERP.HRMS.Form
                 Regex optionRegex = new Regex(pattern, RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 MatchCollection optionMatches = optionRegex.Matches(match.Groups["content"].Value);
 
-                XmlDocument doc = elm.OwnerDocument;
                 if (optionMatches.Count > 0)
                 {
                     foreach (Match optionMatch in optionMatches)
@@ -402,8 +401,6 @@ namespace Kingdee.ERP.HRMS.Form
 
             foreach (Match m in matches)
             {
-                string value = m.Value;
-
                 sb.Append(htmlText, prevIndex, m.Index - prevIndex);
                 sb.Append(m.Groups[1].Value);
                 sb.Append(token);
@@ -437,8 +434,6 @@ namespace Kingdee.ERP.HRMS.Form
             int prevIndex = 0;
             foreach (Match m in matches)
             {
-                string value = m.Value;
-
                 sb.Append(htmlText, prevIndex, m.Index - prevIndex);
                 sb.Append(m.Groups[1].Value);
                 // A literal "___N___" already present in the source could match here and pull in

@@ -18,9 +18,9 @@ namespace Kingdee.ERP.HRMS.Form
         public static DataTable CreateDataTable(string tableName)
         {
             DataTable dt = new DataTable(tableName);
-            DataColumn col2 = dt.Columns.Add("ItemId", typeof(Guid));
-            col2.AllowDBNull = false;
-            col2.Unique = true;
+            DataColumn itemIdColumn = dt.Columns.Add("ItemId", typeof(Guid));
+            itemIdColumn.AllowDBNull = false;
+            itemIdColumn.Unique = true;
             dt.Columns.Add("ItemValue", typeof(string));
 
             return dt;
@@ -208,8 +208,6 @@ namespace Kingdee.ERP.HRMS.Form
 
             foreach (Match m in matches)
             {
-                string value = m.Value;
-
                 sb.Append(htmlText, prevIndex, m.Index - prevIndex);
                 sb.Append('<');
                 sb.Append(m.Groups["name"].Value);
@@ -270,8 +268,6 @@ namespace Kingdee.ERP.HRMS.Form
 
             foreach (Match m in matches)
             {
-                string value = m.Value;
-
                 sb.Append(htmlText, prevIndex, m.Index - prevIndex);
                 sb.Append(m.Groups[1].Value);
                 sb.Append(token);
@@ -303,8 +299,6 @@ namespace Kingdee.ERP.HRMS.Form
             int prevIndex = 0;
             foreach (Match m in matches)
             {
-                string value = m.Value;
-
                 sb.Append(htmlText, prevIndex, m.Index - prevIndex);
                 sb.Append(m.Groups[1].Value);
                 sb.Append(values[int.Parse(m.Groups["value"].Value)]);
