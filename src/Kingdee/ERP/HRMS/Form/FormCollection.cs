@@ -5,13 +5,13 @@ namespace Kingdee.ERP.HRMS.Form {
 
 	public class FormCollection : ICollection
 	{
-		private ArrayList _arrayList;
+		private ArrayList _items;
 
 		#region Ctor
 
 		public FormCollection()
 		{
-			this._arrayList = new ArrayList();
+			this._items = new ArrayList();
 		}
 
 		/// <summary>
@@ -23,10 +23,10 @@ namespace Kingdee.ERP.HRMS.Form {
 			if (dataTable == null)
 				throw new ArgumentNullException("dataTable");
 			
-			this._arrayList = new ArrayList(dataTable.Rows.Count);
+			this._items = new ArrayList(dataTable.Rows.Count);
 			foreach (DataRow dataRow in dataTable.Rows)
 			{
-				this._arrayList.Add(new Form(dataRow));
+				this._items.Add(new Form(dataRow));
 			}
 		}
 
@@ -36,7 +36,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get 
 			{
-				return this._arrayList.Count;
+				return this._items.Count;
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get 
 			{
-				return this._arrayList.IsSynchronized;
+				return this._items.IsSynchronized;
 			}
 		}
 
@@ -54,13 +54,13 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get 
 			{
-				return this._arrayList.SyncRoot;
+				return this._items.SyncRoot;
 			}
 		}
 
 		public void CopyTo(Array array, int index)
 		{
-			this._arrayList.CopyTo(array, index);
+			this._items.CopyTo(array, index);
 		}
 
 		#endregion
@@ -69,7 +69,7 @@ namespace Kingdee.ERP.HRMS.Form {
 
 		public IEnumerator GetEnumerator()
 		{
-			return this._arrayList.GetEnumerator();
+			return this._items.GetEnumerator();
 		}
 
 		#endregion
@@ -78,7 +78,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get 
 			{
-				return (Form)this._arrayList[index];
+				return (Form)this._items[index];
 			}
 		}
 
@@ -90,7 +90,7 @@ namespace Kingdee.ERP.HRMS.Form {
         {
             get
             {
-                foreach(Form form in _arrayList) {
+                foreach(Form form in _items) {
                     if (form.Name == formName)
                         return form;
                 }

@@ -25,17 +25,17 @@ namespace Kingdee.ERP.HRMS.Form {
 	/// </summary>
 	public class FormItemAttributeCollection : ICollection
 	{
-		private ArrayList _arrayList;
+		private ArrayList _items;
 
 		public FormItemAttributeCollection(DataTable dataTable)
 		{
 			if (dataTable == null)
 				throw new ArgumentNullException("dataTable");
 
-			this._arrayList = new ArrayList(dataTable.Rows.Count);
+			this._items = new ArrayList(dataTable.Rows.Count);
 			foreach (DataRow dataRow in dataTable.Rows)
 			{
-				this._arrayList.Add(new FormItemAttribute(dataRow));
+				this._items.Add(new FormItemAttribute(dataRow));
 			}
 		}
 
@@ -43,7 +43,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.Count;
+				return this._items.Count;
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return (FormItemAttribute)this._arrayList[index];
+				return (FormItemAttribute)this._items[index];
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.IsSynchronized;
+				return this._items.IsSynchronized;
 			}
 		}
 
@@ -67,18 +67,18 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.SyncRoot;
+				return this._items.SyncRoot;
 			}
 		}
 
 		public void CopyTo(Array array, int index)
 		{
-			this._arrayList.CopyTo(array, index);
+			this._items.CopyTo(array, index);
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			return this._arrayList.GetEnumerator();
+			return this._items.GetEnumerator();
 		}
 	}
 }

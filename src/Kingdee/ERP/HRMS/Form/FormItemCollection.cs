@@ -8,17 +8,17 @@ namespace Kingdee.ERP.HRMS.Form {
 	/// </summary>
 	public class FormItemCollection : ICollection
 	{
-		private ArrayList _arrayList;
+		private ArrayList _items;
 
 		public FormItemCollection(DataTable dataTable)
 		{
 			if (dataTable == null)
 				throw new ArgumentNullException("dataTable");
 
-			this._arrayList = new ArrayList(dataTable.Rows.Count);
+			this._items = new ArrayList(dataTable.Rows.Count);
 			foreach (DataRow dataRow in dataTable.Rows)
 			{
-				this._arrayList.Add(FormItemFactory.Instance.GetFormItem(dataRow));
+				this._items.Add(FormItemFactory.Instance.GetFormItem(dataRow));
 			}
 		}
 
@@ -27,10 +27,10 @@ namespace Kingdee.ERP.HRMS.Form {
 			if (dataRows == null)
 				throw new ArgumentNullException("dataRows");
 
-			this._arrayList = new ArrayList(dataRows.Length);
+			this._items = new ArrayList(dataRows.Length);
 			foreach (DataRow dataRow in dataRows)
 			{
-				this._arrayList.Add(FormItemFactory.Instance.GetFormItem(dataRow, form));
+				this._items.Add(FormItemFactory.Instance.GetFormItem(dataRow, form));
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.Count;
+				return this._items.Count;
 			}
 		}
 
@@ -46,7 +46,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return (FormItem)this._arrayList[index];
+				return (FormItem)this._items[index];
 			}
 		}
 
@@ -54,7 +54,7 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.IsSynchronized;
+				return this._items.IsSynchronized;
 			}
 		}
 
@@ -62,18 +62,18 @@ namespace Kingdee.ERP.HRMS.Form {
 		{
 			get
 			{
-				return this._arrayList.SyncRoot;
+				return this._items.SyncRoot;
 			}
 		}
 
 		public void CopyTo(Array array, int index)
 		{
-			this._arrayList.CopyTo(array, index);
+			this._items.CopyTo(array, index);
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			return this._arrayList.GetEnumerator();
+			return this._items.GetEnumerator();
 		}
 	}
 }
