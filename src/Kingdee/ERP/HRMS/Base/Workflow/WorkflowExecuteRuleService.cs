@@ -98,13 +98,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
             // The values are positional: the new initiator fills the SET placeholder first, then
             // the Id fills the WHERE placeholder. Swapping them would update the wrong column with
             // the wrong value.
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 					{
 						DbUtils.MakeGuidInParam("InitiatorEmId", initiatorEmployeeId),
 						DbUtils.MakeGuidInParam("Id", processInstanceId)
 					};
 
-            RunCommand(sql, when);
+            RunCommand(sql, prams);
         }
         /// <summary>
         /// 清除指定活动实例的所有执行者
@@ -143,13 +143,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 
             // The order must follow the SQL placeholders: OperationTime, then OperationType, then
             // Id.
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
                             DbUtils.MakeDateTimeInParam("OperationTime", time),
                             DbUtils.MakeInt32InParam("OperationType",operationType),
 							DbUtils.MakeGuidInParam("Id", activityId)
 						}; 
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 设置活动实例的运行状态。
@@ -166,13 +166,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						set State = ?
 							where Id = ? ";
 
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeInt32InParam("State", stateCode),
 							DbUtils.MakeGuidInParam("Id", activityId)
 						};
 
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 设置活动实例的数据。
@@ -189,12 +189,12 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						set InstanceData = ?
 							where Id = ? ";
 
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeLongVarWCharInParam("InstanceData", instancedata),
 							DbUtils.MakeGuidInParam("Id", activityId)
 						};
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 删除指定的活动实例。
@@ -303,12 +303,12 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 					update Wf_ActivityInstances
 						set FormData = ?
 							where Id = ? ";
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeLongVarWCharInParam("FormData", formData),
 							DbUtils.MakeGuidInParam("Id", activityInstId)
 						};
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         #endregion
 
@@ -450,13 +450,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						set State = ?
 							where Id = ? ";
 
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeInt32InParam("State", stateCode),
 							DbUtils.MakeGuidInParam("Id", procInstId)
 						};
 
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 设置流程实例的数据。
@@ -473,12 +473,12 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						set InstanceData = ?
 							where Id = ? ";
 
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeLongVarWCharInParam("InstanceData", instancedata),
 							DbUtils.MakeGuidInParam("Id", processId)
 						};
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 删除指定的流程实例。
@@ -548,7 +548,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
             // Business data lives outside the workflow tables, so it is removed through the
             // enactment service rather than by a direct DELETE here. It goes first, while the
             // process row it points at still exists.
-            WorkflowEnactmentRuleService sds = new WorkflowEnactmentRuleService();
+            WorkflowEnactmentRuleService enactRule = new WorkflowEnactmentRuleService();
             DbInfo db = new DbInfo();
             ///////////////////////////////
             // 查找所有的业务数据并删除。
@@ -561,7 +561,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
                 DbUtils.MakeGuidInParam("ProcInstId", procInstId));
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                sds.DropServiceData((Guid)dt.Rows[i][0]);
+                enactRule.DropServiceData((Guid)dt.Rows[i][0]);
             }
 
             ///////////////////////////////
@@ -648,12 +648,12 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 					update Wf_ProcessInstances
 						set FormData = ?
 							where Id = ? ";
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeLongVarWCharInParam("FormData", formData),
 							DbUtils.MakeGuidInParam("Id", processInstId)
 						};
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 设置指定流程实例的运行状态。
@@ -870,13 +870,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						set Status = ?
 							where Id = ? ";
 
-            IDbDataParameter[] when =
+            IDbDataParameter[] prams =
 						{
 							DbUtils.MakeInt32InParam("Status", statusCode),
 							DbUtils.MakeGuidInParam("Id", workItemId)
 						};
 
-            this.RunCommand(cmd, when);
+            this.RunCommand(cmd, prams);
         }
         /// <summary>
         /// 删除指定的工作项。
