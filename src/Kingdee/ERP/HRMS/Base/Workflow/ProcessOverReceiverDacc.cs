@@ -135,47 +135,46 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			return id;
 		}
 		// 参数为主键
-		public static void DeleteRecord(Guid guid)
+		public static void DeleteRecord(Guid id)
 		{
 			ProcessOverReceiverDacc dacc = new ProcessOverReceiverDacc();
-			dacc.DeleteRecordX(guid);
+			dacc.DeleteRecordX(id);
 		}
 		/// <summary>
 		/// 删除指定主键的接收人记录
 		/// </summary>
-		/// <param name="guid"></param>
+		/// <param name="id"></param>
 		[AutoComplete]
-		public void DeleteRecordX(Guid guid)
+		public void DeleteRecordX(Guid id)
 		{
-			ProcessOverReceiverDacc dacc = new ProcessOverReceiverDacc();
 			// An empty key is ignored silently, while the create and lookup methods throw on empty
 			// IDs.
-			if (guid != Guid.Empty)
+			if (id != Guid.Empty)
 			{
 				string sqlCmd = @"
 						DELETE Wf_ProcessOverReceivers 
-						WHERE ID = '" + guid.ToString() + "'";
+						WHERE ID = '" + id.ToString() + "'";
 				base.RunCommand(sqlCmd);
 			}
 		}
-		public static void DeleteRecordOfProcess(Guid guid)
+		public static void DeleteRecordOfProcess(Guid processId)
 		{
 			ProcessOverReceiverDacc dacc = new ProcessOverReceiverDacc();
-			dacc.DeleteRecordOfProcessX(guid);
+			dacc.DeleteRecordOfProcessX(processId);
 		}
 		/// <summary>
 		/// 删除相关流程实例下的接收人记录
 		/// </summary>
-		/// <param name="guid"></param>
+		/// <param name="processId"></param>
 		[AutoComplete]
-		public void DeleteRecordOfProcessX(Guid guid)
+		public void DeleteRecordOfProcessX(Guid processId)
 		{
 			// An empty process ID deletes nothing and raises no error.
-			if (guid != Guid.Empty)
+			if (processId != Guid.Empty)
 			{
 				string sqlCmd = @"
                           DELETE Wf_ProcessOverReceivers 
-                          WHERE ProcessID = '" + guid.ToString() + "'";
+                          WHERE ProcessID = '" + processId.ToString() + "'";
 				base.RunCommand(sqlCmd);
 			}
 		}
@@ -190,14 +189,14 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			// A null or empty list throws instead of doing nothing.
 			if (guids != null && guids.Count > 0)
 			{
-				foreach (object obj in guids)
+				foreach (object item in guids)
 				{
-					if (obj is Guid)
+					if (item is Guid)
 					{
 						// Each item goes through a new component that requires a transaction, so
 						// it enlists in the current one. A non-Guid item further on throws, and
 						// the deletes already done roll back with it.
-						DeleteRecord((Guid)obj);
+						DeleteRecord((Guid)item);
 					}
 					else
 						throw new ArgumentException("Argument must be array of Guids");
