@@ -870,7 +870,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		[System.EnterpriseServices.AutoComplete]
 		internal void CreateProcess(Guid processId, System.Xml.XmlDocument xmlDoc)
 		{
-			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header") as System.Xml.XmlNode;
+			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header");
 
 			CreateProcessBaseInfo(processId, node);
 
@@ -1105,7 +1105,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				throw new Exception("Process not exist.");
 			}
 
-			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header") as System.Xml.XmlNode;
+			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header");
 			
 			DbUtils.InTransaction(() =>
 			{
@@ -1169,7 +1169,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		[System.EnterpriseServices.AutoComplete]
 		private Guid GetProcessId(System.Xml.XmlDocument xmlDoc)
 		{
-			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header") as System.Xml.XmlNode;
+			System.Xml.XmlNode node = xmlDoc.SelectSingleNode("/Process/Header");
 			return XmlUtils.GetGuid(node, "Id");
 		}
 
