@@ -1800,13 +1800,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		}
 
 		[System.EnterpriseServices.AutoComplete]
-		public void DropActivityVariant(Guid activityId)
+		public void DropActivityVariant(Guid variantId)
 		{
 			string sql = @"
 					DELETE FROM Wf_ActivityVaraints
 						WHERE (Id = ?)
 					";
-			RunCommand(sql, DbUtils.MakeGuidInParam("ID", activityId));
+			RunCommand(sql, DbUtils.MakeGuidInParam("ID", variantId));
 		}
 
 		/// <summary>
@@ -1990,13 +1990,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 		}
 
 		[System.EnterpriseServices.AutoComplete]
-		public void DropProcessVariant(Guid processId)
+		public void DropProcessVariant(Guid variantId)
 		{
 			string sql = @"
 					DELETE FROM Wf_ProcesseVariants
 						WHERE (Id = ?)
 					";
-			RunCommand(sql, DbUtils.MakeGuidInParam("ID", processId));
+			RunCommand(sql, DbUtils.MakeGuidInParam("ID", variantId));
 		}
 
 		[System.EnterpriseServices.AutoComplete]
