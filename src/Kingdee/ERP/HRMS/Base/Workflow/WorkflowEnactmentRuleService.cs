@@ -229,17 +229,17 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				startMode, finishMode, activityType, instanceMode, name.Trim(),
 				duration, durationUnit, priority, layout, description);
 
-			System.Xml.XmlNode node2;
-			node2 = node.SelectSingleNode("./WorkItemTemplate");
-			if( node2 != null )
+			System.Xml.XmlNode childNode;
+			childNode = node.SelectSingleNode("./WorkItemTemplate");
+			if( childNode != null )
 			{
-				CreateWorkItemTemplate(activityId, node2);
+				CreateWorkItemTemplate(activityId, childNode);
 			}
 
-			node2 = node.SelectSingleNode("./Attributes");
-			if( node2 != null )
+			childNode = node.SelectSingleNode("./Attributes");
+			if( childNode != null )
 			{
-				CreateActivityAttributes(activityId, node2);
+				CreateActivityAttributes(activityId, childNode);
 			}
 
 			System.Xml.XmlNodeList nl;
@@ -257,8 +257,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				string participantName;
 				XmlUtils.GetValue(nl[i], "Name", out participantName);
 
-				string description2;
-				XmlUtils.GetValue(nl[i], "Description", out description2);
+				string participantDescription;
+				XmlUtils.GetValue(nl[i], "Description", out participantDescription);
 
 				// The reference name is trimmed before lookup, so spaces around it in the XML do
 				// not matter.
@@ -270,7 +270,7 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 					throw new Exception("解释参与人信息出错。 Name is " + participantName);
 				}
 
-				AddParticipantToActivity(activityId, participantId, description2);
+				AddParticipantToActivity(activityId, participantId, participantDescription);
 			}
 
 			return activityId;
@@ -898,13 +898,13 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				CreateParticipant(processId, node);
 			}
 
-			System.Xml.XmlNode node2;
-			node2 = xmlDoc.SelectSingleNode("/Process/Header/Responsible");
-			if( node2 != null )
+			System.Xml.XmlNode nameNode;
+			nameNode = xmlDoc.SelectSingleNode("/Process/Header/Responsible");
+			if( nameNode != null )
 			{
 				// A Responsible name that matches no participant stores Guid.Empty rather than
 				// failing.
-				Guid participantId = GetParticipantId(processId, node2.InnerText);
+				Guid participantId = GetParticipantId(processId, nameNode.InnerText);
 				SetProcessResponsible(processId, participantId);
 			}
 
@@ -920,10 +920,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				CreateTransition(processId, node);
 			}
 
-			node2 = xmlDoc.SelectSingleNode("/Process/Header/StartActivity");
-			if( node2 != null )
+			nameNode = xmlDoc.SelectSingleNode("/Process/Header/StartActivity");
+			if( nameNode != null )
 			{
-				Guid actId = GetActivityId(processId, node2.InnerText);
+				Guid actId = GetActivityId(processId, nameNode.InnerText);
 				SetProcessStartActivity(processId, actId);
 
 				//创建流程使用者--用Activity名称
@@ -1055,11 +1055,11 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				DbUtils.MakeGuidInParam("Id", processId) );
 
 			// Attributes under the header replace the process's attributes.
-			System.Xml.XmlNode node2 = node.SelectSingleNode("./Attributes");
-			if( node2 != null )
+			System.Xml.XmlNode attributesNode = node.SelectSingleNode("./Attributes");
+			if( attributesNode != null )
 			{
 				RunCommand("DELETE FROM Wf_ProcessAttributes WHERE ProcessId = ?", DbUtils.MakeGuidInParam("ProcessId", processId));
-				CreateProcessAttributes(processId, node2);
+				CreateProcessAttributes(processId, attributesNode);
 			}
 		}
 		/// <summary>
@@ -1083,10 +1083,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			CreateProcess(processId, packageId, authorId, name, pubStatus, 
 				crossCompany, description, version, layout);
 
-			System.Xml.XmlNode node2 = node.SelectSingleNode("./Attributes");
-			if( node2 != null )
+			System.Xml.XmlNode attributesNode = node.SelectSingleNode("./Attributes");
+			if( attributesNode != null )
 			{
-				CreateProcessAttributes(processId, node2);
+				CreateProcessAttributes(processId, attributesNode);
 			}
 		}
 
