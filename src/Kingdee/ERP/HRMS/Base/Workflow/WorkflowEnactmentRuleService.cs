@@ -194,10 +194,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 								AND Name = ?
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("ProcessId", processId),
 				DbUtils.MakeNVarCharInParam("Name", activityName, 50) );
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 
 		/// <summary>
@@ -672,9 +672,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 							WHERE Id = ?
 						";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object status = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("Id", processId));
-			return DbUtils.GetInt32Value(obj);
+			return DbUtils.GetInt32Value(status);
 		}
 
 		/// <summary>
@@ -1127,10 +1127,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				";
 
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object count = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("Id", processId) );
 
-			return DbUtils.GetInt32Value(obj) > 0;
+			return DbUtils.GetInt32Value(count) > 0;
 		}
 
 		[System.EnterpriseServices.AutoComplete]
@@ -1438,9 +1438,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 							WHERE  Name = ?
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeNVarCharInParam("Name", packageName, 50) );
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 
 		[System.EnterpriseServices.AutoComplete]
@@ -1568,10 +1568,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						AND (ProcessId = ?)
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeNVarCharInParam("Name", processVariantName, 50),
 				DbUtils.MakeGuidInParam("ProcessId", processId));
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 
 		private Guid GetUserGroupId(string groupName)
@@ -1583,9 +1583,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 				";
 			DbInfo dbInfo = new DbInfo();
 			// Binding is by position, so the parameter named "Account" fills the Name marker.
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeNVarCharInParam("Account", groupName, 50));
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 		private Guid GetUserId(string accountName)
 		{
@@ -1595,9 +1595,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 						WHERE (Account = ?)
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeNVarCharInParam("Account", accountName, 50));
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 
 		/// <summary>
@@ -1615,10 +1615,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 								AND Name = ?
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object id = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("ProcessId", processId),
 				DbUtils.MakeNVarCharInParam("Name", participantName, 50) );
-			return DbUtils.GetGuidValue(obj);
+			return DbUtils.GetGuidValue(id);
 		}
 		[System.EnterpriseServices.AutoComplete]
 		private bool ExistsParticipant(Guid participantId)
@@ -1629,9 +1629,9 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 							WHERE Id = ?
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object count = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("Id", participantId));
-			return DbUtils.GetInt32Value(obj) > 0;
+			return DbUtils.GetInt32Value(count) > 0;
 		}
 
 		[System.EnterpriseServices.AutoComplete]
@@ -1644,10 +1644,10 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 								AND Name = ?
 				";
 			DbInfo dbInfo = new DbInfo();
-			object obj = dbInfo.RunScalarCommand(sql, 
+			object count = dbInfo.RunScalarCommand(sql, 
 				DbUtils.MakeGuidInParam("ProcessId", processId),
 				DbUtils.MakeNVarCharInParam("Name", participantName, 50) );
-			return DbUtils.GetInt32Value(obj) > 0;
+			return DbUtils.GetInt32Value(count) > 0;
 		}
 
 		[System.EnterpriseServices.AutoComplete]
