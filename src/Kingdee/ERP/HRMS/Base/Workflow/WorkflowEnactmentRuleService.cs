@@ -1824,10 +1824,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			XmlUtils.GetValue(node, "DataType", out dataType);
 			XmlUtils.GetValue(node, "DefaultValue", out defaultValue);
 
-			Guid variantId = CreateActivityVariant(activityId, 
+			return CreateActivityVariant(activityId, 
 				dataType, name.Trim(), defaultValue);
-
-			return variantId;
 		}
 
 		/// <summary>
@@ -2010,10 +2008,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			XmlUtils.GetValue(node, "DataType", out dataType);
 			XmlUtils.GetValue(node, "DefaultValue", out defaultValue);
 
-			Guid variantId = CreateProcessVariant(processId, 
+			return CreateProcessVariant(processId, 
 				dataType, name, defaultValue);
-
-			return variantId;
 		}
 
 		/// <summary>
@@ -2099,10 +2095,8 @@ namespace Kingdee.ERP.HRMS.Base.Workflow
 			XmlUtils.GetValue(node, "DataType", out dataType);
 			XmlUtils.GetValue(node, "DefaultValue", out defaultValue);
 
-			Guid variantId = CreateProcessServiceVariant(ServiceId, 
+			return CreateProcessServiceVariant(ServiceId, 
 				dataType, name, defaultValue);
-
-			return variantId;
 		}
 
 		/// <summary>
