@@ -59,7 +59,7 @@ namespace Kingdee.ERP.HRMS.Form
         Justify
     }
 
-    public delegate XmlElement TagHandlerDelegate(string tagName, string TagString, XmlElement doc);
+    public delegate XmlElement TagHandlerDelegate(string tagName, string TagString, XmlElement node);
 
     /// <summary>
     /// No member is zero, so a default TextAlign matches neither Left nor Right.
