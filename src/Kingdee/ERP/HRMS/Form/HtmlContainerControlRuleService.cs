@@ -36,8 +36,7 @@ namespace Kingdee.ERP.HRMS.Form {
         /// </summary>
         [AutoComplete]
         public void DropHtmlContainerControl(Guid itemId) {
-            // The parameter named itemId is the control's item id. The container row goes first,
-            // then the lower layers beneath it.
+            // The container row goes first, then the lower layers beneath it.
             string sql = @"
 								delete from Frm_HtmlContainerControls
 									where Id = ?

@@ -38,8 +38,7 @@ namespace Kingdee.ERP.HRMS.Form {
         /// </summary>
         [AutoComplete]
         public void DropHtmlGenericControl(Guid itemId) {
-            // The parameter named itemId is the control's item id; the generic row is deleted
-            // before the base layers.
+            // The generic row is deleted before the base layers.
             string sql = @"
 								delete from Frm_HtmlGenericControls
 									where Id = ?
