@@ -27,7 +27,7 @@ using Kingdee.ERP.HRMS.Data;
 				";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
-																	 , chk==null ? DbUtils.MakeBitInParam("Checked", (object)null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
+																	 , chk==null ? DbUtils.MakeBitInParam("Checked", null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
 																 };
             this.RunCommand(sql, ParamList);
             return id;

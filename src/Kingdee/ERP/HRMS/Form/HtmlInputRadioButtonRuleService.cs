@@ -27,7 +27,7 @@ namespace Kingdee.ERP.HRMS.Form {
 				";
             IDbDataParameter[] ParamList = new IDbDataParameter[]{
 																	 DbUtils.MakeGuidInParam("Id", id)
-																	 , chk==null ? DbUtils.MakeBitInParam("Checked", (object)null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
+																	 , chk==null ? DbUtils.MakeBitInParam("Checked", null): DbUtils.MakeBitInParam("Checked", XmlUtils.TransBool(chk))
 																	 , DbUtils.MakeNVarCharInParam("InputValue", XmlUtils.GetAttributeIgnoreCase(node, "value"), 50)
 																 };
             this.RunCommand(sql, ParamList);
