@@ -14,8 +14,7 @@ namespace workflow.customformflowdefine
         private void Page_Load(object sender, EventArgs e)
         {
             DataStore store = null;
-			string str = base.RequestAction.ToLower();
-			switch(str) 
+			switch(base.RequestAction.ToLower()) 
 			{
                 case "default":
 				case "query":
@@ -50,7 +49,7 @@ namespace workflow.customformflowdefine
 
 				DbRecord record = new DbRecord(this.dbAccess, "WfDefine", flowId);
 				
-				store.Add((DataForm)record.ToDataForm("Basic"));
+				store.Add(record.ToDataForm("Basic"));
 			}
 			catch(DbException ex)	
 			{

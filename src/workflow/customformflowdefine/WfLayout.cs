@@ -16,8 +16,7 @@ namespace workflow.customformflowdefine
         private void Page_Load(object sender, EventArgs e)
         {
             DataStore store = null;
-			string str = base.RequestAction.ToLower();
-			switch(str) 
+			switch(base.RequestAction.ToLower()) 
 			{
                 case "default":
 				case "query":
@@ -71,7 +70,7 @@ namespace workflow.customformflowdefine
 			{				
 				//记录信息
 				DbRecord record = new DbRecord(this.dbAccess, "WfDefine", flowId);
-				store.Add((DataForm)record.ToDataForm("Basic"));
+				store.Add(record.ToDataForm("Basic"));
 			}
 			catch(DbException ex)	
 			{

@@ -22,8 +22,7 @@ namespace workflow.customformflowdefine
         {
             DataStore store = null;
 			
-			string str = base.RequestAction.ToLower();
-			switch(str) 
+			switch(base.RequestAction.ToLower()) 
 			{
                 case "default":
 				case "query":

@@ -32,29 +32,29 @@ namespace workflow.customformflowdefine
 			try
 			{
 			 	DataParam ids = base.RequestDs.Params("Ids");
-			    string[] idssss = ids.GetValue().Split(',');
+			    string[] idValues = ids.GetValue().Split(',');
 
-			    string sid = "";
-			    foreach(string str in idssss)
+			    string quotedIds = "";
+			    foreach(string idValue in idValues)
 			    {
-			    	string id = str.Substring(str.Length-8);
-				    sid = sid + "'" + id.Replace("'", "''") + "',";
+			    	string id = idValue.Substring(idValue.Length-8);
+				    quotedIds = quotedIds + "'" + id.Replace("'", "''") + "',";
 			    }
 			    
-			    sid = sid.Substring(0, sid.Length - 1);
+			    quotedIds = quotedIds.Substring(0, quotedIds.Length - 1);
 				string sqlStr = "";
 				if(isRole == "T")
-					sqlStr = "SELECT Name FROM OgProperty WHERE Id IN(" + sid + ")";
+					sqlStr = "SELECT Name FROM OgProperty WHERE Id IN(" + quotedIds + ")";
 				else
-					sqlStr = "SELECT UserName AS Name FROM OgUser WHERE Id IN(" + sid + ")";
+					sqlStr = "SELECT UserName AS Name FROM OgUser WHERE Id IN(" + quotedIds + ")";
 						
-				string s = "";
+				string nameList = "";
 				DataTable dt = this.dbAccess.QueryDataTable(sqlStr);
 				            
 				foreach(DataRow dr in dt.Rows){
-				    s = s + dr["Name"].ToString() + ",";
+				    nameList = nameList + dr["Name"].ToString() + ",";
 				}
-				names.SetValue(s.Substring(0, s.Length - 1));
+				names.SetValue(nameList.Substring(0, nameList.Length - 1));
 				
 				store.Add(names);
 				
