@@ -85,13 +85,13 @@ namespace workflow.consign
 			try
 			{
 				DataStore	ds				= DbTool.GetResultDs(DbResult.Success);
-				string flag					= "T";
+				string created				= "T";
 				DataForm	df				= RequestDs.Forms("RecData");
 				//设置委托记录
 				WorkItem wf					= new WorkItem(dbAdmin, df.GetValue("CId"), true);
 				if(wf.CreateConsign(true, df.GetValue("ConsigneeId"), df.GetValue("Consignee"), df.GetValue("ConsignorType"), df.GetValue("ConsignMemo"), df.GetValue("IsOverTimeWarn"), df.GetValue("ConsignFinishTime")) == "")
-					flag					= "F";
-				ds["Flag"]					=flag;
+					created					= "F";
+				ds["Flag"]					=created;
 				return ds;
 			}
 			catch(DbException e)			{ return DbTool.GetResultDs(e.Result, e.ErrorMsg); }

@@ -83,11 +83,11 @@ namespace workflow.consign
 				// 使用查询得出的条件查询数据库
 				PageIndex pi					= query.GetPageIndex();
 				dl								= table.SelectDataList(pi);
-				((DataNode)dl).SetName("Default");
+				dl.SetName("Default");
 				// 改变html页码
-				((DataItem)qryDf).SetAttr("PageIndex", pi.ToString());
+				qryDf.SetAttr("PageIndex", pi.ToString());
 				ds.Add(qryDf);
-				ds.Add(((DataNode)dl));
+				ds.Add(dl);
 			}
 			catch(DbException e)				{ ErrorHandle(e.Result, e.ErrorMsg); }
 

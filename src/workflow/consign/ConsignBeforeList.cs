@@ -19,8 +19,7 @@ namespace workflow.consign
         private void Page_Load(object sender, EventArgs e)
         {
             DataStore store = null;
-            string str = base.RequestAction.ToLower();
-            switch (str)
+            switch (base.RequestAction.ToLower())
             {
                 case "default":
                 case "query":

@@ -29,16 +29,16 @@ namespace workflow.consign
             if (whereString.Trim().Equals(""))	{ whereString += " 1=1"; }
              		
 			//业务类别
-			string system = ((string) base.RequestDs["System", ""]);
+			string system = base.RequestDs["System", ""];
 
 			//业务类型
-			string type = ((string) base.RequestDs["Type", ""]);
+			string type = base.RequestDs["Type", ""];
 			
 			if (system != "") { whereString = whereString + " and (System = '" + system.Replace("'", "''") + "')"; }
 			if (type != "") { whereString = whereString + " and (Type = '" + type.Replace("'", "''") + "')"; }
 
 			//是否只显示自己的
-			string isSingle = (string) base.RequestDs["IsSingle", ""];
+			string isSingle = base.RequestDs["IsSingle", ""];
 			if (isSingle == "T" && base.UserState != null) 
 				whereString = whereString + " and OwnerUserId = '" + base.UserState.UserId + "'"; 
 			
