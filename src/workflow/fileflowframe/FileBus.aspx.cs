@@ -37,7 +37,7 @@ namespace workflow.fileflowframe
 
 		private void Page_Load(System.Object sender, System.EventArgs e)
 		{
-			DataStore myStore=null; ;
+			DataStore myStore=null;
 			string doAction=this.RequestAction.ToLower();
 
 			switch (doAction)
@@ -93,11 +93,11 @@ namespace workflow.fileflowframe
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(wfFlow["LogicDefine"]);
             XmlNode node = doc.SelectSingleNode("//Element[@ID='" + workItem["TaskDefineId"] + "']");
-            WfTaskDefine wbTask = new WfTaskDefine((XmlElement)node);
-            DataList dl = wbTask.OutgoingList;
-            DataList hisule = wfFlow.ExecutorHistroy();
+            WfTaskDefine taskDefine = new WfTaskDefine((XmlElement)node);
+            DataList dl = taskDefine.OutgoingList;
+            DataList hisTable = wfFlow.ExecutorHistroy();
 
-            DataList pl = wbTask.ParameterList;
+            DataList pl = taskDefine.ParameterList;
 
             DataItem di = null;
             for (int i = 0; i < dl.GetItemCount(); i++)
@@ -113,7 +113,7 @@ namespace workflow.fileflowframe
                     if (item.GetAttr("DefaultValue").Trim() != "") isShow = false;
 
 
-                di.SetAttr("NextHisUser", GetHisByTaskId(hisule, di.GetAttr("TaskId")));  //获得{TaskId}的历史审批人列表
+                di.SetAttr("NextHisUser", GetHisByTaskId(hisTable, di.GetAttr("TaskId")));  //获得{TaskId}的历史审批人列表
 
                 if (di.GetAttr("TaskId").ToUpper() == "END")               //结束节点
                 {
@@ -123,22 +123,22 @@ namespace workflow.fileflowframe
                 }
                 else                                    //任务节点
                 {
-                    wbTask = wfFlow.GetTaskDefine(di.GetAttr("TaskId"));
+                    taskDefine = wfFlow.GetTaskDefine(di.GetAttr("TaskId"));
                     XmlNode IsAllowSelectUserNode = doc.SelectSingleNode("//Element[@ID='" + di.GetAttr("TaskId") + "']/Params/IsAllowSelectUser");
 
                     if (IsAllowSelectUserNode != null && IsAllowSelectUserNode.InnerText.Trim()=="F") di.SetAttr("IsAllowSelectUser", "F");
                     else di.SetAttr("IsAllowSelectUser", "T");
 
-                    if (wbTask.IsAllowSelectUser != null && wbTask.IsAllowSelectUser.Trim()!="") di.SetAttr("IsAllowSelectUser", wbTask.IsAllowSelectUser);
+                    if (taskDefine.IsAllowSelectUser != null && taskDefine.IsAllowSelectUser.Trim()!="") di.SetAttr("IsAllowSelectUser", taskDefine.IsAllowSelectUser);
 
-                    di.SetAttr("DispatchType", (wbTask.DispatchType == null) ? "Single" : wbTask.DispatchType);
+                    di.SetAttr("DispatchType", (taskDefine.DispatchType == null) ? "Single" : taskDefine.DispatchType);
 
-                    di.SetAttr("NextName", (di.GetAttr("TaskName") == "") ? wbTask.Name : di.GetAttr("TaskName"));
-                    di.SetAttr("ExecutorType", (wbTask.ExecutorType == null) ? "" : wbTask.ExecutorType);
-                    di.SetAttr("Executor", (wbTask.Executor == null) ? "" : wbTask.Executor);
+                    di.SetAttr("NextName", (di.GetAttr("TaskName") == "") ? taskDefine.Name : di.GetAttr("TaskName"));
+                    di.SetAttr("ExecutorType", (taskDefine.ExecutorType == null) ? "" : taskDefine.ExecutorType);
+                    di.SetAttr("Executor", (taskDefine.Executor == null) ? "" : taskDefine.Executor);
                     
 
-                    if (wbTask.Type == "EndTask") 
+                    if (taskDefine.Type == "EndTask") 
                     {
                         di.SetAttr("IsEnd", "T");
                     }
@@ -151,30 +151,30 @@ namespace workflow.fileflowframe
             }
             if (buttonStrong.Length > 10) buttonStrong.Remove(0,6);      //对弱退特殊处理
 
-            myStore.Add(hisule, "Result");
+            myStore.Add(hisTable, "Result");
             if (relateIdArr.Length > 1 && relateIdArr[1].Length == 8)
             {
-                string txh = relateIdArr[1];
-                DbTable dbtb1 = new DbTable(this.admindbAccess,
+                string relateId = relateIdArr[1];
+                DbTable workListTable = new DbTable(this.admindbAccess,
                     "WfWorkList(Id,FlowId,TaskId,TaskName,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)",
                     " CreateTime Desc",
-                    " RelateId like '%" + SqlEscape(txh) + "%'");
-                DataList dataReturn = dbtb1.SelectDataList();
+                    " RelateId like '%" + SqlEscape(relateId) + "%'");
+                DataList dataReturn = workListTable.SelectDataList();
                 dataReturn.SetName("WorkList");
                 //处理混合类业务 
 
-                string xinxi = "";
+                string defaultAdvice = "";
                 for(int i=0;i<dataReturn.GetItemCount();i++)
                 {
-                    xinxi = dataReturn.GetValue(i, "Result");
-                            if (xinxi.IndexOf("F") != -1)
-                                xinxi = "阅并驳回";
-                            else  xinxi = "阅"; 
+                    defaultAdvice = dataReturn.GetValue(i, "Result");
+                            if (defaultAdvice.IndexOf("F") != -1)
+                                defaultAdvice = "阅并驳回";
+                            else  defaultAdvice = "阅"; 
 
                     if (dataReturn.GetValue(i, "Advice") == "" && dataReturn.GetValue(i, "State") == "Finish")
                     {
    
-                            dataReturn.SetValue(i, "Advice", xinxi);
+                            dataReturn.SetValue(i, "Advice", defaultAdvice);
                     }
                     
                 }
@@ -182,25 +182,25 @@ namespace workflow.fileflowframe
             }//混合类
             else
             {
-                DbTable dbtb = new DbTable(this.admindbAccess,
+                DbTable workListTable = new DbTable(this.admindbAccess,
                     "WfWorkList(Id,FlowId,TaskName,TaskId,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)",
                     " CreateTime Desc",
                     " FlowId='" + SqlEscape(workItem["FlowId"]) + "'");
-                DataList dataReturn = dbtb.SelectDataList();
+                DataList dataReturn = workListTable.SelectDataList();
                 dataReturn.SetName("WorkList");
                 //流程实例里面的阅并驳回显示
-                string xinxi = "";
+                string defaultAdvice = "";
                 for (int i = 0; i < dataReturn.GetItemCount(); i++)
                 {
-                    xinxi = dataReturn.GetValue(i, "Result");
-                    if (xinxi.IndexOf("F") != -1)
-                        xinxi = "阅并驳回";
-                    else xinxi = "阅";
+                    defaultAdvice = dataReturn.GetValue(i, "Result");
+                    if (defaultAdvice.IndexOf("F") != -1)
+                        defaultAdvice = "阅并驳回";
+                    else defaultAdvice = "阅";
 
                     if (dataReturn.GetValue(i, "Advice") == "" && dataReturn.GetValue(i, "State") == "Finish")
                     {
 
-                        dataReturn.SetValue(i, "Advice", xinxi);
+                        dataReturn.SetValue(i, "Advice", defaultAdvice);
                     }
 
                 }
@@ -214,18 +214,18 @@ namespace workflow.fileflowframe
             //处理送审标记
             if (workItem["ConsignParentId"] != "" && workItem["DispatchType"] == "Consign")
             {
-                string Pworkid = workItem["ConsignParentId"];
-                WorkItem itemTemp;
+                string parentId = workItem["ConsignParentId"];
+                WorkItem parentWorkItem;
                 do
                 {
-                    itemTemp = new WorkItem(this.admindbAccess, Pworkid);
-                    if (itemTemp["ConsignType"] == "2")
+                    parentWorkItem = new WorkItem(this.admindbAccess, parentId);
+                    if (parentWorkItem["ConsignType"] == "2")
                     {
                         myStore["IsConsignAudit"] = "T";
                         break;
                     }
-                    Pworkid = itemTemp["ConsignParentId"];
-                } while (itemTemp["DispatchType"] == "Consign");
+                    parentId = parentWorkItem["ConsignParentId"];
+                } while (parentWorkItem["DispatchType"] == "Consign");
             }
             return myStore;
         }
@@ -347,45 +347,45 @@ namespace workflow.fileflowframe
                 DataList selectList = new DataList();
                 if (taskExecutor.Trim() != "")
                 {
-                    string em = "";                                        //对执行人处理  办理人用,分割
+                    string criteria = "";                                  //对执行人处理  办理人用,分割
                     foreach (string str in taskExecutor.Split(','))
-                        em += "'" + SqlEscape(str) + "',";
-                    em = em.Remove(em.Length - 1, 1);
+                        criteria += "'" + SqlEscape(str) + "',";
+                    criteria = criteria.Remove(criteria.Length - 1, 1);
                     switch (executerType)
                     {
                         case "SysRole":
                             selectSql = "select * from OgUser where Id in (select UserId from OgUserProperty where property in ("
-                                        + em + "))";
+                                        + criteria + "))";
                             selectList = new DbTool(this.admindbAccess).SelectList(selectSql);
                             break;
                         case "OrgRole":
                             selectSql = "select * from OgUser where Id in (select UserId from OgUserProperty where property in ("
-                                        + em + "))";
+                                        + criteria + "))";
                             selectList = new DbTool(this.admindbAccess).SelectList(selectSql);
                             break;
                         case "SysUser":
-                            selectSql = "select * from OgUser where Id in (" + em + ")";
+                            selectSql = "select * from OgUser where Id in (" + criteria + ")";
                             selectList = new DbTool(this.admindbAccess).SelectList(selectSql);
                             break;
                         case "SameDept":   //取得指定节点部门关联的人办角色 
                             string[] orgNodeIdString = taskExecutor.Split(',');  //角色列表类似"OgRole.DEPT30.0003"                     
                             foreach (int i in Enumerable.Range(0, orgNodeIdString.Length))  // 角色列表改成8位"DEPT30
                                 orgNodeIdString[i] = orgNodeIdString[i].Substring(orgNodeIdString[i].Length - 8, 8);
-                            em = "";
+                            criteria = "";
                             foreach (int i in Enumerable.Range(0, this.UserState.UserProp.GetItemCount()))   //拼装用户的角色列表
                             {
                                 DataItem item = this.UserState.UserProp.GetItem(i);
                                 if (item.GetAttr("PropertyType") == "PTE00001")  //是角色类型的字符串
                                 {
                                     for (int j = 0; j < orgNodeIdString.Length; j++)   //匹配关联部门
-                                        em = em + "'" + SqlEscape(item.GetAttr("Property")) + "." + SqlEscape(orgNodeIdString[j]) + "',";  //角色属性列表
+                                        criteria = criteria + "'" + SqlEscape(item.GetAttr("Property")) + "." + SqlEscape(orgNodeIdString[j]) + "',";  //角色属性列表
                                 }
                             }
-                            em = em.TrimEnd(',');
-                            if (em != "")      //存在关联部门的角色
+                            criteria = criteria.TrimEnd(',');
+                            if (criteria != "")      //存在关联部门的角色
                             {
                                 selectSql = "select * from OgUser where Id in (select UserId from OgUserProperty where property in ("
-                                            + em + "))";
+                                            + criteria + "))";
                                 selectList = new DbTool(this.admindbAccess).SelectList(selectSql);
                             }
                             break;
@@ -436,22 +436,22 @@ namespace workflow.fileflowframe
                 ds["Advice"] = RequestDs["Advice"];
                 ds["DispatchType"] = RequestDs["DispatchType"];
                 //由得到的用户信息取得指定用户的备案信息存到TaskExecutor
-                string tempId = "";//流程实例所关联的用户ID
-                string tempName = "";//关联的用户的用户名
+                string userId = "";//流程实例所关联的用户ID
+                string userName = "";//关联的用户的用户名
                 DataList taskExecutor = new DataList();
                 DataList userData = RequestDs.Lists("AuditUser");
 
                 foreach (int i in Enumerable.Range(0, userData.GetItemCount()))
                 {
-                    tempId = tempId + userData.GetValue(i, "Id") + ",";
-                    tempName += userData.GetValue(i, "UserName")==""? userData.GetValue(i, "Name") + ",": userData.GetValue(i, "UserName") + ",";
+                    userId = userId + userData.GetValue(i, "Id") + ",";
+                    userName += userData.GetValue(i, "UserName")==""? userData.GetValue(i, "Name") + ",": userData.GetValue(i, "UserName") + ",";
                 }
 
                 //将userId和userName存到taskExecutor
                
                WorkItem.TaskExecutor(RequestDs["ResultId"],
-                                tempId.TrimEnd(','),
-                                tempName.TrimEnd(','),
+                                userId.TrimEnd(','),
+                                userName.TrimEnd(','),
                                 taskExecutor);
 
                ds.Add(taskExecutor, "TaskExecutor");  
@@ -463,8 +463,8 @@ namespace workflow.fileflowframe
                 {
                     WfFlow wfFlow = new WfFlow(this.admindbAccess, workitem["FlowId"]);
                   
-                    tempId += this.UserState.UserId;
-                    String executorDistinck = wfFlow.ExecutorDistinct(tempId);  //排除已处理人
+                    userId += this.UserState.UserId;
+                    String executorDistinck = wfFlow.ExecutorDistinct(userId);  //排除已处理人
                     
                    
                     if (executorDistinck != "")
