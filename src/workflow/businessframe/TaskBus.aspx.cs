@@ -120,9 +120,9 @@ namespace workflow.businessframe
 			{
 				targetTaskItem = outgoing.GetItem(i);
 				targetTaskItem.SetAttr("Flag",WfTaskDefine.Flag(targetTaskItem.GetAttr("Condition")));
-                DataItem p = parameterList.GetItem("Key", targetTaskItem.GetAttr("Flag"));
+                DataItem parameter = parameterList.GetItem("Key", targetTaskItem.GetAttr("Flag"));
                 bool isDisplay = true;
-                if (p != null && p.GetAttr("DefaultValue").Trim() != "") isDisplay = false;
+                if (parameter != null && parameter.GetAttr("DefaultValue").Trim() != "") isDisplay = false;
 				targetTaskItem.SetAttr("NextHisUser",GetHisByTaskId(hisTable,targetTaskItem.GetAttr("TaskId")));
 				if(targetTaskItem.GetAttr("TaskId").ToUpper()=="END")
 				{
@@ -161,15 +161,15 @@ namespace workflow.businessframe
                     DbTable his = new DbTable(admindbAccess, "WfWorkList(Id,FlowId,TaskName,TaskId,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)", " CreateTime Desc", " RelateId like '%" + formData[1].Replace("'", "''") + "%'");
                     DataList workList = his.SelectDataList();
                     workList.SetName("WorkList");
-                    string temp = "";
+                    string defaultAdvice = "";
                     for (int i = 0; i < workList.GetItemCount(); i++)
                     {
-                        temp = workList.GetValue(i, "Result");
-                        if (temp.IndexOf("F") != -1)
-                            temp = "不同意";
+                        defaultAdvice = workList.GetValue(i, "Result");
+                        if (defaultAdvice.IndexOf("F") != -1)
+                            defaultAdvice = "不同意";
                         else
-                            temp = "同意";
-                        if (workList.GetValue(i, "Advice") == "" && workList.GetValue(i, "State") == "Finish") workList.SetValue(i, "Advice", temp);
+                            defaultAdvice = "同意";
+                        if (workList.GetValue(i, "Advice") == "" && workList.GetValue(i, "State") == "Finish") workList.SetValue(i, "Advice", defaultAdvice);
                     }
                     ds.Add(workList);
                 }
@@ -178,15 +178,15 @@ namespace workflow.businessframe
                     DbTable his = new DbTable(admindbAccess, "WfWorkList(Id,FlowId,TaskName,TaskId,FlowName,RelateName,OwnerUserName,CreateTime,FinishTime,Result,ResultName,Advice,State)", " CreateTime Desc", " FlowId='" + workItem["FlowId"] + "'");
                     DataList workList = his.SelectDataList();
                     workList.SetName("WorkList");
-                    string temp = "";
+                    string defaultAdvice = "";
                     for (int i = 0; i < workList.GetItemCount(); i++)
                     {
-                        temp = workList.GetValue(i, "Result");
-                        if (temp.IndexOf("F") != -1)
-                            temp = "不同意";
+                        defaultAdvice = workList.GetValue(i, "Result");
+                        if (defaultAdvice.IndexOf("F") != -1)
+                            defaultAdvice = "不同意";
                         else
-                            temp = "同意";
-                        if (workList.GetValue(i, "Advice") == "" && workList.GetValue(i, "State") == "Finish") workList.SetValue(i, "Advice", temp);
+                            defaultAdvice = "同意";
+                        if (workList.GetValue(i, "Advice") == "" && workList.GetValue(i, "State") == "Finish") workList.SetValue(i, "Advice", defaultAdvice);
                     }
                     ds.Add(workList);
                 }
@@ -198,19 +198,19 @@ namespace workflow.businessframe
             ds["IsConsignAudit"] = "F";
             if (workItem["ConsignParentId"] != "" && workItem["DispatchType"] == "Consign")
             {
-                string tempId = workItem["ConsignParentId"];
-                WorkItem tempwi;
+                string parentId = workItem["ConsignParentId"];
+                WorkItem parentWorkItem;
                 do
                 {
-                    tempwi = new WorkItem(admindbAccess, tempId);
-                    if (tempwi["ConsignType"] == "2")
+                    parentWorkItem = new WorkItem(admindbAccess, parentId);
+                    if (parentWorkItem["ConsignType"] == "2")
                     {
                         ds["IsConsignAudit"] = "T";
                         break;
                     }
-                    tempId = tempwi["ConsignParentId"];
+                    parentId = parentWorkItem["ConsignParentId"];
                 }
-                while (tempwi["DispatchType"] == "Consign");
+                while (parentWorkItem["DispatchType"] == "Consign");
             }
 
 			return ds;
@@ -338,7 +338,7 @@ namespace workflow.businessframe
 				string ExecuterType = RequestDs["ExecuterType",""];
                 string FlowId = RequestDs["FlowId", ""];     
                 string sql = "";
-                DataList userDl = new DataList(); ;
+                DataList userDl = new DataList();
 				if(ExecuterString.Trim()!="")
 				{
 					switch(ExecuterType)
@@ -376,20 +376,20 @@ namespace workflow.businessframe
                                 strP[k] = strP[k].Substring(strP[k].Length - 8, 8);
 						    
 						    DataNode node=base.UserState.UserProp;
-                            string tempstring ="";
+                            string deptCriteria ="";
 						    for(int i=0;i<node.GetItemCount();i++)
 						    {
 							    DataItem item=node.GetItem(i);
 							    if(item.GetAttr("PropertyType")=="PTE00001") //部门级别
 							    {
 								    for(int j=0;j<strP.Length;j++)
-									    tempstring+="'"+item.GetAttr("Property")+"."+strP[j].Replace("'", "''")+"',";
+									    deptCriteria+="'"+item.GetAttr("Property")+"."+strP[j].Replace("'", "''")+"',";
 							    }
 						    }
-						    tempstring = tempstring.TrimEnd(',');
-						    if(tempstring!="")
+						    deptCriteria = deptCriteria.TrimEnd(',');
+						    if(deptCriteria!="")
 						    {
-							    sql="select * from OgUser where Id in (select UserId from OgUserProperty where property in ("+tempstring+"))";
+							    sql="select * from OgUser where Id in (select UserId from OgUserProperty where property in ("+deptCriteria+"))";
 							    userDl=new DbTool(admindbAccess).SelectList(sql);
 						    }
 						    break;
@@ -536,8 +536,7 @@ namespace workflow.businessframe
 				string workItemId = RequestDs["WorkItemId"];
 				WorkItem workItem = new WorkItem(admindbAccess,workItemId);
 				workItem.EndFlow();
-				DataStore ds = DbTool.GetResultDs(DbResult.Succeed);
-				return ds;
+				return DbTool.GetResultDs(DbResult.Succeed);
 			}
 			catch(DbException ex)
 			{
