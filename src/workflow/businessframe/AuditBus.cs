@@ -83,7 +83,7 @@ namespace workflow.businessframe
             Regex regex = new Regex(param + "=([^\\&]*)", RegexOptions.IgnoreCase);
             Match match = regex.Match(url);
             if (match.Value.Split('=').Length >= 2)
-                return match.Value.Split('=')[1].ToString();
+                return match.Value.Split('=')[1];
             else
                 return "";
         }
@@ -140,7 +140,7 @@ namespace workflow.businessframe
 	        WfTaskDefine taskDefine = new WfTaskDefine(taskNode as XmlElement);
 	        DataList list = taskDefine.OutgoingList;
 
-			DataList disList = flow.ExecutorHistroy();
+			DataList hisTable = flow.ExecutorHistroy();
 			DataList parameterList=taskDefine.ParameterList;
 
 			DataEnum enumResult= new DataEnum();
@@ -156,7 +156,7 @@ namespace workflow.businessframe
 				toNode.SetAttr("Value", list.GetValue(i,"TaskId"));
 				toNode.SetAttr("Type", list.GetValue(i,"Type"));  //OuterLink 为外部连接
 				toNode.SetAttr("Flag", WfTaskDefine.Flag(list.GetValue(i,"Condition")));
-				toNode.SetAttr("NextHisUser",GetHisByTaskId(disList,list.GetValue(i,"TaskId")));
+				toNode.SetAttr("NextHisUser",GetHisByTaskId(hisTable,list.GetValue(i,"TaskId")));
 				fromNode=toNode;	//以下属性写到返回的流向上
 				fromNode.SetAttr("Flag", WfTaskDefine.Flag(fromNode.GetAttr("Condition")));
 
@@ -168,7 +168,7 @@ namespace workflow.businessframe
 				}
 
 				//获得执行人默认值
-				fromNode.SetAttr("NextHisUser",GetHisByTaskId(disList,fromNode.GetAttr("TaskId")));
+				fromNode.SetAttr("NextHisUser",GetHisByTaskId(hisTable,fromNode.GetAttr("TaskId")));
 
 				if (fromNode.GetAttr("TaskId").ToUpper() == "END")
 				{
@@ -640,8 +640,8 @@ namespace workflow.businessframe
 
                 string groupId = rec["GroupId"].ToString();
 
-                string count = "SELECT Id FROM PrjProduct WHERE GroupId='" + SqlText(groupId) + "' AND SignState='BeSign'";
-                if (prjdbAccess.CheckIsExist(count))
+                string sql = "SELECT Id FROM PrjProduct WHERE GroupId='" + SqlText(groupId) + "' AND SignState='BeSign'";
+                if (prjdbAccess.CheckIsExist(sql))
                     ds["IsEndSign"] = "F";
                 else
                     ds["IsEndSign"] = "T";

@@ -111,8 +111,8 @@ namespace workflow.businessframe
 					item.SetAttr("NextName" , (outgoingList.GetValue(i, "TaskName") == "" ? wfTaskDefine.Name : outgoingList.GetValue(i, "TaskName")));
 					item.SetAttr("ExecutorType", wfTaskDefine.ExecutorType == null ? "" : wfTaskDefine.ExecutorType);
 					item.SetAttr("Executor", wfTaskDefine.Executor == null ? "" : wfTaskDefine.Executor);
-					XmlNode params1 = xmlDocument.SelectSingleNode("//Element[@ID='" + item.GetAttr("TaskId") +"']/Params/IsAllowSelectUser");
-					if ( params1 != null && params1.InnerText.Trim() == "F" )
+					XmlNode allowSelectNode = xmlDocument.SelectSingleNode("//Element[@ID='" + item.GetAttr("TaskId") +"']/Params/IsAllowSelectUser");
+					if ( allowSelectNode != null && allowSelectNode.InnerText.Trim() == "F" )
 					{
 						item.SetAttr("IsAllowSelectUser", "F");
 					}
@@ -161,11 +161,11 @@ namespace workflow.businessframe
 			if (workItem["ConsignParentId"] != "" && workItem["DispatchType"] == "Consign")
 			{
 				string strConsignParentId = workItem["ConsignParentId"];
-				WorkItem workItmp;
+				WorkItem parentWorkItem;
 				while(true)
 				{
-					workItmp = new WorkItem(admindbAccess, strConsignParentId);
-					if (workItmp["ConsignType"] == "2")  //串行会签
+					parentWorkItem = new WorkItem(admindbAccess, strConsignParentId);
+					if (parentWorkItem["ConsignType"] == "2")  //串行会签
 					{
 						resultDs["IsConsignAudit"] = "T";
 						break;
@@ -173,8 +173,8 @@ namespace workflow.businessframe
 					else
 					{
 						
-						strConsignParentId = workItmp["ConsignParentId"];
-						if (workItmp["DispatchType"] != "Consign") break;//不是会签继续处理
+						strConsignParentId = parentWorkItem["ConsignParentId"];
+						if (parentWorkItem["DispatchType"] != "Consign") break;//不是会签继续处理
 					}
 				}
 			}
@@ -286,8 +286,8 @@ namespace workflow.businessframe
 				{
 					string sql = "select FileUrgency from FENTALOR_BeOfficeAuto..OfficeAutoVise where Id='"+
 						workItem["RelateId"].Split('&')[0]+"'";
-					string fu = this.admindbAccess.QueryValue(sql).ToString();
-					if (fu == "急件" || fu == "特急")
+					string urgency = this.admindbAccess.QueryValue(sql).ToString();
+					if (urgency == "急件" || urgency == "特急")
 						this.admindbAccess.ExecSql("update WfWorkList set CustomSign='T' where RelateId='" + 
 							workItem["RelateId"] + "'");		
 				}
@@ -440,11 +440,11 @@ namespace workflow.businessframe
 		}
 
 		//获取环节历史处理人
-		private string GetHisByTaskId(DataList du, string taskDefineId)
+		private string GetHisByTaskId(DataList hisTable, string taskDefineId)
 		{
 			StringBuilder sbId = new StringBuilder();
 			StringBuilder sbName = new StringBuilder();
-			ArrayList ar = du.GetItems("//Item[@TaskId='" + taskDefineId + "']");
+			ArrayList ar = hisTable.GetItems("//Item[@TaskId='" + taskDefineId + "']");
 			foreach(DataItem item in ar)
 			{
 				sbId.Append(item.GetAttr("ExecutorId"));

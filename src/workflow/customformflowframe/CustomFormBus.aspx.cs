@@ -97,9 +97,9 @@ namespace workflow.customformflowframe
 				else
 				{
 					wfTaskDefine = wfFlow.GetTaskDefine(diLine.GetAttr("TaskId"));
-					XmlNode xmlNode1 = xmlDoc.SelectSingleNode("//Element[@ID='"
+					XmlNode allowSelectNode = xmlDoc.SelectSingleNode("//Element[@ID='"
 						+ diLine.GetAttr("TaskId") + "']/Params/IsAllowSelectUser");
-					if(xmlNode1 != null && xmlNode1.InnerText.Trim() == "F")
+					if(allowSelectNode != null && allowSelectNode.InnerText.Trim() == "F")
 						diLine.SetAttr("IsAllowSelectUser", "F");
 					else diLine.SetAttr("IsAllowSelectUser", "T");
 					if(wfTaskDefine.IsAllowSelectUser != null
@@ -377,14 +377,14 @@ namespace workflow.customformflowframe
 		/// <summary>
 		/// 将任务执行历史表转化为Id:Name格式
 		/// </summary>
-		/// <param name="du">任务执行历史表</param>
+		/// <param name="hisTable">任务执行历史表</param>
 		/// <param name="taskDefineId">任务的ID</param>
 		/// <returns></returns>
-		private string GetHisByTaskId(DataList du, string taskDefineId)
+		private string GetHisByTaskId(DataList hisTable, string taskDefineId)
 		{
 			StringBuilder sIds = new StringBuilder();
 			StringBuilder sNames = new StringBuilder();
-			ArrayList al = du.GetItems("//Item[@TaskId='" + taskDefineId + "']");
+			ArrayList al = hisTable.GetItems("//Item[@TaskId='" + taskDefineId + "']");
 			foreach(DataItem di in al)
 			{
 				sIds.Append(di.GetAttr("ExecutorId"));
