@@ -44,7 +44,7 @@ namespace workflow.businessframe
 
 				//获得流程正在执行的Url
 				if (worklist.GetItemCount()>0)
-					ResponseDs["FormUrl"]=((DataRecord)worklist.GetItem(0)).GetAttr("ExecUrl");
+					ResponseDs["FormUrl"]=worklist.GetItem(0).GetAttr("ExecUrl");
 				else
 					ResponseDs["FormUrl"]="";
 
@@ -60,8 +60,8 @@ namespace workflow.businessframe
 				ResponseDs.Add(defineXml);
 
 				//显示审批意见明细
-				WfDetailList WfDetailList=new WfDetailList(flowId);
-				DetailTableHTML=WfDetailList.detailTable.ToString();
+				WfDetailList detailList=new WfDetailList(flowId);
+				DetailTableHTML=detailList.detailTable.ToString();
 			}
 			catch (DbException e1)
 			{

@@ -46,7 +46,7 @@ namespace workflow.businessframe
 				string defId="";
 				if (worklist.GetItemCount()>0)
 				{
-					ResponseDs["FormUrl"]=((DataRecord)worklist.GetItem(0)).GetAttr("ExecUrl")+(RequestDs["QueryString",""]!=""?"&"+RequestDs["QueryString"].Replace("#","&"):"");
+					ResponseDs["FormUrl"]=worklist.GetItem(0).GetAttr("ExecUrl")+(RequestDs["QueryString",""]!=""?"&"+RequestDs["QueryString"].Replace("#","&"):"");
 					defId= worklist.GetItem(0).GetAttr("FlowDefineId");
 				}
 				else
@@ -64,8 +64,8 @@ namespace workflow.businessframe
 				ResponseDs.Add(defineXml);
 
 				//显示审批意见明细
-				WfDetailList WfDetailList=new WfDetailList(flowId);
-				DetailTableHTML=WfDetailList.detailTable.ToString();
+				WfDetailList detailList=new WfDetailList(flowId);
+				DetailTableHTML=detailList.detailTable.ToString();
 			}
 			catch (DbException e1)
 			{

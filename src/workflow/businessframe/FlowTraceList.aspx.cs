@@ -55,17 +55,15 @@ namespace workflow.businessframe
 
 		private void Select()
 		{
-			WfDetailList WfDetailList=new WfDetailList(Request["FlowId"]);
-			DetailTableHTML=WfDetailList.detailTable.ToString();
+			WfDetailList detailList=new WfDetailList(Request["FlowId"]);
+			DetailTableHTML=detailList.detailTable.ToString();
 		}
 
 		private DataStore GetURL()
 		{
-			DataStore data = new DataStore();
-
-			data = Goodway.Data.DbTool.GetResultDs(DbResult.SUCCESS);
-			DbRecord db=new DbRecord(admindbAccess,"WfFlow",RequestDs["FlowId"]);
-			data["URL"]=db["RelateType"];
+			DataStore data = Goodway.Data.DbTool.GetResultDs(DbResult.SUCCESS);
+			DbRecord flow=new DbRecord(admindbAccess,"WfFlow",RequestDs["FlowId"]);
+			data["URL"]=flow["RelateType"];
 
 			return data;
 

@@ -74,9 +74,7 @@ namespace workflow.businessframe
 		{
 			//2.装载实例对象流程数据
 			string sql = "SELECT * FROM WfWorkList WHERE FlowId='" + (flowId == null ? "" : flowId.Replace("'", "''")) + "' ORDER BY  Id ASC ";
-			System.Data.DataTable dt = admindbAccess.QueryDataTable(sql);
-
-			return dt;
+			return admindbAccess.QueryDataTable(sql);
 		}
 
 
@@ -109,7 +107,7 @@ namespace workflow.businessframe
 		{
 			if (tacheNames.Get(nodeId) != null || xmlEle.SelectSingleNode("//Element [@ID='" + nodeId + "']") == null) return;
 			XmlNodeList outgoingList = xmlEle.SelectNodes("//Element [@ID='" + nodeId + "']//Setting//Lists//List [@Name='Outgoing']//Item[ not (contains(@Condition,'F'))]");
-			if (tacheNames.Get(nodeId)==""||(object)tacheNames.Get(nodeId)==null)tacheNames.Add(nodeId, xmlEle.SelectSingleNode("//Element [@ID='" + nodeId + "']//Setting//DataStore//Forms//Form [@Name='BasicInfo']//Name").InnerText);
+			if (tacheNames.Get(nodeId)==""||tacheNames.Get(nodeId)==null)tacheNames.Add(nodeId, xmlEle.SelectSingleNode("//Element [@ID='" + nodeId + "']//Setting//DataStore//Forms//Form [@Name='BasicInfo']//Name").InnerText);
 			foreach (XmlNode outgoingNode in outgoingList)
 				this.GetNodeId(outgoingNode.Attributes.GetNamedItem("TaskId").Value, xmlEle, ref tacheNames);
 
@@ -285,7 +283,7 @@ namespace workflow.businessframe
 			{
 				for(int y2=1;y2<= this.data.GetUpperBound(1);y2++)
 				{          
-					if ((object)this.data[x, y2] != null)
+					if (this.data[x, y2] != null)
 					{
 						if (y != 0 && y != y2)
 						{
@@ -294,7 +292,7 @@ namespace workflow.businessframe
 							// a higher one. CellHTML maps these to arrow images.
 							this.data[x-1, y2] =Convert.ToString(y > y2 ? 24 : 14);//上横转下横
 
-							y =y2;;
+							y =y2;
 							break;
 						}
 						else
@@ -400,39 +398,39 @@ namespace workflow.businessframe
 				//是否记载员工 及信息
 				if (paramsValue.IndexOf(";") != -1)
 				{
-					string[] temp = paramsValue.Split(';');
+					string[] fields = paramsValue.Split(';');
 					// Only the last step gets the bordered box. It is green when the flow has
 					// ended and red-bordered while it is still open.
 					if (x == maxx) //当单元格的横坐标是尾坐标时
 					{
 						if (this.IsFlowEnd)
 						{
-							sb.Append(@"<table style=""background-color:#66FF33;cursor:hand;"" onmouseout=""OnMouseOutView(this);"" onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(temp[0]) + @"','" + ScriptArg(temp[2]) + @"');"" border=1 borderColor='#66FF33' cellpadding=""0"" cellspacing=""0""><tr><td>");
+							sb.Append(@"<table style=""background-color:#66FF33;cursor:hand;"" onmouseout=""OnMouseOutView(this);"" onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(fields[0]) + @"','" + ScriptArg(fields[2]) + @"');"" border=1 borderColor='#66FF33' cellpadding=""0"" cellspacing=""0""><tr><td>");
 							sb.Append("<table style=\"font-size:9pt;\"   cellpadding=\"3\" cellspacing=\"0\">");
 						}
 						else
 						{
-							sb.Append(@"<table style=""background-color:#669AD3;cursor:hand;"" onmouseout=""OnMouseOutView(this);"" onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(temp[0]) + @"','" + ScriptArg(temp[2]) + @"');"" border=1 borderColor='red' cellpadding=""0"" cellspacing=""0""><tr><td>");
+							sb.Append(@"<table style=""background-color:#669AD3;cursor:hand;"" onmouseout=""OnMouseOutView(this);"" onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(fields[0]) + @"','" + ScriptArg(fields[2]) + @"');"" border=1 borderColor='red' cellpadding=""0"" cellspacing=""0""><tr><td>");
 							sb.Append("<table style=\"font-size:9pt;\"   cellpadding=\"3\" cellspacing=\"0\">");
 						}
 
 					}
 					else
 					{
-						sb.Append(@"<table style=""background-color:#669AD3;cursor:hand;"" onmouseout=""OnMouseOutView(this);""  onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(temp[0]) + @"','" + ScriptArg(temp[2]) + @"');"" cellpadding=""1"" cellspacing=""1""><tr><td>");
+						sb.Append(@"<table style=""background-color:#669AD3;cursor:hand;"" onmouseout=""OnMouseOutView(this);""  onmouseover=""OnMouseOverView(this);"" onclick=""OnLinkView(this,'" + ScriptArg(fields[0]) + @"','" + ScriptArg(fields[2]) + @"');"" cellpadding=""1"" cellspacing=""1""><tr><td>");
 						sb.Append("<table style=\"font-size:9pt;\" cellpadding=\"3\" cellspacing=\"0\">");
 					}
 
-					sb.Append("<tr bgcolor=\"#E7F1FB\"><td><span class=\"STYLE8\">流程分发时间：</span><br>" + HttpUtility.HtmlEncode(temp[3]) + "</td></tr>");
+					sb.Append("<tr bgcolor=\"#E7F1FB\"><td><span class=\"STYLE8\">流程分发时间：</span><br>" + HttpUtility.HtmlEncode(fields[3]) + "</td></tr>");
 					sb.Append("<tr bgcolor=\"#E7F1FB\"><td><span class=\"STYLE8\">该环节执行人：</span>");
 					// Names and finish times come from the same merged rows through GetString, so
 					// index i pairs one handler with that handler's finish time. An empty finish
 					// time shows as not executed.
-					string[] a = temp[1].Split(',');  //没有在此进行对Id的聚合
-					string[] b = temp[4].Split(',');
-					for (int i = 0; i < a.Length; i++)
+					string[] names = fields[1].Split(',');  //没有在此进行对Id的聚合
+					string[] finishTimes = fields[4].Split(',');
+					for (int i = 0; i < names.Length; i++)
 					{
-						sb.Append("<br>" + HttpUtility.HtmlEncode(a[i].ToString()) + "(" + (b[i] == "" ? "未执行" : HttpUtility.HtmlEncode(b[i])) + ")");
+						sb.Append("<br>" + HttpUtility.HtmlEncode(names[i]) + "(" + (finishTimes[i] == "" ? "未执行" : HttpUtility.HtmlEncode(finishTimes[i])) + ")");
 					}
 					sb.Append("</td></tr>");
 					sb.Append("</table></td></tr></table>");
