@@ -128,7 +128,7 @@ namespace workflow
 				dstore.Add(dpNotion);
 
 				workitem.Submit(dstore);
-				String flowid = ((DbRecord)workitem.Flow)["Id"].ToString();
+				String flowid = workitem.Flow["Id"].ToString();
 				myStore.Add(DbTool.GetResultParam(0));
 			}
 			catch(DbException e)
