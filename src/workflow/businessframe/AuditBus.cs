@@ -475,8 +475,8 @@ namespace workflow.businessframe
 							foreach(string user in roleArray)
 							    if(user.IndexOf(".")!=-1)
 								{
-									string[] str=user.Split(new char[]{'.'});
-									innerUserSql+="(  RoleId ='"+SqlText(str[1])+"' AND NodeType='"+SqlText(str[0])+"' ) OR "; 
+									string[] typeAndRole=user.Split(new char[]{'.'});
+									innerUserSql+="(  RoleId ='"+SqlText(typeAndRole[1])+"' AND NodeType='"+SqlText(typeAndRole[0])+"' ) OR "; 
 							    }
 								else
 									innerUserSql+=" RoleId ='"+SqlText(user)+"' OR ";
@@ -494,8 +494,8 @@ namespace workflow.businessframe
                             foreach (string user in roleArray)
                                 if (user.IndexOf(".") != -1)
 								{
-									string[] str=user.Split(new char[]{'.'});
-									innerSelfSql+="(  RoleId ='"+SqlText(str[1])+"' AND NodeType='"+SqlText(str[0])+"' ) OR "; 
+									string[] typeAndRole=user.Split(new char[]{'.'});
+									innerSelfSql+="(  RoleId ='"+SqlText(typeAndRole[1])+"' AND NodeType='"+SqlText(typeAndRole[0])+"' ) OR "; 
 								}
 								else
 									innerSelfSql+=" RoleId ='"+SqlText(user)+"' OR ";
